@@ -1,0 +1,73 @@
+#region Namespaces
+
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using DorbeRixLibraries;
+using DorbeRixLibraries.Constants;
+using DorbeRixLibraries.Extensions;
+using DorbeRixLibraries.Models;
+using DorbeRixLibraries.Utils;
+using DorbeRixLibraries.ViewModels;
+using TaskDialog = Autodesk.Revit.UI.TaskDialog;
+#endregion
+
+namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
+{
+    /// <summary>
+    /// WSRC variant: uses the WSRC new-sheet data model and WSRC view creator, and hides sections
+    /// after bulk creation.
+    /// </summary>
+    public class SixVnSheetListTableAndBunchCreateHelperWSRC : SixVnSheetListTableAndBunchCreateHelper
+    {
+        #region Constructors
+
+        public SixVnSheetListTableAndBunchCreateHelperWSRC(RibbonItemsTorbeLorAssistant torbelorItem, ExternalCommandData commandData)
+            : base(torbelorItem, commandData)
+        {
+        }
+
+        /// <summary>
+        /// Runs from the base constructor, so it can rely only on properties the base constructor
+        /// set: Document and TorbeLorAssistant.
+        /// </summary>
+        protected override void MainMethod()
+        {
+            SixVnSheetListTableAndBunchCreateModel sixVnSheetListTableAndBunchCreateModel = new()
+            {
+                ItemsTorbeLor = TorbeLorAssistant,
+                Document = Document,
+                Existing6VnSheetDataModel = new Existing6VnSheetDataModel(),
+                New6VnSheetDataModel = new New6VnSheetDataModelWSRC(),
+                CreateOneSixVSheetAction = CreateOneSixVSheet,
+                RefreshOneSixVSheetAction = RefreshOneSixVSheet,
+                OpenTypeExplorerAction = OpenTypeExplorer,
+                OpenMaterialTypeExplorerAction = OpenMaterialTypeExplorer,
+                RefreshJustCreatedVSheetsAction = SixViewFamilyViewCreator.HideSectionsWithAbortingUi,
+                ListPage = ThisApplication.SixVnSheetListTableAndBunchCreateViewInst,
+            };
+            SixVnSheetListTableAndBunchCreateViewModel sixVnSheetListTableAndBunchCreateViewModel = new(sixVnSheetListTableAndBunchCreateModel);
+        }
+
+        #endregion
+
+
+        #region Standard Methods
+
+        /// <summary>
+        /// Same as the base; sheet creation does not differ for WSRC here, only refresh does.
+        /// </summary>
+        public override void CreateOneSixVSheet(ElementId elementId, bool showUi)
+        {
+            new SixViewFamilyPicker(TorbeLorAssistant, Document, elementId, showUi);
+        }
+
+        public override void RefreshOneSixVSheet(ElementId elementId)
+        {
+            // Refresh must use the WSRC creator, matching SixViewRefreshOneSheet for WSRC
+            // categories.
+            SixViewFamilyViewCreator.RefreshSixVSheet(elementId, Document, new SixViewFamilyViewCreatorWSRC());
+        }
+
+        #endregion
+    }
+}
