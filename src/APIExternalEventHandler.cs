@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using DorbeRix.Flats;
 using DorbeRix.Utility;
 
 namespace DorbeRix

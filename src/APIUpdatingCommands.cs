@@ -1,5 +1,4 @@
 using Autodesk.Revit.Attributes;
-using DorbeRix.Flats;
 
 namespace DorbeRix
 {

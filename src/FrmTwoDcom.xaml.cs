@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using DorbeRix.Pages;
 using DorbeRixLibraries;
 using DorbeRixLibraries.Extensions;
 using DorbeRixLibraries.Models;

@@ -6,7 +6,7 @@ using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.UI;
 using DorbeRix.Forms.ProgressForm;
 using DorbeRixLibraries;
-using DorbeRixLibraries.Constants;
+using static DorbeRixLibraries.Constants;
 using static DorbeRixLibraries.Flat;
 using DorbeRixLibraries.Models;
 using DorbeRixLibraries.Utils;

@@ -31,7 +31,7 @@ namespace DorbeRix.TopLevelCommands.AnalystRobots
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             DebugManager.MethStart("ShowFSTable");
-            if (!commandData.RefreshCurrentDocument()) return Result.Failed;
+            if (!SixViewFamilyUtilityForTwoDCom.RefreshCurrentDocument(commandData)) return Result.Failed;
             // The helper returns true to mean stop, so true maps to Failed.
             if (ShowFsTableHelper()) return Result.Failed;
             DebugManager.MethEnd("ShowFSTable");

@@ -11,15 +11,13 @@ using DorbeRix;
 using DorbeRix.TopLevelCommands.InstantRobots;
 using DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily;
 using DorbeRixLibraries;
-using DorbeRixLibraries.Constants;
+using static DorbeRixLibraries.Constants;
 using DorbeRixLibraries.Extensions;
 using DorbeRixLibraries.Models;
 using DorbeRixLibraries.Utils;
 using DorbeRixLibraries.ViewModels;
 using DorbeRixLibraries.Views;
 using Autodesk.Revit.UI.Events;
-using DorbeRix.TopLevelCommands.RevitModifiers;
-using DorbeRixLibraries.Constants.DataBaseStaticStrings;
 
 #endregion
 
@@ -124,8 +122,8 @@ namespace DorbeRix.TopLevelCommands.AssistantRobots
                 }
                 // Refreshes the page only after a successful init; on failure the warning is shown
                 // and execution still continues.
-                ThisApplication.m_SurfAssistPageInst.FullRefreshingMainPage(refreshTablesOfCurrentFlat: false,
-                    workingWithOpenedDoc: true, calledFromArchivedSettings: true);
+                ThisApplication.m_SurfAssistPageInst.FullRefreshingMainPage(setDefaultWarned: false,
+                    updateAllData: true, updateAllTabs: true);
             }
             try
             {
@@ -233,8 +231,8 @@ namespace DorbeRix.TopLevelCommands.AssistantRobots
 
             ThisApplication.CurrentRoomsTableInst = instRooms?.OrderedClassifiedRooms?.ToList();
 
-            ThisApplication.m_SurfAssistPageInst.FullRefreshingMainPage(refreshTablesOfCurrentFlat: false,
-                workingWithOpenedDoc: true, calledFromArchivedSettings: true, isNeedUpdateClassifiedRoomTable: true);
+            ThisApplication.m_SurfAssistPageInst.FullRefreshingMainPage(setDefaultWarned: false,
+                updateAllData: true, updateAllTabs: true, updateModel: true);
         }
 
 

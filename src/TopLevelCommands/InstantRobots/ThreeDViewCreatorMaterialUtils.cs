@@ -4,7 +4,6 @@ using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI;
 using DorbeRixLibraries;
 using DorbeRixLibraries.Extensions;
-using DorbeRixLibraries.TopLevelCommands.InstantRobots;
 using DorbeRixLibraries.Views;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,11 +4,7 @@ using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.Visual;
 using Autodesk.Revit.UI;
 using DorbeRixLibraries;
-using DorbeRixLibraries._APIObjects;
 using DorbeRixLibraries.Extensions;
-using DorbeRixLibraries.Framework;
-using DorbeRixLibraries.TopLevelCommands.InstantRobots;
-using DorbeRixLibraries.Utilities;
 using System;
 using System.Linq;
 

@@ -8,7 +8,7 @@ using System.Windows.Interop;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using DorbeRixLibraries;
-using DorbeRixLibraries.Constants;
+using static DorbeRixLibraries.Constants;
 using DorbeRixLibraries.Extensions;
 using DorbeRixLibraries.Models;
 using DorbeRixLibraries.Utils;

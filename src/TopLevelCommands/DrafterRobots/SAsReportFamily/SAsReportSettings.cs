@@ -3,7 +3,7 @@
 using DorbeRixLibraries.ViewModels;
 using DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily;
 using DorbeRixLibraries.Models;
-using DorbeRixLibraries.Constants;
+using static DorbeRixLibraries.Constants;
 using DorbeRixLibraries.Utils;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;

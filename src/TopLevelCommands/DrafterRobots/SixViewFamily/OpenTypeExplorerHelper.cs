@@ -1,6 +1,6 @@
 using Autodesk.Revit.DB;
 using DorbeRixLibraries;
-using DorbeRixLibraries.Constants;
+using static DorbeRixLibraries.Constants;
 using DorbeRixLibraries.Extensions;
 
 namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily;

@@ -3,17 +3,10 @@ using System.Linq;
 using System.Windows;
 using Autodesk.Revit.DB;
 using DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily.Command;
-using DorbeRix.TopLevelCommands.WindowManagers.TransfertWindow;
-using DorbeRix.TopLevelCommands.WindowManagers.TransfertWindow.GenericWindow;
-using DorbeRix.TopLevelCommands.WindowManagers.TransfertWindow.ListOfDependents;
-using DorbeRix.TopLevelCommands.WindowManagers.TransfertWindow.TransfertDataFromOldToNew;
 using DorbeRixLibraries;
-using DorbeRixLibraries.Constants;
+using static DorbeRixLibraries.Constants;
 using DorbeRixLibraries.Extensions;
 using DorbeRixLibraries.Models;
-using DorbeRixLibraries.Persistance.AddedFamiliesService;
-using DorbeRixLibraries.Templates;
-using DorbeRixLibraries.Updating.OnStart.UpdateOnStart;
 using DorbeRixLibraries.Utils;
 using DorbeRixLibraries.ViewModels;
 using DorbeRixLibraries.ViewsManager;
@@ -271,6 +264,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 					case RibbonItemsTorbeLorAssistant.Ceiling:
 						PickElementHelper(new CeilingSelectionFilter(), "Pick a ceiling");
 						break;
+					case RibbonItemsTorbeLorAssistant.PickerTwoCom:
 					case RibbonItemsTorbeLorAssistant.Room:
 						PickElementHelper(new RoomSelectionFilter(), "Pick a room");
 						break;

@@ -4,7 +4,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using DorbeRixLibraries;
-using DorbeRixLibraries.Constants;
+using static DorbeRixLibraries.Constants;
 using DorbeRixLibraries.Extensions;
 using DorbeRixLibraries.Models;
 using DorbeRixLibraries.Utils;
@@ -462,7 +462,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
         /// </summary>
         protected override ViewFamily ViewFamilyForMarkingPlans => ItemsTorbeLor == RibbonItemsTorbeLorAssistant.BSSM_WSRCCeiling ? ViewFamily.CeilingPlan : ViewFamily.FloorPlan;
 
-        protected override ViewType ViewTypeForMarkingPlans => ItemsTorbeLor == RibbonItemsTorbeLorAssistant.BSSM_WSRCCeiling ? ViewType.CeilingPlan : ViewType.FloorPlan;
+        protected override Autodesk.Revit.DB.ViewType ViewTypeForMarkingPlans => ItemsTorbeLor == RibbonItemsTorbeLorAssistant.BSSM_WSRCCeiling ? Autodesk.Revit.DB.ViewType.CeilingPlan : Autodesk.Revit.DB.ViewType.FloorPlan;
 
 
         protected override List<View> CreateSchedules(bool isSecond = false)

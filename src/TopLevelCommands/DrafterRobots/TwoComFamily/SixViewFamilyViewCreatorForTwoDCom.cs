@@ -2,7 +2,6 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily;
-using DorbeRix.Utils;
 using DorbeRixLibraries;
 using static DorbeRixLibraries.Constants;
 using DorbeRixLibraries.Extensions;
@@ -10,7 +9,6 @@ using DorbeRixLibraries.Models;
 using static DorbeRixLibraries.SPManager;
 using DorbeRixLibraries.Utils;
 using static DorbeRixLibraries.Utils.SixViewFamilyNamingHelper;
-using DorbeRixLibraries.Utils.SixViewHelpers;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -79,6 +77,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
         {
             // Only the two report ribbon items run. _2DComr is reported as _2DPieceReport to the
             // abort handler.
+            ItemsTorbeLor = ItemsTorbeLor == RibbonItemsTorbeLorAssistant._2DCOM ? RibbonItemsTorbeLorAssistant._2DComr : ItemsTorbeLor == RibbonItemsTorbeLorAssistant.SAsReport ? RibbonItemsTorbeLorAssistant._2DColorPlanReport : ItemsTorbeLor;
             if (!(ItemsTorbeLor == RibbonItemsTorbeLorAssistant._2DComr || ItemsTorbeLor == RibbonItemsTorbeLorAssistant._2DColorPlanReport)) return;
             RibbonItemsTorbeLorAssistant activeRibbonItemTorbeLor = ItemsTorbeLor == RibbonItemsTorbeLorAssistant._2DComr
                 ? RibbonItemsTorbeLorAssistant._2DPieceReport
@@ -213,7 +212,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             List<int> checkedLevels = ProcessedLevels.Where(x => x.IsChecked).Select(x => x.LevelId).ToList();
             if (!checkedLevels.Any()) return floorPlanes;
 
-            Element viewFamilyType = ViewsManager.ViewUtils.ViewFamilyTypes(CurrentDocument, ViewFamily.FloorPlan).Cast<Element>().FirstOrDefault();
+            Element viewFamilyType = DorbeRixLibraries.ViewsManager.ViewUtils.ViewFamilyTypes(CurrentDocument, ViewFamily.FloorPlan).Cast<Element>().FirstOrDefault();
             if (viewFamilyType == null) return floorPlanes;
 
             foreach (var checkedLevel in checkedLevels)

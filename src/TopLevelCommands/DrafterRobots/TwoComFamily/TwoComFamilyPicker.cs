@@ -5,10 +5,8 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily;
 using DorbeRixLibraries;
-using DorbeRixLibraries.Constants;
-using DorbeRixLibraries.ExternalEvents;
+using static DorbeRixLibraries.Constants;
 using DorbeRixLibraries.Models;
-using DorbeRixLibraries.Selection;
 using DorbeRixLibraries.Utils;
 using DorbeRixLibraries.ViewModels;
 using DorbeRixLibraries.Views;
@@ -43,7 +41,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
         SettingsModel = TwoComFamilyUtility.InitAndSetTwoDComSettingModel(CurrentDocument);
         // The pattern match both checks the view type and binds activeView, so the else branch can
         // use it as a ViewPlan.
-        if (commandData.Application.ActiveUIDocument.ActiveView.ViewType != ViewType.FloorPlan || !(commandData.Application.ActiveUIDocument.ActiveView is ViewPlan activeView))
+        if (commandData.Application.ActiveUIDocument.ActiveView.ViewType != Autodesk.Revit.DB.ViewType.FloorPlan || !(commandData.Application.ActiveUIDocument.ActiveView is ViewPlan activeView))
         {
           TaskDialog.Show("Vue active", "La vue active doit être un plan d'étage pour utiliser ce robot");
         }

@@ -4,7 +4,7 @@ using DorbeRixLibraries;
 using DorbeRixLibraries.Models;
 using System.Windows;
 using System.Threading;
-using DorbeRixLibraries.Constants;
+using static DorbeRixLibraries.Constants;
 using DorbeRixLibraries.Utils;
 using DorbeRixLibraries.ViewModels;
 using System;

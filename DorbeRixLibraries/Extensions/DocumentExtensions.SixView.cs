@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+
+namespace DorbeRixLibraries.Extensions
+{
+    public static partial class DocumentExtensions
+    {
+        // Efface la feuille et toutes les vues posées dessus ; ouvre sa transaction si besoin.
+        public static void DeleteSheetWithAllViewsById(this Document doc, ElementId sheetId)
+        {
+            if (sheetId == null || !(doc?.GetElement(sheetId) is ViewSheet sheet)) return;
+            var ids = new List<ElementId> { sheet.Id };
+            using (var collector = new FilteredElementCollector(doc))
+            {
+                foreach (var element in collector)
+                {
+                    if (element is Viewport viewport && viewport.SheetId == sheet.Id) ids.Add(viewport.ViewId);
+                    if (element is ScheduleSheetInstance schedule && schedule.OwnerViewId == sheet.Id) ids.Add(schedule.ScheduleId);
+                }
+            }
+            ids = ids.Distinct().ToList();
+            if (doc.IsModifiable)
+            {
+                doc.Delete(ids);
+                return;
+            }
+            using (var t = new Transaction(doc, "tDeleteSheetWithViews"))
+            {
+                t.Start();
+                doc.Delete(ids);
+                t.Commit();
+            }
+        }
+
+        // Les avertissements de la transaction sont effacés sans fenêtre.
+        public static void SetWarningSwallowMode(this Transaction transaction)
+        {
+            var options = transaction.GetFailureHandlingOptions();
+            options.SetFailuresPreprocessor(new WarningSwallower());
+            transaction.SetFailureHandlingOptions(options);
+        }
+
+        private class WarningSwallower : IFailuresPreprocessor
+        {
+            public FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor)
+            {
+                foreach (var message in failuresAccessor.GetFailureMessages(FailureSeverity.Warning))
+                    failuresAccessor.DeleteWarning(message);
+                return FailureProcessingResult.Continue;
+            }
+        }
+    }
+}
