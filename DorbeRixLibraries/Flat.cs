@@ -37,7 +37,6 @@ namespace DorbeRixLibraries
         public class FlatLevelNameData
         {
             public string CalculatedLevelName { get; set; } = "";
-            public override string ToString() => CalculatedLevelName;
         }
 
         public class FlatRoomData
@@ -73,7 +72,6 @@ namespace DorbeRixLibraries
         {
             public string RoomName { get; set; }
             public string FlatType { get; set; }
-            public int Count { get; set; }
             public AreaData RoomSMQArea { get; set; }
             public AreaData RoomOtherSMQArea { get; set; }
             public AreaData RoomOtherSMQAreaPlusRoomSMQArea { get; set; }
@@ -87,8 +85,6 @@ namespace DorbeRixLibraries
                 flats ??= new List<Flat>();
                 var realFlats = flats.Where(x => x.IsFlat).ToList();
                 var zones = flats.Where(x => !x.IsFlat).ToList();
-                CountFlats = realFlats.Count;
-                CountNotFlats = zones.Count;
                 CountTwoDcomSheets = flats.Count(x => x.Sheet2DExist);
                 TotalSums = new List<TotalRow>
                 {
@@ -103,8 +99,6 @@ namespace DorbeRixLibraries
                     .ToList();
             }
 
-            public int CountFlats { get; }
-            public int CountNotFlats { get; }
             public int CountTwoDcomSheets { get; }
             public List<TotalRow> TotalSums { get; }
             public List<TotalRow> TypologieSums { get; }
@@ -117,7 +111,6 @@ namespace DorbeRixLibraries
                 {
                     RoomName = name,
                     FlatType = type,
-                    Count = flats.Count,
                     RoomSMQArea = new AreaData(hab),
                     RoomOtherSMQArea = new AreaData(other),
                     RoomOtherSMQAreaPlusRoomSMQArea = new AreaData(hab + other)
@@ -386,19 +379,25 @@ namespace DorbeRixLibraries
             {
                 foreach (var room in flat.FlatRoomDataTable.Where(x => x.RoomObj.IsValidObject))
                 {
-                    var r = room.RoomObj;
-                    r.SetSpValue(SPManager.SharedParameterNames.Building, flat.Building);
-                    r.SetSpValue(SPManager.SharedParameterNames.FlatType, flat.FlatType);
-                    r.SetSpValue(SPManager.SharedParameterNames.StairCase, flat.StairCase);
-                    r.SetSpValue(SPManager.SharedParameterNames.FlatLevelName, flat.FlatRPM?.CalculatedLevelName);
-                    r.SetSpValue(SPManager.SharedParameterNames.FlatHabitableArea, Invariant(flat.FlatSMQAreaOnlyHab.Sm2));
-                    r.SetSpValue(SPManager.SharedParameterNames.FlatOtherArea, Invariant(flat.FlatSMQAreaOnlyOther.Sm2));
-                    r.SetSpValue(SPManager.SharedParameterNames.FlatTotalArea, Invariant(flat.FlatSMQAreaPlusOtherSMQArea.Sm2));
-                    r.SetSpValue(SPManager.SharedParameterNames.FlatUsableArea, Invariant(flat.SurfaceUtileManual?.Sm2 ?? 0));
-                    r.SetSpValue(SPManager.SharedParameterNames.RoomHabitableArea, Invariant(room.IsHabitable ? room.RoomSMQArea.Sm2 : 0));
-                    r.SetSpValue(SPManager.SharedParameterNames.RoomOtherArea, Invariant(room.IsHabitable ? 0 : room.RoomSMQArea.Sm2));
+                    WriteFlatDataToRoom(room.RoomObj, flat);
+                    room.RoomObj.SetSpValue(SPManager.SharedParameterNames.RoomHabitableArea, Invariant(room.IsHabitable ? room.RoomSMQArea.Sm2 : 0));
+                    room.RoomObj.SetSpValue(SPManager.SharedParameterNames.RoomOtherArea, Invariant(room.IsHabitable ? 0 : room.RoomSMQArea.Sm2));
                 }
             }
+        }
+
+        /// <summary>The flat's data written into the room's shared parameters; without a flat they are cleared. Needs an open transaction.</summary>
+        public static void WriteFlatDataToRoom(Room r, Flat flat)
+        {
+            r.SetSpValue(SPManager.SharedParameterNames.FlatName, flat?.FlatName);
+            r.SetSpValue(SPManager.SharedParameterNames.Building, flat?.Building);
+            r.SetSpValue(SPManager.SharedParameterNames.FlatType, flat?.FlatType);
+            r.SetSpValue(SPManager.SharedParameterNames.StairCase, flat?.StairCase);
+            r.SetSpValue(SPManager.SharedParameterNames.FlatLevelName, flat?.FlatRPM?.CalculatedLevelName);
+            r.SetSpValue(SPManager.SharedParameterNames.FlatHabitableArea, Invariant(flat?.FlatSMQAreaOnlyHab.Sm2 ?? 0));
+            r.SetSpValue(SPManager.SharedParameterNames.FlatOtherArea, Invariant(flat?.FlatSMQAreaOnlyOther.Sm2 ?? 0));
+            r.SetSpValue(SPManager.SharedParameterNames.FlatTotalArea, Invariant(flat?.FlatSMQAreaPlusOtherSMQArea.Sm2 ?? 0));
+            r.SetSpValue(SPManager.SharedParameterNames.FlatUsableArea, Invariant(flat?.SurfaceUtileManual?.Sm2 ?? 0));
         }
 
         private static string Invariant(double value) => value.ToString(CultureInfo.InvariantCulture);

@@ -99,7 +99,6 @@ namespace DorbeRixLibraries
         {
             var doc = flat?.FlatDoc;
             if (doc == null || !doc.IsValidObject) return ElementId.InvalidElementId;
-            if (GetCurrent2DbaseSheet == null) InitBaseSheet();
             var baseSheet = GetCurrent2DbaseSheet;
             if (baseSheet == null || !FlatRooms(flat).Any()) return ElementId.InvalidElementId;
             ElementId sheetId;
@@ -131,7 +130,6 @@ namespace DorbeRixLibraries
             if (doc == null || !doc.IsValidObject) return ElementId.InvalidElementId;
             flat.RefreshSheet2DId();
             if (!(doc.GetElement(flat.Sheet2DId) is ViewSheet sheet)) return ElementId.InvalidElementId;
-            if (GetCurrent2DbaseSheet == null) InitBaseSheet();
             var baseSheet = GetCurrent2DbaseSheet;
             if (baseSheet == null) return ElementId.InvalidElementId;
             using (var t = new Transaction(doc))

@@ -21,11 +21,7 @@ namespace DorbeRix
         private static readonly UpdatingType[] TwoDComRequests =
         {
             UpdatingType.SetActiveSheet, UpdatingType.CreateTwoDcomSheets, UpdatingType.DeleteTwoDcomSheets,
-            UpdatingType.RefreshBaseTwoDcomSheets, UpdatingType.RefreshBaseExtStorWithGeomSet,
-            UpdatingType.SetInitialLocViewScaleValue, UpdatingType.OpenTemplateViewDialogWindow,
-            UpdatingType.OpenTypePropertiesDialogWindow, UpdatingType.OpenFamilyEditorWindow,
-            UpdatingType.DuplicateBaseTwoDcomSheet, UpdatingType.RenameExistingSheet,
-            UpdatingType.InitTwoDComSheetCommand, UpdatingType.RefreshTwoDComSheetDetailViews
+            UpdatingType.RenameExistingSheet, UpdatingType.RefreshTwoDComSheetDetailViews
         };
 
         #region data
@@ -313,14 +309,7 @@ namespace DorbeRix
             foreach (var room in ids.Select(doc.GetElement).OfType<Room>())
             {
                 room.LookupParameter(CurrentFlatNameParam)?.Set("");
-                foreach (var sp in new[]
-                         {
-                             SPManager.SharedParameterNames.Building, SPManager.SharedParameterNames.FlatType,
-                             SPManager.SharedParameterNames.StairCase, SPManager.SharedParameterNames.FlatLevelName,
-                             SPManager.SharedParameterNames.FlatHabitableArea, SPManager.SharedParameterNames.FlatOtherArea,
-                             SPManager.SharedParameterNames.FlatTotalArea, SPManager.SharedParameterNames.FlatUsableArea
-                         })
-                    room.SetSpValue(sp, "");
+                Flat.WriteFlatDataToRoom(room, null);
             }
             t.Commit();
         }

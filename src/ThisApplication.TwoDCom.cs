@@ -1,13 +1,9 @@
 using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily;
 using DorbeRixLibraries;
-using DorbeRixLibraries.Geometry;
-using static DorbeRixLibraries.Constants;
 using UpdatingType = DorbeRix.APIUpdatingCommands.UpdatingTypeFromMainPage;
 
 namespace DorbeRix
@@ -76,16 +72,14 @@ namespace DorbeRix
         /// <summary>The 2D com requests of the dispatcher, each one followed by a refresh of the 2D com list.</summary>
         public static void DispatchTwoDComRequest(UpdatingType request, Document doc)
         {
-            if (RunTwoDComRequest(request, doc)) RefreshTwoDComWindow();
+            RunTwoDComRequest(request, doc);
+            RefreshTwoDComWindow();
         }
 
-        /// <summary>
-        /// Carries out the 2D com request in the model (each change in its own transaction). Returns
-        /// whether the sheets or the base sheet may have changed, i.e. the list window needs a refresh.
-        /// </summary>
-        public static bool RunTwoDComRequest(UpdatingType request, Document doc)
+        /// <summary>Carries out the 2D com request in the model, each change in its own transaction (no window named here).</summary>
+        public static void RunTwoDComRequest(UpdatingType request, Document doc)
         {
-            if (doc == null || !doc.IsValidObject) return false;
+            if (doc == null || !doc.IsValidObject) return;
             switch (request)
             {
                 case UpdatingType.SetActiveSheet:
@@ -107,60 +101,10 @@ namespace DorbeRix
                 case UpdatingType.RenameExistingSheet:
                     RenameSheetForRenaming(doc);
                     break;
-                case UpdatingType.InitTwoDComSheetCommand:
-                    BaseTwoDComSheet(doc);
-                    break;
-                case UpdatingType.RefreshBaseTwoDcomSheets:
-                case UpdatingType.DuplicateBaseTwoDcomSheet:
-                    BaseTwoDComSheet(doc).DuplicateBaseTwoDcomSheet(m_SheetIdForActivating ?? doc.ActiveView?.Id);
-                    break;
-                case UpdatingType.RefreshBaseExtStorWithGeomSet:
-                    WritePlanOffset(doc);
-                    break;
-                case UpdatingType.SetInitialLocViewScaleValue:
-                    if (string.IsNullOrEmpty(new GeometricalSettings(doc).Read(GeometricalSettingsKeys.Plan_scale)))
-                        WritePlanOffset(doc);
-                    break;
-                case UpdatingType.OpenTemplateViewDialogWindow:
-                    m_thisUIapp?.PostCommand(RevitCommandId.LookupPostableCommandId(PostableCommand.ManageViewTemplates));
-                    return false;
-                case UpdatingType.OpenTypePropertiesDialogWindow:
-                    m_thisUIapp?.PostCommand(RevitCommandId.LookupPostableCommandId(PostableCommand.TypeProperties));
-                    return false;
-                case UpdatingType.OpenFamilyEditorWindow:
-                    OpenTwoDComTagFamilyInEditor(doc);
-                    return false;
             }
-            return true;
         }
 
-        private static void RefreshTwoDComWindow()
-        {
-            m_frmTwoDcomInst?.RefreshingSheetsTab();
-        }
-
-        /// <summary>The margin of the settings (cm) stored in mm under Plan_scale, as the settings window does.</summary>
-        private static void WritePlanOffset(Document doc)
-        {
-            var settings = TwoComFamilyUtility.InitAndSetTwoDComSettingModel(doc);
-            if (settings == null) return;
-            new GeometricalSettings(doc).WriteWithTransaction(
-                (settings.PlanOffsetValueTxB * 10).ToString(CultureInfo.InvariantCulture), GeometricalSettingsKeys.Plan_scale);
-        }
-
-        /// <summary>Opens the family of the 2D com room tag (as the settings name it) in the family editor.</summary>
-        private static void OpenTwoDComTagFamilyInEditor(Document doc)
-        {
-            var tagTypeName = TwoComFamilyUtility.InitAndSetTwoDComSettingModel(doc)?.DescriptionTagsItem;
-            var tagType = new FilteredElementCollector(doc).OfClass(typeof(FamilySymbol)).OfCategory(BuiltInCategory.OST_RoomTags)
-                .Cast<FamilySymbol>().FirstOrDefault(x => x.Name == tagTypeName);
-            if (tagType?.Family == null || m_thisUIapp == null) return;
-            var familyDoc = doc.EditFamily(tagType.Family);
-            var path = Path.Combine(Path.GetTempPath(), tagType.Family.Name + ".rfa");
-            familyDoc.SaveAs(path, new SaveAsOptions { OverwriteExistingFile = true });
-            familyDoc.Close(false);
-            m_thisUIapp.OpenAndActivateDocument(path);
-        }
+        private static void RefreshTwoDComWindow() => m_frmTwoDcomInst?.RefreshingSheetsTab();
 
         private static void RenameSheetForRenaming(Document doc)
         {

@@ -99,6 +99,8 @@ namespace DorbeRix
             m_SaveEnablingStringEvent = ExternalEvent.Create(new ExternalEventHandlerSaveEnablingString());
 
             CreateRibbon(application);
+            // Until a document passes the licence check the managed commands stay disabled.
+            EnablingManager?.SetActive();
 
             application.ControlledApplication.DocumentOpened += OnDocumentOpened;
             application.ControlledApplication.DocumentClosing += OnDocumentClosing;
@@ -321,12 +323,13 @@ namespace DorbeRix
 
         /// <summary>
         /// Without the user's consent, or when the current document closes, the panes and windows
-        /// close and the document's data are cleared.
+        /// close, the document's data are cleared and the managed commands are disabled.
         /// </summary>
         private static void LeaveDocument()
         {
             RunStep("Fermeture des panneaux TorbeLor", () => InitialSettingsRevitDoc.DeActivateTorbeLorRibbonPanel(false));
             m_CurrentDoc = null;
+            EnablingManager?.SetActive();
         }
 
         /// <summary>

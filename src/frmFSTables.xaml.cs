@@ -245,7 +245,7 @@ namespace DorbeRix
 
             // "%0D%0A" is a URL-encoded line break for the mail body; GuidFS is added directly to
             // the end of the spreadsheet address.
-            string spreadsheetLink = "Please, find the last version of the FS table under this link:%0D%0A https://docs.google.com/spreadsheets/d/" + dataPool.GuidFS;
+            string spreadsheetLink = "Please, find the last version of the FS table under this link:%0D%0A " + TorbeLorServerConnector.SpreadSheetBaseUrl + dataPool.GuidFS;
             Utility.StatisticManager statManager = new Utility.StatisticManager(ThisApplication.m_CurrentDoc);
             EmailExtraDataModel extraData = statManager.InitEmailExtraData();
             TorbeLorServerConnector.CallEmailClient(extraData, "The last version of the FS table for ", "", spreadsheetLink, false);                        

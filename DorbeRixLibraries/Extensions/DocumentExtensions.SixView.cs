@@ -19,18 +19,7 @@ namespace DorbeRixLibraries.Extensions
                     if (element is ScheduleSheetInstance schedule && schedule.OwnerViewId == sheet.Id) ids.Add(schedule.ScheduleId);
                 }
             }
-            ids = ids.Distinct().ToList();
-            if (doc.IsModifiable)
-            {
-                doc.Delete(ids);
-                return;
-            }
-            using (var t = new Transaction(doc, "tDeleteSheetWithViews"))
-            {
-                t.Start();
-                doc.Delete(ids);
-                t.Commit();
-            }
+            Utils.SixViewFamilyUtility.RunInTransaction(doc, "tDeleteSheetWithViews", () => doc.Delete(ids.Distinct().ToList()));
         }
 
         // Les avertissements de la transaction sont effacés sans fenêtre.

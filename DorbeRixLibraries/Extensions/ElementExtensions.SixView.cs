@@ -76,17 +76,7 @@ namespace DorbeRixLibraries.Extensions
         {
             var parameter = material?.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL);
             if (parameter == null || parameter.IsReadOnly || !string.IsNullOrEmpty(parameter.AsString())) return;
-            if (doc.IsModifiable)
-            {
-                parameter.Set(value);
-                return;
-            }
-            using (var t = new Transaction(doc, "tEnsureModelValue"))
-            {
-                t.Start();
-                parameter.Set(value);
-                t.Commit();
-            }
+            SixViewFamilyUtility.RunInTransaction(doc, "tEnsureModelValue", () => parameter.Set(value));
         }
 
         public static string ModelNameSecure(this Material material, Document doc)

@@ -29,33 +29,24 @@ namespace DorbeRixLibraries.Extensions
         {
             if (source == null || target == null) return;
             Document doc = target.Document;
-            Transaction trans = null;
-            if (!doc.IsModifiable)
+            Utils.SixViewFamilyUtility.RunInTransaction(doc, "Copy graphic settings", () =>
             {
-                trans = new Transaction(doc, "Copy graphic settings");
-                trans.Start();
-            }
-
-            target.DetailLevel = source.DetailLevel;
-            foreach (Category cat in doc.Settings.Categories)
-            {
-                if (!cat.get_AllowsVisibilityControl(source) || !cat.get_AllowsVisibilityControl(target)) continue;
-                try
+                // a setting driven by the target's view template refuses the change: it is skipped
+                try { target.DetailLevel = source.DetailLevel; } catch (Exception) { }
+                foreach (Category cat in doc.Settings.Categories)
                 {
-                    target.SetCategoryHidden(cat.Id, source.GetCategoryHidden(cat.Id));
-                    target.SetCategoryOverrides(cat.Id, source.GetCategoryOverrides(cat.Id));
+                    if (!cat.get_AllowsVisibilityControl(source) || !cat.get_AllowsVisibilityControl(target)) continue;
+                    try
+                    {
+                        target.SetCategoryHidden(cat.Id, source.GetCategoryHidden(cat.Id));
+                        target.SetCategoryOverrides(cat.Id, source.GetCategoryOverrides(cat.Id));
+                    }
+                    catch (Exception)
+                    {
+                        // catégorie que cette vue refuse : ignorée
+                    }
                 }
-                catch (Exception)
-                {
-                    // catégorie que cette vue refuse : ignorée
-                }
-            }
-
-            if (trans != null)
-            {
-                trans.Commit();
-                trans.Dispose();
-            }
+            });
         }
     }
 }

@@ -11,8 +11,6 @@ namespace DorbeRixLibraries.Models
         public RibbonItemsTorbeLorAssistant Item { get; set; }
         public int Count { get; set; }
 
-        public override string ToString() => $"{Item}:{Count}";
-
         /// <summary>One zeroed counter per robot item.</summary>
         public static List<CountRobotCalls> Init() => Enum.GetValues(typeof(RibbonItemsTorbeLorAssistant))
             .Cast<RibbonItemsTorbeLorAssistant>()

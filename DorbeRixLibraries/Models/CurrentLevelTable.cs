@@ -25,8 +25,6 @@ namespace DorbeRixLibraries.Models
         public string ShortName { get => shortName; set { shortName = value ?? ""; OnPropertyChanged(); } }
         public bool IsChecked { get => isChecked; set { isChecked = value; OnPropertyChanged(); } }
 
-        public override string ToString() => $"{LevelName} ({ShortName})";
-
         /// <summary>
         /// One row per level, lowest first. Short names come from the storage when asked and stored, otherwise
         /// they are counted from the level nearest to zero: RDC, R+1, R+2..., R-1 below.

@@ -7,8 +7,8 @@ namespace DorbeRixLibraries.Models
     /// <summary>
     /// The licence request behind the infinite progress window: a GET to the server's licence
     /// endpoint with the request string as query. Result holds the server's reply, or ";;;00"
-    /// when the server cannot be reached (the layout that EnablingManager reads as a failed
-    /// connection).
+    /// when the server cannot be reached or no server address is set (the layout that
+    /// EnablingManager reads as a failed connection).
     /// </summary>
     public class HelperVisualizationInfiniteLongProcess
     {
@@ -27,11 +27,6 @@ namespace DorbeRixLibraries.Models
             return AskServerAsync(uri);
         }
 
-        public void Run()
-        {
-            RunAsync().GetAwaiter().GetResult();
-        }
-
         private async Task AskServerAsync(string uri)
         {
             DebugManager.VarValue(nameof(HelperVisualizationInfiniteLongProcess), uri);
@@ -42,7 +37,7 @@ namespace DorbeRixLibraries.Models
                     ? (await response.Content.ReadAsStringAsync().ConfigureAwait(false)).Trim()
                     : ConnectionFailedReply;
             }
-            catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException)
+            catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is InvalidOperationException)
             {
                 DebugManager.VarValue(nameof(AskServerAsync), e.Message);
                 Result = ConnectionFailedReply;

@@ -27,8 +27,6 @@ namespace DorbeRixLibraries.Models
         public int RoomsCount { get; set; }
         public double AreaSMQ { get; set; }
 
-        public override string ToString() => Name;
-
         /// <summary>The room's own name (without its number).</summary>
         public static string RoomName(Room room)
         {

@@ -74,8 +74,10 @@ namespace DorbeRixLibraries.Models
         public double VerticaloffsetValueTxB { get; set; } = 150;
         public double PlanOffsetValueTxB { get; set; } = 100;
 
-        // material of a wall/slab/roof/ceiling run; 0 = no material
+        // material of a wall/slab/roof/ceiling run; 0 = no material (one run's choice: never stored)
+        [JsonIgnore]
         public int MaterialElementIdInt { get; set; }
+        [JsonIgnore]
         public double MaterialWidth { get; set; }
         public int CategoryIdInt { get; set; } = (int)BuiltInCategory.INVALID;
         [JsonIgnore]
@@ -221,8 +223,6 @@ namespace DorbeRixLibraries.Models
             {
                 stored.TypeName = stored.TypeMarkValue = stored.FlatNameValue = stored.FlatTypeValue =
                     stored.RoomNameValue = stored.LevelShortNameValue = "";
-                stored.MaterialElementIdInt = 0;
-                stored.MaterialWidth = 0;
             }
             SettingsStorage.Write(doc, item.ToString(), JsonConvert.SerializeObject(stored));
         }
@@ -250,6 +250,8 @@ namespace DorbeRixLibraries.Models
             copy.IsBulkCreationProcess = IsBulkCreationProcess;
             copy.ShowInfoOnSheetShowOneQuestionUi = ShowInfoOnSheetShowOneQuestionUi;
             copy.MoreNamingPrefixesModel = MoreNamingPrefixesModel;
+            copy.MaterialElementIdInt = MaterialElementIdInt;
+            copy.MaterialWidth = MaterialWidth;
             return copy;
         }
     }

@@ -10,21 +10,21 @@ namespace DorbeRixLibraries.Models
     /// <summary>
     /// Client side of the vendor's server. The base URLs are settings: the environment variables
     /// TORBELOR_SERVER_URL / TORBELOR_SPREADSHEET_URL, else the file TorbeLorServer.settings.json
-    /// beside this assembly ({"ServerBaseUrl": "...", "SpreadSheetBaseUrl": "..."}).
+    /// beside this assembly ({"ServerBaseUrl": "...", "SpreadSheetBaseUrl": "..."}). Without a
+    /// setting there is no server address, and every request fails as unreachable.
     /// </summary>
     public static partial class TorbeLorServerConnector
     {
         public const string ServerUrlVariable = "TORBELOR_SERVER_URL";
         public const string SpreadSheetUrlVariable = "TORBELOR_SPREADSHEET_URL";
         public const string SettingsFileName = "TorbeLorServer.settings.json";
-        private const string DefaultServerBaseUrl = "http://127.0.0.1:5080";
 
         public static HttpClient HttpClient { get; } = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
         public static string ServerBaseUrl =>
             (Environment.GetEnvironmentVariable(ServerUrlVariable)
              ?? ReadSetting("ServerBaseUrl")
-             ?? DefaultServerBaseUrl).TrimEnd('/');
+             ?? "").TrimEnd('/');
 
         /// <summary>
         /// Base of the address a spreadsheet opens at in the browser; the sheet id is appended.

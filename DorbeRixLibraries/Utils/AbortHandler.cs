@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using DorbeRixLibraries.Views;
 using static DorbeRixLibraries.Constants;
 
@@ -25,15 +26,14 @@ namespace DorbeRixLibraries.Utils
     {
         private readonly UiWindowThread _ui = new UiWindowThread();
         private readonly string _message;
+        private static int _abortCount;
         private volatile bool _isAborted;
-        private volatile bool _isEnded;
 
         public RibbonItemsTorbeLorAssistant ItemsTorbeLor { get; set; }
         public SixViewFamilyNamingHelper NamingHelper { get; set; }
         public bool IsAbortButtonVisible { get; private set; }
-        public bool IsAborted => _isAborted;
-        public bool IsEnded => _isEnded;
-        public int StepsDone { get; private set; }
+        /// <summary>How many long processes the user aborted so far: a bulk run stops when it grows.</summary>
+        public static int AbortCount => Volatile.Read(ref _abortCount);
         public string CurrentStepText { get; private set; } = "";
 
         public AbortHandler(RibbonItemsTorbeLorAssistant itemsTorbeLor, bool isAbortable, string message = "")
@@ -52,6 +52,7 @@ namespace DorbeRixLibraries.Utils
         /// <summary>Called by the abort button (from the window's thread).</summary>
         public void Abort()
         {
+            if (!_isAborted) Interlocked.Increment(ref _abortCount);
             _isAborted = true;
         }
 
@@ -65,7 +66,6 @@ namespace DorbeRixLibraries.Utils
         /// <summary>One more step done: the element just handled (its kind and name) and the kind of the next one.</summary>
         public void RefreshBlueViewWithNewData(ViewSixVType doneViewType, string doneName, ViewSixVType nextViewType)
         {
-            StepsDone++;
             var next = ViewSixVTypeNames.Fr(nextViewType);
             CurrentStepText = $"{ViewSixVTypeNames.Fr(doneViewType)} {doneName}".Trim() +
                               (string.IsNullOrEmpty(next) ? "" : $" — suivant : {next}");
@@ -80,7 +80,6 @@ namespace DorbeRixLibraries.Utils
 
         public void ResultSuccessEnding()
         {
-            _isEnded = true;
             _ui.Close();
         }
 

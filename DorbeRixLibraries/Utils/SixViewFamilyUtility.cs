@@ -6,6 +6,7 @@ using Autodesk.Revit.DB;
 using DorbeRixLibraries.Models;
 using DorbeRixLibraries.ViewModels;
 using DorbeRixLibraries.Views;
+using DorbeRixLibraries.ViewsManager;
 using static DorbeRixLibraries.Constants;
 using ViewType = Autodesk.Revit.DB.ViewType;
 
@@ -159,20 +160,18 @@ namespace DorbeRixLibraries.Utils
                 .FirstOrDefault(v => v.IsTemplate && v.Name == templateName && (viewType == null || v.ViewType == viewType));
         }
 
-        internal static ViewFamilyType FindViewFamilyType(Document doc, string typeName, ViewFamily viewFamily)
+        public static ViewFamilyType FindViewFamilyType(Document doc, string typeName, ViewFamily viewFamily)
         {
-            if (doc == null) return null;
-            using var collector = new FilteredElementCollector(doc);
-            return collector.OfClass(typeof(ViewFamilyType)).Cast<ViewFamilyType>()
-                .FirstOrDefault(t => t.ViewFamily == viewFamily && t.Name == typeName);
+            return doc == null ? null : ViewUtils.ViewFamilyTypes(doc, viewFamily).FirstOrDefault(t => t.Name == typeName);
         }
 
-        internal static FamilySymbol FindFamilySymbol(Document doc, int categoryId, string name)
+        /// <summary>The family symbol (tag, title block) of that name, in that category unless categoryId is 0; or null.</summary>
+        public static FamilySymbol FindFamilySymbol(Document doc, int categoryId, string name)
         {
-            if (doc == null) return null;
+            if (doc == null || string.IsNullOrEmpty(name)) return null;
             using var collector = new FilteredElementCollector(doc);
             return collector.OfClass(typeof(FamilySymbol)).Cast<FamilySymbol>()
-                .FirstOrDefault(s => s.Name == name && s.Category != null && s.Category.Id.Value == categoryId);
+                .FirstOrDefault(s => s.Name == name && (categoryId == 0 || s.Category?.Id.Value == categoryId));
         }
 
         /// <summary>

@@ -13,7 +13,6 @@ namespace DorbeRixLibraries.ViewModels
     public class ComReportSheetNameViewModel
     {
         public SettingsModel SettingsModel { get; }
-        public bool Accepted { get; }
 
         public ComReportSheetNameViewModel(RibbonItemsTorbeLorAssistant itemsTorbeLor, Document doc)
         {
@@ -25,8 +24,7 @@ namespace DorbeRixLibraries.ViewModels
                 QuestionField.Text("Nom de la feuille", SettingsModel.ReportSheetNameTxB),
                 QuestionField.Text("Préfixe du numéro de la feuille", SettingsModel.DefaultPreNumberTxB)
             };
-            Accepted = Ask(fields);
-            if (!Accepted) return;
+            if (!Ask(fields)) return;
             if (!string.IsNullOrWhiteSpace(fields[0].TextValue)) SettingsModel.ReportSheetNameTxB = fields[0].TextValue.Trim();
             SettingsModel.DefaultPreNumberTxB = fields[1].TextValue.Trim();
         }

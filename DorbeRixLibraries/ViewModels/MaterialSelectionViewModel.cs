@@ -23,7 +23,6 @@ namespace DorbeRixLibraries.ViewModels
 
         public SettingsModel SettingsModel { get; }
         public List<MaterialChoice> Choices { get; }
-        public MaterialChoice Selected { get; private set; }
 
         public MaterialSelectionViewModel(Document doc, SettingsModel settingsModel, ElementId pickedElementId)
         {
@@ -68,7 +67,6 @@ namespace DorbeRixLibraries.ViewModels
 
         public void Apply(MaterialChoice choice)
         {
-            Selected = choice;
             SettingsModel.MaterialElementIdInt = choice.MaterialElementIdInt;
             SettingsModel.MaterialWidth = choice.Width;
             if (choice.MaterialElementIdInt != 0) SettingsModel.TypeName = choice.ModelName;

@@ -19,7 +19,6 @@ namespace DorbeRixLibraries.ViewModels
         public QuestionType QuestionType { get; }
         public RibbonItemsTorbeLorAssistant ItemsTorbeLor { get; }
         public List<QuestionField> Fields { get; }
-        public bool Accepted { get; private set; }
 
         public SixViewFamilySettingsOneQuestionViewModel(SettingsModel settingsModel, QuestionType questionType,
             RibbonItemsTorbeLorAssistant itemsTorbeLor, bool showUi, Document doc = null)
@@ -34,11 +33,7 @@ namespace DorbeRixLibraries.ViewModels
                     ? MoreNamingPrefixesModel.ReadFromExtensibleStorage(doc)
                     : new MoreNamingPrefixesModel();
             Fields = BuildFields();
-            if (showUi)
-            {
-                Accepted = Ask();
-                if (Accepted) ApplyAnswers();
-            }
+            if (showUi && Ask()) ApplyAnswers();
             if (isNaming)
                 settingsModel.MoreNamingPrefixesModel.Remember(settingsModel.DefaultPreNameTxB, settingsModel.DefaultPreNumberTxB,
                     settingsModel.LevelShortNameValue);

@@ -5,6 +5,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using DorbeRixLibraries.Extensions;
 using DorbeRixLibraries.Models;
+using DorbeRixLibraries.Utils;
 
 namespace DorbeRixLibraries.ViewModels
 {
@@ -25,7 +26,6 @@ namespace DorbeRixLibraries.ViewModels
         }
 
         public SixVnSheetListTableAndBunchCreateModel Model { get; }
-        public bool CancelRequested { get; set; }
         public event Action Refilled;
 
         private void Run(Action action)
@@ -51,9 +51,10 @@ namespace DorbeRixLibraries.ViewModels
 
         public void CreateCheckedSheets(bool showUi)
         {
-            CancelRequested = false;
             var ids = Model.New6VnSheetDataModel.Rows.Where(x => x.IsChecked).Select(x => x.ElementId).ToList();
-            Run(() => Model.CreateSheets(ids, showUi, () => CancelRequested));
+            // Revit's thread is busy until the series ends: it stops when the user aborts one sheet's progress window
+            var aborts = AbortHandler.AbortCount;
+            Run(() => Model.CreateSheets(ids, showUi, () => AbortHandler.AbortCount != aborts));
         }
 
         public void RefreshSheets(IEnumerable<ElementId> sheetIds)

@@ -34,8 +34,7 @@ namespace DorbeRixLibraries.Views
             panel.Children.Add(newGrid);
             panel.Children.Add(showUi);
             panel.Children.Add(Buttons(("Créer les feuilles cochées", () => viewModel?.CreateCheckedSheets(showUi.IsChecked == true)),
-                ("Explorer le type", () => { if (newGrid.SelectedItem is New6VnSheetRow row) viewModel?.OpenTypeExplorer(row.ElementId); }),
-                ("Arrêter", () => { if (viewModel != null) viewModel.CancelRequested = true; })));
+                ("Explorer le type", () => { if (newGrid.SelectedItem is New6VnSheetRow row) viewModel?.OpenTypeExplorer(row.ElementId); })));
             Content = new ScrollViewer { Content = panel };
         }
 

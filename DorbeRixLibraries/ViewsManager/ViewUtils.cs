@@ -7,8 +7,6 @@ namespace DorbeRixLibraries.ViewsManager
 {
     public static partial class ViewUtils
     {
-        public const string TorbelorViewFamilyTypeName = "xx-TorbeLor";
-
         public static List<ViewFamilyType> ViewFamilyTypes(Document doc, ViewFamily viewFamily)
         {
             using (var collector = new FilteredElementCollector(doc))
@@ -21,8 +19,8 @@ namespace DorbeRixLibraries.ViewsManager
         // le type de vue "xx-TorbeLor" de la famille, sinon le premier type de cette famille
         public static ViewFamilyType TorbelorViewFamilyType(Document doc, ViewFamily viewFamily)
         {
-            List<ViewFamilyType> types = ViewFamilyTypes(doc, viewFamily);
-            return types.FirstOrDefault(x => x.Name == TorbelorViewFamilyTypeName) ?? types.FirstOrDefault();
+            return Utils.SixViewFamilyUtility.FindViewFamilyType(doc, Utils.SixViewFamilyUtility.TorbeLorViewFamilyTypeName, viewFamily)
+                   ?? ViewFamilyTypes(doc, viewFamily).FirstOrDefault();
         }
 
         // On efface les vues portant ce nom ; si l'une d'elles est active, on active d'abord une autre vue.

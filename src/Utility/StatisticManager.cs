@@ -115,8 +115,7 @@ namespace DorbeRix.Utility
         /// </summary>
         public static void ResetGuid(Document doc, StatisticManager statisticManager)
         {
-            if (statisticManager == null || statisticManager.SetNewGuid != "1") return;
-            if (string.IsNullOrEmpty(statisticManager.TemporaryGuid)) return;
+            if (statisticManager.SetNewGuid != "1") return;
 
             var stored = ExtStorageManager.GetIListStrValue(doc.ProjectInformation.Id, ExtStorParName.TorbeLorRevitFileGUID_2, doc);
             var oldGuid = stored.Count > 0 && stored[0].Length > 0 ? stored[0] : statisticManager.RevitFileGuid;
@@ -126,14 +125,14 @@ namespace DorbeRix.Utility
             {
                 t.Start("tResetTorbeLorGuid");
                 ExtStorageManager.SetIListStrValue(doc.ProjectInformation.Id, ExtStorParName.TorbeLorRevitFileGUID_2, doc,
-                    new List<string> { newGuid, oldGuid ?? "" });
+                    new List<string> { newGuid, oldGuid });
                 t.Commit();
             }
 
             ThisApplication.m_RevitFileGUID = newGuid;
-            ThisApplication.m_RevitFileGUIDold = oldGuid ?? "";
+            ThisApplication.m_RevitFileGUIDold = oldGuid;
             statisticManager.RevitFileGuid = newGuid;
-            statisticManager.RevitFileGuidOld = oldGuid ?? "";
+            statisticManager.RevitFileGuidOld = oldGuid;
             statisticManager.TemporaryGuid = "";
             statisticManager.SetNewGuid = "";
             DorbeRixLibraries.DebugManager.VarValue(nameof(ResetGuid), newGuid);

@@ -63,7 +63,7 @@ public partial class Element
 		return t.GetCompoundStructure().GetLayers().Where(l => l.MaterialId != InvalidElementId).GroupBy(l => l.MaterialId).ToDictionary(g => g.Key, g => g.Sum(l => l.Width) * area);
 	}
 	public double GetMaterialArea(ElementId materialId, bool usePaintMaterial) => 0.0;
-	public BoundingBoxXYZ get_BoundingBox(View view) => BoundingBox?.Copy();
+	public BoundingBoxXYZ get_BoundingBox(View view) => (this is View v ? v.CropBox : BoundingBox)?.Copy();
 	public bool IsHidden(View view) => view != null && view.hiddenElements.Contains(Id);
 	public bool CanBeHidden(View view) => this is not View && this is not ElementType;
 	public override string ToString() => $"{GetType().Name} {Id} \"{Name}\"";

@@ -1,10 +1,8 @@
-// Stand-in for the vendor's server (not the vendor's code), bound to the loopback address.
+// Stand-in for the vendor's server (not the vendor's code), run on this machine at the --urls given.
 // The licence endpoint always refuses, in the reply layout the add-in's EnablingManager reads:
 // "CC;F;comment" with CC = "01" (not commercial, blocked), F = "0" (no new identifier asked).
 // Start: dotnet run --project stubs/TorbeLorServer --urls http://127.0.0.1:5080
 var builder = WebApplication.CreateBuilder(args);
-if (string.IsNullOrEmpty(builder.Configuration["urls"]))
-    builder.WebHost.UseUrls("http://127.0.0.1:5080");
 var app = builder.Build();
 
 app.MapGet("/api/licence", (HttpRequest request, ILogger<Program> logger) =>

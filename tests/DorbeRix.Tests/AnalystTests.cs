@@ -5,6 +5,7 @@ using System.Net.Http;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using DorbeRix;
+using DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily;
 using DorbeRixLibraries;
 using DorbeRixLibraries.Extensions;
 using DorbeRixLibraries.Models;
@@ -170,6 +171,17 @@ namespace DorbeRix.Tests
             FlatSurfacesTableModel.UpdateSpreadSheetGuidByItem(doc, item, new SpreadSheetExportReplyModel { Guid = "feuille1", FileName = "Surfaces" });
             Assert.EndsWith(";1;37.00", FlatSurfacesTableModel.LoadTables(doc)["feuille1"]);
             Assert.Equal("feuille1", item.SpreadSheetGuid());
+        }
+
+        [Fact]
+        public void FsAnalystSettings_EditedPrefixIsStoredAndReadBack()
+        {
+            var doc = FlatDocument(out _);
+            var utility = new TwoComFamilyUtility(Constants.RibbonItemsTorbeLorAssistant.FsAnalystSettings, doc);
+            var edited = utility.SettingsModel.Copy();
+            edited.DefaultPreNameTxB = "TS-";
+            utility.ApplySettings(edited);
+            Assert.Equal("TS-", new TwoComFamilyUtility(Constants.RibbonItemsTorbeLorAssistant.FsAnalystSettings, doc).SettingsModel.DefaultPreNameTxB);
         }
 
         [Fact]

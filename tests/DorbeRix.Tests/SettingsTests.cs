@@ -37,13 +37,15 @@ namespace DorbeRix.Tests
             room.DefaultPreNameTxB = "Lot A";
             room.SectionEnabledChB = true;
             room.IsBulkCreationProcess = true;
+            room.MaterialElementIdInt = 7;
             SettingsModel.SaveToExtensibleStorage(room, RibbonItemsTorbeLorAssistant.Room, doc, false);
 
             Assert.False(doc.IsModifiable);
             var readBack = new SixViewFamilyUtility(doc, RibbonItemsTorbeLorAssistant.Room, false).SettingsModel;
             Assert.Equal("Lot A", readBack.DefaultPreNameTxB);
             Assert.True(readBack.SectionEnabledChB);
-            Assert.False(readBack.IsBulkCreationProcess); // a working value of one run, never stored
+            Assert.False(readBack.IsBulkCreationProcess); // working values of one run, never stored
+            Assert.Equal(0, readBack.MaterialElementIdInt);
 
             var wall = new SixViewFamilyUtility(doc, RibbonItemsTorbeLorAssistant.Wall, false).SettingsModel;
             Assert.Equal("6V", wall.DefaultPreNameTxB);
@@ -141,13 +143,22 @@ namespace DorbeRix.Tests
         }
 
         [Fact]
-        public void FirstSettingsOfAnItemBringTheTypesTheyNameFromTheShippedExampleModel()
+        public void FirstSettingsOfEveryItemBringTheTypesTheyNameFromTheShippedExampleModel()
         {
             var doc = new Document("Projet");
-            var settings = new SixViewFamilyUtility(doc, RibbonItemsTorbeLorAssistant._2DComr, false).SettingsModel;
-
-            Assert.NotNull(TemplateId(doc, ViewType.FloorPlan, settings.MarkingPlanTemplatesItem));
-            Assert.NotNull(SixViewFamilyViewCreator.GetTagSymbol(settings.DescriptionTagsItem, doc, settings.TagElementIdInt));
+            foreach (RibbonItemsTorbeLorAssistant item in System.Enum.GetValues(typeof(RibbonItemsTorbeLorAssistant)))
+            {
+                var s = new SixViewFamilyUtility(doc, item, false).SettingsModel;
+                Assert.All(new[] { s.FloorPlanTemplatesItem, s.CeilingPlanTemplatesItem, s.ElevationTemplatesItem, s.SectionTemplatesItem,
+                        s.ThreeDeeViewTemplatesItem, s.MarkingPlanTemplatesItem, s.LocalisationPlanTemplateCoBsItem,
+                        s.InstanceScheduleTemplatesItem, s.MaterialScheduleTemplatesItem },
+                    name => Assert.Contains(doc.Elements.OfType<View>(), v => v.IsTemplate && v.Name == name));
+                Assert.NotNull(SixViewFamilyViewCreator.GetTagSymbol(s.DescriptionTagsItem, doc, s.TagElementIdInt));
+                Assert.All(new[] { s.MaterialTagsItem, s.MaterialMiddleTagsItem, s.MaterialShortTagsItem },
+                    name => Assert.NotNull(SixViewFamilyViewCreator.GetTagSymbol(name, doc, (int)BuiltInCategory.OST_MaterialTags)));
+                Assert.NotNull(SixViewFamilyViewCreator.GetTagSymbol(s.TitleBlockItem, doc, (int)BuiltInCategory.OST_TitleBlocks));
+                Assert.NotNull(SixViewFamilyUtility.FindViewFamilyType(doc, s.ViewFamilyTypeItem, ViewFamily.Section));
+            }
             Assert.Equal(SixViewFamilyNamingHelper.ExampleSourceInitialRevitModel.Single(), SixViewFamilyUtility.ExampleDoc(doc).Title);
         }
 
@@ -189,7 +200,6 @@ namespace DorbeRix.Tests
 
             handler.Abort();
             Assert.Throws<TerminateLongProcessException>(handler.CheckIfMayContinue);
-            Assert.True(handler.IsEnded);
             handler.ResultSuccessEnding();
         }
 

@@ -154,6 +154,11 @@ namespace DorbeRix.Tests
             Assert.Equal("Béton", FilterValue(takeoff));
             var filter = takeoff.Definition.GetFilters().Single();
             Assert.Equal(ScheduleFieldType.Material, takeoff.Definition.GetField(filter.FieldId).FieldType);
+
+            // the refresh filters the takeoff on the material again, whatever the robot's last run stored
+            var message = "";
+            Assert.Equal(Result.Succeeded, new SixViewRefreshOneSheet().Execute(b.Command(sheet), ref message, new ElementSet()));
+            Assert.Equal("Béton", FilterValue(takeoff));
         }
 
         [Fact]

@@ -199,21 +199,21 @@ namespace DorbeRix.Tests
         {
             var process = new HelperVisualizationInfiniteLongProcess { ParameterRequestString = () => "guid=guid-1&file=Tilleuls" };
 
-            process.Run();
+            process.RunAsync().Wait();
 
             Assert.Equal(EnablingManager.ServerReplyAboutBlocking, process.Result);
             Assert.Equal(EnablingManager.EnablingStringBlocked, process.Result.Substring(0, 2));
         }
 
         [Fact]
-        public void HelperVisualizationInfiniteLongProcess_ServerUnreachable_GivesTheConnectionFailureReply()
+        public void HelperVisualizationInfiniteLongProcess_WithoutServerSetting_GivesTheConnectionFailureReply()
         {
             var url = System.Environment.GetEnvironmentVariable(TorbeLorServerConnector.ServerUrlVariable);
-            System.Environment.SetEnvironmentVariable(TorbeLorServerConnector.ServerUrlVariable, "http://127.0.0.1:9");
+            System.Environment.SetEnvironmentVariable(TorbeLorServerConnector.ServerUrlVariable, null);
             try
             {
                 var process = new HelperVisualizationInfiniteLongProcess { ParameterRequestString = () => "guid=guid-1" };
-                process.Run();
+                process.RunAsync().Wait();
                 Assert.Equal(";;;00", process.Result);
             }
             finally

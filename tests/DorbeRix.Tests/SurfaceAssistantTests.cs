@@ -38,6 +38,7 @@ namespace DorbeRix.Tests
             ThisApplication.SaveAllDataToDocument(model.Doc);
 
             Assert.Equal("B", model.CellierA01.LookupParameter("TorbeLor_Batiment").AsString());
+            Assert.Equal("A01", model.CellierA01.LookupParameter("TorbeLor_Logement").AsString());
             Assert.Equal("T2", model.SejourA01.LookupParameter("TorbeLor_Typologie").AsString());
             Assert.Equal(37, model.ChambreA01.LookupParameter("TorbeLor_SurfaceHabitableLogement").AsDouble() * Flat.SquareFeetToSquareMeters, 6);
             Assert.Equal(0, model.CellierA01.LookupParameter("TorbeLor_SurfaceHabitablePiece").AsDouble());
@@ -66,14 +67,10 @@ namespace DorbeRix.Tests
         }
 
         [Fact]
-        public void HighlightRooms_SelectsTheWholeFlatOrTheOneRoom()
+        public void HighlightRooms_WithARoomId_SelectsOnlyThatRoom()
         {
             var model = LoadedModel(false);
             ThisApplication.CurrentFlat = FlatNamed("A02");
-
-            ThisApplication.HighlightRooms(model.Doc);
-            Assert.Equal(new[] { model.SejourA02.Id, model.ChambreA02.Id, model.BalconA02.Id }.OrderBy(x => x.Value),
-                new UIDocument(model.Doc).Selection.GetElementIds().OrderBy(x => x.Value));
 
             ThisApplication.m_RoomIdForHighlighting = model.BalconA02.Id;
             ThisApplication.HighlightRooms(model.Doc);
@@ -142,16 +139,17 @@ namespace DorbeRix.Tests
         }
 
         [Fact]
-        public void Dispatcher_RunsAHighlightRequestAndEmptiesTheQueue()
+        public void ExternalEvent_RunsTheQueuedHighlightOfTheWholeFlatAndEmptiesTheQueue()
         {
             var model = LoadedModel(false);
-            ThisApplication.CurrentFlat = FlatNamed("A01");
+            ThisApplication.CurrentFlat = FlatNamed("A02");
             ThisApplication.CurrentUpdatingList.Add(APIUpdatingCommands.UpdatingTypeFromMainPage.HighlightFlat);
 
-            ThisApplication.UpdateCurrentDocAccordingToStaticDataThisAppInstAndMainPage(model.Doc);
+            new APIExternalEventHandler().Execute(new UIApplication(model.Doc.Application) { ActiveUIDocument = new UIDocument(model.Doc) });
 
             Assert.Empty(ThisApplication.CurrentUpdatingList);
-            Assert.Equal(3, new UIDocument(model.Doc).Selection.GetElementIds().Count);
+            Assert.Equal(new[] { model.SejourA02.Id, model.ChambreA02.Id, model.BalconA02.Id }.OrderBy(x => x.Value),
+                new UIDocument(model.Doc).Selection.GetElementIds().OrderBy(x => x.Value));
         }
 
         [Fact]
@@ -168,20 +166,6 @@ namespace DorbeRix.Tests
             Assert.Equal(15, model.Flats().Single(x => x.FlatName == "A01").HabSurfDouble);
 
             Assert.Empty(new RoomSurfaceHabitableAndOrderedViewModel(model.Doc, "Garage", true).OrderedClassifiedRooms);
-        }
-
-        [Fact]
-        public void FlatNameParameterNameViewModel_ReadsTheStoredParameterAndTheRoomValues()
-        {
-            var model = new FlatsModel();
-            model.SejourA01.SetParameterValue("TorbeLor_Typologie", "T2");
-
-            var vm = new FlatNameParameterNameViewModel(model.SejourA01);
-
-            Assert.Equal(FlatsModel.FlatParam, vm.CurrentFlatNameParam);
-            Assert.Equal("A01", vm.FlatNameValue);
-            Assert.Equal("T2", vm.FlatTypeValue);
-            Assert.Contains(FlatsModel.FlatParam, vm.ParameterNames);
         }
     }
 }

@@ -201,9 +201,8 @@ namespace DorbeRix.Tests
             m.UseAsCurrent();
             m["A02"].FlatChecker = true;
 
-            var refreshWindow = ThisApplication.RunTwoDComRequest(UpdatingType.CreateTwoDcomSheets, m.Doc);
+            ThisApplication.RunTwoDComRequest(UpdatingType.CreateTwoDcomSheets, m.Doc);
 
-            Assert.True(refreshWindow);
             Assert.True(m["A02"].Sheet2DExist);
             Assert.False(m["A01"].Sheet2DExist);
         }
@@ -247,6 +246,24 @@ namespace DorbeRix.Tests
                 .Where(x => x.OwnerViewId == sheet.Id).ToList();
             Assert.Equal(2, schedules.Count);
             Assert.Equal(2, new FilteredElementCollector(m.Doc).OfClass(typeof(ViewPlan)).Cast<ViewPlan>().Count(x => !x.IsTemplate));
+        }
+
+        [Fact]
+        public void CreateReportSheet_ForSAsReport_MakesTheColourPlanReport()
+        {
+            var m = new Model();
+            m.UseAsCurrent();
+            var settings = SettingsModel.Defaults(RibbonItemsTorbeLorAssistant.SAsReport);
+            var levels = CurrentLevelTable.GetLevelsTable(m.Doc, true);
+            levels.ForEach(x => x.IsChecked = true);
+            var naming = new ComAndTypeReportNamingHelper(RibbonItemsTorbeLorAssistant._2DColorPlanReport, settings, levels, m.Doc);
+
+            new SixViewFamilyViewCreatorForTwoDCom(m.Doc, levels, m.Flats, settings, RibbonItemsTorbeLorAssistant.SAsReport).CreateReportSheet();
+
+            var sheet = new FilteredElementCollector(m.Doc).OfClass(typeof(ViewSheet)).Cast<ViewSheet>()
+                .Single(x => x.SheetNumber == naming.SheetNumber);
+            Assert.All(m.PlacedPlans(sheet.Id), x => Assert.Equal("SAr", SPManager.GetStrValue(x.Id, SPManager.SharedParameterNames.RobotShortName, m.Doc, "")));
+            Assert.Equal(2, m.PlacedPlans(sheet.Id).Count);
         }
     }
 }

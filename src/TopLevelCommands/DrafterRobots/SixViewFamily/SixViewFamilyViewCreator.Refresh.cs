@@ -59,9 +59,11 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             }
         }
 
-        // the type name and mark as the type carries them now (a material keeps its own name)
+        // the type name and mark as the type carries them now; a material sheet filters on the material's mark
         private void ReadTypeNameAndMark()
         {
+            if (PickedElement is Material material)
+                SettingsModel.TypeMarkValue = material.get_Parameter(BuiltInParameter.ALL_MODEL_MARK)?.AsString() ?? string.Empty;
             var type = PickedElementId.TypeSecure(CurrentDocument);
             if (type == null) return;
             var model = type.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL)?.AsString();

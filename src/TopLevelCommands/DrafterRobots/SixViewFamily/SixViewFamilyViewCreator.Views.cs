@@ -423,7 +423,8 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 }
                 var symbol = GetTagSymbol(SettingsModel.DescriptionTagsItem, CurrentDocument, SettingsModel.TagElementIdInt);
                 if (symbol == null) return;
-                var tag = IndependentTag.Create(CurrentDocument, view.Id, new Reference(picked), true, TagMode.TM_ADDBY_CATEGORY, TagOrientation.Horizontal, centre);
+                var mode = SettingsModel.TagElementIdInt == (int)BuiltInCategory.OST_MultiCategoryTags ? TagMode.TM_ADDBY_MULTICATEGORY : TagMode.TM_ADDBY_CATEGORY;
+                var tag = IndependentTag.Create(CurrentDocument, view.Id, new Reference(picked), true, mode, TagOrientation.Horizontal, centre);
                 tag.ChangeTypeId(symbol.Id);
             }
         }
@@ -477,23 +478,12 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
         public ElementId ViewTemplateId(ViewType viewType, string templateName) =>
             SixViewFamilyUtility.ViewTemplateId(CurrentDocument, viewType, templateName);
 
-        public ViewFamilyType ViewFamilyType(string typeName, ViewFamily viewFamily)
-        {
-            using (var collector = new FilteredElementCollector(CurrentDocument))
-                return collector.OfClass(typeof(ViewFamilyType)).Cast<ViewFamilyType>()
-                    .FirstOrDefault(x => x.ViewFamily == viewFamily && x.Name == typeName);
-        }
+        public ViewFamilyType ViewFamilyType(string typeName, ViewFamily viewFamily) =>
+            SixViewFamilyUtility.FindViewFamilyType(CurrentDocument, typeName, viewFamily);
 
         /// <summary>The tag type of that name (in that category when given), or null.</summary>
-        public static FamilySymbol GetTagSymbol(string tagName, Document doc, int categoryId = 0)
-        {
-            if (string.IsNullOrEmpty(tagName) || doc == null) return null;
-            using (var collector = new FilteredElementCollector(doc))
-                return collector.OfClass(typeof(FamilySymbol)).Cast<FamilySymbol>()
-                    .FirstOrDefault(x => x.Name == tagName && (categoryId == 0 || x.Category?.Id.IntegerValue() == categoryId));
-        }
-
-        private FamilySymbol GetFamilySymbol(string name, int categoryId) => GetTagSymbol(name, CurrentDocument, categoryId);
+        public static FamilySymbol GetTagSymbol(string tagName, Document doc, int categoryId = 0) =>
+            SixViewFamilyUtility.FindFamilySymbol(doc, categoryId, tagName);
         #endregion
     }
 }

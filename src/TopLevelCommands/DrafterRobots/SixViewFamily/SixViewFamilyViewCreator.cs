@@ -184,7 +184,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
         protected virtual ViewSheet CreateSheet()
         {
             if (!SettingsModel.SheetEnabledChB) return null;
-            var titleBlock = GetFamilySymbol(SettingsModel.TitleBlockItem, (int)BuiltInCategory.OST_TitleBlocks);
+            var titleBlock = GetTagSymbol(SettingsModel.TitleBlockItem, CurrentDocument, (int)BuiltInCategory.OST_TitleBlocks);
             var sheet = ViewSheet.Create(CurrentDocument, titleBlock?.Id ?? ElementId.InvalidElementId);
             sheet.SheetNumber = SixViewFamilyNamingHelper.SheetNumber;
             sheet.Name = SixViewFamilyNamingHelper.SheetName;
