@@ -70,6 +70,7 @@ namespace DorbeRix.Utility
                 new("use2DCom", Use2DComRobot.ToString()),
                 new("useObjectExplorer", UseObjectExplorerRobot.ToString()),
                 new("instances", new InstancesCreated().InstancesCreatedStr),
+                new("robotCalls", string.Join(",", ThisApplication.CountRobotCallsList?.Select(x => x.Item + ":" + x.Count) ?? new string[0])),
                 new("version", typeof(StatisticManager).Assembly.GetName().Version?.ToString())
             };
             return string.Join("&", parameters.Select(x => x.Key + "=" + Uri.EscapeDataString(x.Value ?? "")));
