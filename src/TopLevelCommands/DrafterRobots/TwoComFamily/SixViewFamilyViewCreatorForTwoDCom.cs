@@ -75,8 +75,8 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
 
         public void CreateReportSheet()
         {
-            // Only the two report ribbon items run. _2DComr is reported as _2DPieceReport to the
-            // abort handler.
+            // The 2D com report (_2DCOM) and the surface report (SAsReport) make the _2DComr and the
+            // colour plan report. _2DComr is reported as _2DPieceReport to the abort handler.
             ItemsTorbeLor = ItemsTorbeLor == RibbonItemsTorbeLorAssistant._2DCOM ? RibbonItemsTorbeLorAssistant._2DComr : ItemsTorbeLor == RibbonItemsTorbeLorAssistant.SAsReport ? RibbonItemsTorbeLorAssistant._2DColorPlanReport : ItemsTorbeLor;
             if (!(ItemsTorbeLor == RibbonItemsTorbeLorAssistant._2DComr || ItemsTorbeLor == RibbonItemsTorbeLorAssistant._2DColorPlanReport)) return;
             RibbonItemsTorbeLorAssistant activeRibbonItemTorbeLor = ItemsTorbeLor == RibbonItemsTorbeLorAssistant._2DComr
