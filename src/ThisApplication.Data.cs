@@ -231,6 +231,7 @@ namespace DorbeRix
         public static void SaveAllDataToDocument(Document doc)
         {
             var ownerId = doc.ProjectInformation.Id;
+            if (m_FlatSurfaceTables != null) FlatSurfacesTableModel.SaveTables(doc, m_FlatSurfaceTables);
             using var t = new Transaction(doc);
             t.Start("tSaveAllDataToExtStorage");
 
@@ -238,11 +239,6 @@ namespace DorbeRix
                 ExtStorageManager.SetIListStrValue(ownerId, ExtStorParName.TorbeLorRevitFlatNameParamName, doc, new List<string> { CurrentFlatNameParam });
             ExtStorageManager.SetIListStrValue(ownerId, ExtStorParName.CurrentTorbeLor2DEtalonSheetName, doc, new List<string> { Current2DEtalonSheetName ?? "" });
             ExtStorageManager.SetIListStrValue(ownerId, ExtStorParName.CurrentTorbeLor3DEtalonSheetName, doc, new List<string> { Current3DEtalonSheetName ?? "" });
-            if (m_FlatSurfaceTables != null)
-            {
-                ExtStorageManager.SetIListStrValue(ownerId, ExtStorParName.TorbeLorFlatSurfaceCodeNames, doc, m_FlatSurfaceTables.Keys.ToList());
-                ExtStorageManager.SetIListStrValue(ownerId, ExtStorParName.TorbeLorFlatSurfaceTableNames, doc, m_FlatSurfaceTables.Values.ToList());
-            }
 
             var flats = CurrentFlatListInst?.Where(x => x.FlatDoc == doc).ToList() ?? new List<Flat>();
             Flat.SaveFlatsExtraDataToExtStorage(doc, flats);

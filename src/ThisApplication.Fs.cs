@@ -1,9 +1,8 @@
 using System;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.UI;
 using DorbeRix.Forms;
+using DorbeRix.TopLevelCommands.AnalystRobots.FsAnalystFamily;
 using DorbeRixLibraries.Models;
-using DorbeRixLibraries.Utils;
 using UpdatingType = DorbeRix.APIUpdatingCommands.UpdatingTypeFromMainPage;
 
 namespace DorbeRix
@@ -19,30 +18,12 @@ namespace DorbeRix
                     FlatSurfacesTableModel.SaveTables(doc, m_FlatSurfaceTables);
                     break;
                 case UpdatingType.UploadDataForFSTable:
-                    var newId = UploadFlatSurfaceTable(doc);
-                    if (newId != null) StatisticManager.UseSAn++;
-                    ShowFlatSurfaceTablesAgain(newId);
+                    var reply = FsAnalystHelper.UploadDataForFAnTableMulti(doc, new SpreadSheetImportGuidModel { ShortName = doc.Title + " - Surfaces" });
+                    FlatSurfacesTableModel.UpdateSpreadSheetGuidByItem(doc, null, reply, m_FlatSurfaceTables);
+                    if (reply != null) StatisticManager.UseSAn++;
+                    ShowFlatSurfaceTablesAgain(reply?.Guid);
                     break;
             }
-        }
-
-        /// <summary>
-        /// Sends the flats of the document (and its loaded links) to a new FS table on the server and lists it
-        /// in m_FlatSurfaceTables as "date;flat count;habitable area". The new id, or null.
-        /// </summary>
-        public static string UploadFlatSurfaceTable(Document doc)
-        {
-            var json = FsTableDataExporter.GetJsonFsTableData(doc);
-            if (json.Length <= 2)
-            {
-                TaskDialog.Show("Tableau des surfaces", "Le document ne contient aucun logement avec une surface habitable : aucun tableau n'est créé.");
-                return null;
-            }
-            var reply = TorbeLorServerConnector.GetObjFromString(
-                TorbeLorServerConnector.GetGuiDgSprSheetFs(json, "", doc.Title + " - Surfaces"));
-            if (reply == null) return null;
-            m_FlatSurfaceTables[reply.Guid] = FlatSurfacesTableModel.TableDescription(doc, DateTime.Now);
-            return reply.Guid;
         }
 
         /// <summary>

@@ -39,11 +39,10 @@ namespace DorbeRixLibraries.Models
             t.Commit();
         }
 
-        /// <summary>Records the uploaded table (new or refilled) with today's flats; nothing for no reply.</summary>
-        public static void UpdateSpreadSheetGuidByItem(Document doc, SpreadSheetImportGuidModel item, SpreadSheetExportReplyModel reply)
+        /// <summary>Lists the uploaded table (new or refilled) with today's flats in tables, the application's list, and stores it; nothing for no reply.</summary>
+        public static void UpdateSpreadSheetGuidByItem(Document doc, SpreadSheetImportGuidModel item, SpreadSheetExportReplyModel reply, Dictionary<string, string> tables)
         {
             if (doc == null || string.IsNullOrEmpty(reply?.Guid)) return;
-            var tables = LoadTables(doc);
             tables[reply.Guid] = TableDescription(doc, DateTime.Now);
             SaveTables(doc, tables);
             if (item != null) item.SheetId = reply.Guid;

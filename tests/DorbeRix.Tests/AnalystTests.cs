@@ -13,7 +13,6 @@ using DorbeRixLibraries.Utils;
 using DorbeRixLibraries.ViewModels;
 using Newtonsoft.Json.Linq;
 using Xunit;
-using UpdatingType = DorbeRix.APIUpdatingCommands.UpdatingTypeFromMainPage;
 
 namespace DorbeRix.Tests
 {
@@ -135,40 +134,15 @@ namespace DorbeRix.Tests
         }
 
         [Fact]
-        public void FsDispatcher_UploadListsTheNewTable_UpdateExtStorageStoresTheTwoLists()
+        public void FlatSurfacesTableModel_ListsTheUploadedTable_KeptBySaveAllData_AndNothingWithoutReply()
         {
             var doc = FlatDocument(out _);
-            ThisApplication.m_FlatSurfaceTables = new Dictionary<string, string> { ["ancienne"] = "2020-01-01_10:00;1;20.00;1;" };
-
-            var id = ThisApplication.UploadFlatSurfaceTable(doc);
-            Assert.Matches(@"^\d{4}-\d\d-\d\d_\d\d:\d\d;1;37\.00$", ThisApplication.m_FlatSurfaceTables[id]);
-            Assert.Equal(id, FlatSurfacesTable.GetFSListTable().First().GuidFS);
-            Assert.NotNull(TorbeLorServerConnector.SpreadSheetImportReplyObj(id));
-
-            ThisApplication.DispatchFsRequest(UpdatingType.UpdateExtStorage, doc);
-            var ids = ExtStorageManager.GetIListStrValue(doc.ProjectInformation.Id, ExtStorParName.TorbeLorFlatSurfaceCodeNames, doc);
-            var rows = ExtStorageManager.GetIListStrValue(doc.ProjectInformation.Id, ExtStorParName.TorbeLorFlatSurfaceTableNames, doc);
-            Assert.Equal(ThisApplication.m_FlatSurfaceTables.Keys, ids);
-            Assert.Equal(ThisApplication.m_FlatSurfaceTables.Values, rows);
-        }
-
-        [Fact]
-        public void FsDispatcher_DocumentWithoutFlat_CreatesNoTable()
-        {
-            ThisApplication.m_FlatSurfaceTables = new Dictionary<string, string>();
-            Assert.Null(ThisApplication.UploadFlatSurfaceTable(new Document("Vide")));
-            Assert.Empty(ThisApplication.m_FlatSurfaceTables);
-        }
-
-        [Fact]
-        public void FlatSurfacesTableModel_RecordsTheUploadedTable_AndNothingWithoutReply()
-        {
-            var doc = FlatDocument(out _);
-            FlatSurfacesTableModel.UpdateSpreadSheetGuidByItem(doc, null, null);
+            FlatSurfacesTableModel.UpdateSpreadSheetGuidByItem(doc, null, null, ThisApplication.m_FlatSurfaceTables);
             Assert.Empty(FlatSurfacesTableModel.LoadTables(doc));
 
             var item = new SpreadSheetImportGuidModel { ShortName = "Surfaces" };
-            FlatSurfacesTableModel.UpdateSpreadSheetGuidByItem(doc, item, new SpreadSheetExportReplyModel { Guid = "feuille1", FileName = "Surfaces" });
+            FlatSurfacesTableModel.UpdateSpreadSheetGuidByItem(doc, item, new SpreadSheetExportReplyModel { Guid = "feuille1", FileName = "Surfaces" }, ThisApplication.m_FlatSurfaceTables);
+            ThisApplication.SaveAllDataToDocument(doc);
             Assert.EndsWith(";1;37.00", FlatSurfacesTableModel.LoadTables(doc)["feuille1"]);
             Assert.Equal("feuille1", item.SpreadSheetGuid());
         }

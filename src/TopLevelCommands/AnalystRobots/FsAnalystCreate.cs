@@ -35,7 +35,7 @@ namespace DorbeRix.TopLevelCommands.AnalystRobots
             
             var reply = FsAnalystHelper.UploadDataForFAnTable(doc, importGuidModel);
             // Runs even when the upload returned null.
-            FlatSurfacesTableModel.UpdateSpreadSheetGuidByItem(doc, importGuidModel, reply);
+            FlatSurfacesTableModel.UpdateSpreadSheetGuidByItem(doc, importGuidModel, reply, ThisApplication.m_FlatSurfaceTables);
             ThisApplication.StatisticManager.UseSAn++;
             
             DebugManager.MethEnd(nameof(FsAnalystCreate));
