@@ -54,6 +54,7 @@ namespace DorbeRixLibraries.Utils
         public static readonly List<string> ExampleSourceInitialRevitModel = new List<string> { SixViewFamilyUtility.ExampleModelFileName };
 
         private readonly HashSet<string> _usedViewNames = new HashSet<string>();
+        private string _baseName = "";
 
         protected RibbonItemsTorbeLorAssistant ItemsTorbeLor { get; set; }
         protected SettingsModel SettingsModel { get; set; }
@@ -98,11 +99,11 @@ namespace DorbeRixLibraries.Utils
                 ? Join(" ", s.FlatNameValue, s.RoomNameValue, s.LevelShortNameValue)
                 : ItemsTorbeLor == RibbonItemsTorbeLorAssistant.Axonometry
                     ? Join(" ", CheckedLevels().Select(LevelShortName).DefaultIfEmpty(s.LevelShortNameValue).ToArray())
-                    : FirstNotEmpty(s.TypeMarkValue, s.TypeName);
+                    : s.MaterialElementIdInt != 0 ? s.TypeName : FirstNotEmpty(s.TypeMarkValue, s.TypeName);
             var code = subject.Replace(' ', '-');
             SheetName = Join(" ", s.DefaultPreNameTxB, ItemFr(ItemsTorbeLor), subject);
             SheetNumber = UniqueSheetNumber(s.DefaultPreNumberTxB + Join("-", RobotShortName, code));
-            var baseName = Join("-", RobotShortName, code);
+            var baseName = _baseName = Join("-", RobotShortName, code);
             var checkedLevels = CheckedLevels();
             FloorPlanViewName = checkedLevels.Any()
                 ? checkedLevels.Select(x => UniqueViewName($"{baseName} - Plan {LevelShortName(x)}")).ToList()
@@ -119,7 +120,7 @@ namespace DorbeRixLibraries.Utils
 
         public string MarkingPlanViewName(string levelShortName)
         {
-            return UniqueViewName(Join("-", RobotShortName, SheetNumber) + $" - Repérage {levelShortName}".TrimEnd());
+            return UniqueViewName(_baseName + $" - Repérage {levelShortName}".TrimEnd());
         }
 
         public virtual string MessageForLongProcessView(RibbonItemsTorbeLorAssistant itemsTorbeLor)

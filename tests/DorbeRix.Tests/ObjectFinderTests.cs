@@ -5,7 +5,9 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
+using DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily;
 using DorbeRix.TopLevelCommands.InstantRobots;
+using DorbeRixLibraries;
 using DorbeRixLibraries.Extensions;
 using Xunit;
 
@@ -130,6 +132,24 @@ namespace DorbeRix.Tests
             Assert.Equal(m.Solid.Id, onGraphics.SurfaceForegroundPatternId);
             Assert.Equal(99, view.GetFilterOverrides(off.Id).Transparency);
             Assert.True(view.GetFilterOverrides(off.Id).Halftone);
+        }
+
+        [Fact]
+        public void MaterialExplorerOfTheList_HighlightsTheTypesHoldingTheMaterial()
+        {
+            var m = new Model();
+            var brick = new Material(m.Doc, "Brique");
+            m.Wall.MaterialVolumes[brick.Id] = 1;
+            // its list page cannot load here (no WPF): the helper reports it and keeps the document
+            var helper = new SixVnSheetListTableAndBunchCreateHelper(Constants.RibbonItemsTorbeLorAssistant.BSSM_WSRCWall,
+                new ExternalCommandData(new UIApplication(m.Doc.Application) { ActiveUIDocument = m.UiDoc }));
+
+            helper.OpenMaterialTypeExplorer(brick, m.Doc.Settings.Categories[BuiltInCategory.OST_Walls]);
+
+            var filters = m.Doc.Elements.OfType<ParameterFilterElement>().ToList();
+            Assert.True(filters.Single(f => f.Name == FilterOn).Matches(m.Wall));
+            Assert.False(filters.Single(f => f.Name == FilterOn).Matches(m.OtherWall));
+            Assert.False(filters.Single(f => f.Name == FilterOff).Matches(m.Wall));
         }
 
         [Fact]

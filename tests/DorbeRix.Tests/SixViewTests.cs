@@ -162,6 +162,42 @@ namespace DorbeRix.Tests
         }
 
         [Fact]
+        public void FloorRowOfTheWsrcListIsNamedAsThroughTheFloorButton()
+        {
+            var b = new Building();
+            Floor floor = null;
+            b.InTransaction(() =>
+            {
+                var type = new FloorType(b.Doc, "Dalle 20");
+                type.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_MARK).Set("DA20");
+                floor = new Floor(b.Doc, type.Id, b.Ground, new XYZ(0, 0, -0.66), new XYZ(20, 10, 0));
+            });
+
+            // the item that CreateOneSixVSheet hands to the picker with the row's element
+            b.CreateSheet(SixVnSheetListTableAndBunchCreateHelperWSRC.ItemOfRow(b.Doc, floor.Id, RibbonItemsTorbeLorAssistant.BSSM_WSRCWall), floor);
+
+            var sheet = b.Sheet(RibbonItemsTorbeLorAssistant.BSSM_WSRCFloor);
+            Assert.Equal(("6V-6VSo-DA20", "6V Sol DA20"), (sheet.SheetNumber, sheet.Name));
+        }
+
+        [Fact]
+        public void MaterialSheetIsNamedAfterTheMaterialAndItsMarkingPlanAsItsOtherViews()
+        {
+            var b = new Building();
+            var settings = new SixViewFamilyUtility(b.Doc, RibbonItemsTorbeLorAssistant.Wall, false).SettingsModel;
+            // as the picker does for a material row: the material, then the type's name and mark
+            settings.MaterialElementIdInt = b.Concrete.Id.IntegerValue();
+            settings.TypeName = b.Concrete.ModelNameSecure(b.Doc);
+            new SixViewFamilyPicker(RibbonItemsTorbeLorAssistant.Wall, b.Doc, b.Wall.Id, settings);
+
+            new SixViewFamilyViewCreatorWSRC(RibbonItemsTorbeLorAssistant.Wall, settings, b.Wall.Id, CurrentLevelTable.GetLevelsTable(b.Doc, true), b.Doc);
+
+            var sheet = b.Sheet(RibbonItemsTorbeLorAssistant.BSSM_WSRCWall);
+            Assert.Equal("6V-6VMu-Béton", sheet.SheetNumber);
+            Assert.Contains(b.Placed(sheet), x => x.Name == "6VMu-Béton - Repérage RDC");
+        }
+
+        [Fact]
         public void RoomSheetHasPlansElevationsAndTheRoomsScheduleWithoutAWindow()
         {
             var b = new Building();

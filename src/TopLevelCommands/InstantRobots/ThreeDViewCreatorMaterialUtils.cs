@@ -61,8 +61,8 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
         }
 
         /// <summary>
-        /// Collects the distinct family-and-type names of the given types; a type with no such name
-        /// is skipped, and null or empty input gives an empty list.
+        /// Collects the distinct Model values of the given types, which the filters test; a type with
+        /// no such value is skipped, and null or empty input gives an empty list.
         /// </summary>
         protected List<string> ModelNamesByTypes(List<Element> types)
         {
@@ -76,7 +76,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
 
             foreach (var type in types)
             {
-                var parameter = type.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.SYMBOL_FAMILY_AND_TYPE_NAMES_PARAM);
+                var parameter = type.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.ALL_MODEL_MODEL);
                 var disciplin = parameter?.AsString();
                 if (string.IsNullOrEmpty(disciplin))
                 {

@@ -493,9 +493,8 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 if (list == null || !list.Any()) continue;
                 var v = list.FirstOrDefault();
                 if(v == null) continue;
-                // The far clip offset is set to the raw number 500, in the document's internal
-                // length units.
-                var widthHeight = minSectionWidthHeightMm;
+                // The far clip offset is the minimum section size, converted to feet.
+                var widthHeight = Util.MmToFoot(minSectionWidthHeightMm);
                 v.get_Parameter(BuiltInParameter.VIEWER_BOUND_OFFSET_FAR)?.Set(widthHeight);
                 sectionList.Add(v);
                 // Sections are keyed by the integer id of the element that was sectioned. Adding

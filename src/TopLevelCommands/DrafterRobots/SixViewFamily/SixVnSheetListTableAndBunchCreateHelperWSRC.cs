@@ -1,5 +1,6 @@
 #region Namespaces
 
+using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using DorbeRixLibraries;
@@ -54,11 +55,20 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
         #region Standard Methods
 
         /// <summary>
-        /// Same as the base; sheet creation does not differ for WSRC here, only refresh does.
+        /// As the base, with the item of the row element's own category (for a material, of the
+        /// largest element holding it), so the sheet is named and stored as through its own button.
         /// </summary>
         public override void CreateOneSixVSheet(ElementId elementId, bool showUi)
         {
-            new SixViewFamilyPicker(TorbeLorAssistant, Document, elementId, showUi);
+            new SixViewFamilyPicker(ItemOfRow(Document, elementId, TorbeLorAssistant), Document, elementId, showUi);
+        }
+
+        internal static RibbonItemsTorbeLorAssistant ItemOfRow(Document doc, ElementId elementId, RibbonItemsTorbeLorAssistant listItem)
+        {
+            var element = doc.GetElement(elementId);
+            var category = ((element as Material)?.LargestElementByItemsTorbelor(listItem) ?? element)?.Category?.BuiltInCategory ?? BuiltInCategory.INVALID;
+            return new[] { RibbonItemsTorbeLorAssistant.Wall, RibbonItemsTorbeLorAssistant.Roof, RibbonItemsTorbeLorAssistant.Floor, RibbonItemsTorbeLorAssistant.Ceiling }
+                .Where(x => ElementExtensions.CategoriesOfItem(x).Contains(category)).DefaultIfEmpty(listItem).First();
         }
 
         public override void RefreshOneSixVSheet(ElementId elementId)
