@@ -327,9 +327,7 @@ namespace DorbeRix
 
             progressVisualizer?.Increment(1);
 
-            // The result is not checked; the setup goes on and reports success even if parameter
-            // creation rolled back.
-            CreateTorbeLorSharedParametersNew(doc, abortHandler);
+            result = CreateTorbeLorSharedParametersNew(doc, abortHandler);
 
             progressVisualizer?.Increment(9);
 

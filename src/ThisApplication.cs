@@ -283,6 +283,8 @@ namespace DorbeRix
         private static void OnDocumentOpened(object sender, DocumentOpenedEventArgs e)
         {
             var doc = e.Document;
+            // The shipped example model, opened by the add-in itself, is not the user's document.
+            if (DorbeRixLibraries.Utils.SixViewFamilyNamingHelper.ExampleSourceInitialRevitModel.Contains(doc.Title)) return;
             m_thisUIapp ??= new UIDocument(doc).Application;
             WatchDocumentChanges();
 
@@ -339,9 +341,11 @@ namespace DorbeRix
         /// </summary>
         private static void StartForDocument(Document doc, StatisticManager statisticManager)
         {
-            // The previous document's data go; the stored keys of this one are read.
+            // The previous document's data go; the stored keys of this one are read, then its flats.
             RunStep("Remise à zéro des données TorbeLor", InitialSettingsRevitDoc.SetZeroStage);
             InitialSettingsRevitDoc.ReadDataFromExtStorageAndInitVariables(doc, true);
+            UpdateAllStaticDataThisAppInstForCurrentDoc(doc);
+            RunStep("Actualisation du panneau Surface Assistant", UpdateMainPageInstWithAllStaticDataThisAppInst);
             m_CurrentDoc = doc;
             StatisticManager = statisticManager ?? new StatisticManager(doc);
             m_StatisticManagers[doc] = StatisticManager;

@@ -233,10 +233,6 @@ namespace DorbeRix
                 return true;
             }
         }
-        /// <summary>
-        /// The collector result is never null, so this always returns false once a document is
-        /// reached, even with zero rooms.
-        /// </summary>
         private static bool DocumentHasNoRoom
         {
             get
@@ -248,12 +244,12 @@ namespace DorbeRix
                     .OfCategory(BuiltInCategory.OST_Rooms)
                     .WhereElementIsNotElementType()
                     .ToElements();
-                if (uiColorCollection == null)
+                if (uiColorCollection.Count == 0)
                 {
                     TaskDialog.Show("Surface Assistant", "Créez une pièce avant \n d'effectuer les paramétrages");
                 }
-                DorbeRixLibraries.DebugManager.VarValue("DocumentHasNoRoom", (uiColorCollection == null).ToString());
-                if (uiColorCollection == null) return true;
+                DorbeRixLibraries.DebugManager.VarValue("DocumentHasNoRoom", (uiColorCollection.Count == 0).ToString());
+                if (uiColorCollection.Count == 0) return true;
                 return false;
             }
         }

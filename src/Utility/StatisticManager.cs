@@ -41,8 +41,8 @@ namespace DorbeRix.Utility
 
         /// <summary>
         /// The query of the licence request: the GUIDs, the project data named in the consent
-        /// dialog (file, project, address, levels, areas, flats), the usage counters and the
-        /// instances created.
+        /// dialog (file, organisation, building, project, status, address, levels, areas, flats),
+        /// the usage counters and the instances created.
         /// </summary>
         public string CreateParameterRequestString()
         {
@@ -57,9 +57,12 @@ namespace DorbeRix.Utility
                 new("oldGuid", RevitFileGuidOld),
                 new("tempGuid", TemporaryGuid),
                 new("file", Doc.Title),
+                new("organisation", info.OrganizationName),
+                new("building", info.BuildingName),
                 new("project", info.Name),
                 new("number", info.Number),
                 new("client", info.ClientName),
+                new("status", info.Status),
                 new("address", info.Address),
                 new("levels", levelCount.ToString()),
                 new("roomsArea", rooms.Sum(x => x.Area).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)),
@@ -70,7 +73,6 @@ namespace DorbeRix.Utility
                 new("use2DCom", Use2DComRobot.ToString()),
                 new("useObjectExplorer", UseObjectExplorerRobot.ToString()),
                 new("instances", new InstancesCreated().InstancesCreatedStr),
-                new("robotCalls", string.Join(",", ThisApplication.CountRobotCallsList?.Select(x => x.Item + ":" + x.Count) ?? new string[0])),
                 new("version", typeof(StatisticManager).Assembly.GetName().Version?.ToString())
             };
             return string.Join("&", parameters.Select(x => x.Key + "=" + Uri.EscapeDataString(x.Value ?? "")));

@@ -105,7 +105,7 @@ public partial class Document
 		Application.documents.Add(this);
 		Settings = new Settings(this);
 		ParameterBindings = new BindingMap(this);
-		ProjectInformation = new ProjectInfo(this) { Name = "Informations sur le projet" };
+		ProjectInformation = new ProjectInfo(this);
 	}
 	public RvtApp Application { get; }
 	public Autodesk.Revit.Creation.Document Create => new(this);
@@ -192,10 +192,14 @@ public partial class Settings
 }
 public partial class ProjectInfo : Element
 {
-	public ProjectInfo(Document doc) : base(doc) => Category = doc.Settings.Categories[OST_ProjectInformation];
+	public ProjectInfo(Document doc) : base(doc) { Category = doc.Settings.Categories[OST_ProjectInformation]; base.Name = "Informations sur le projet"; }
+	public new string Name { get => Get(BuiltInParameter.PROJECT_NAME); set => get_Parameter(BuiltInParameter.PROJECT_NAME).Set(value); }
 	public string Number { get => Get(BuiltInParameter.PROJECT_NUMBER); set => get_Parameter(BuiltInParameter.PROJECT_NUMBER).Set(value); }
 	public string ClientName { get => Get(BuiltInParameter.CLIENT_NAME); set => get_Parameter(BuiltInParameter.CLIENT_NAME).Set(value); }
 	public string Address { get => Get(BuiltInParameter.PROJECT_ADDRESS); set => get_Parameter(BuiltInParameter.PROJECT_ADDRESS).Set(value); }
+	public string Status { get => Get(BuiltInParameter.PROJECT_STATUS); set => get_Parameter(BuiltInParameter.PROJECT_STATUS).Set(value); }
+	public string OrganizationName { get => Get(BuiltInParameter.PROJECT_ORGANIZATION_NAME); set => get_Parameter(BuiltInParameter.PROJECT_ORGANIZATION_NAME).Set(value); }
+	public string BuildingName { get => Get(BuiltInParameter.PROJECT_BUILDING_NAME); set => get_Parameter(BuiltInParameter.PROJECT_BUILDING_NAME).Set(value); }
 	string Get(BuiltInParameter p) => get_Parameter(p).AsString();
 }
 public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error }

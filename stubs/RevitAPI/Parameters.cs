@@ -115,6 +115,10 @@ internal static class BipTable
 		[PROJECT_NUMBER] = R("Project Number", Txt, e => e is ProjectInfo),
 		[CLIENT_NAME] = R("Client Name", Txt, e => e is ProjectInfo),
 		[PROJECT_ADDRESS] = R("Project Address", Txt, e => e is ProjectInfo),
+		[PROJECT_NAME] = R("Project Name", Txt, e => e is ProjectInfo),
+		[PROJECT_STATUS] = R("Project Status", Txt, e => e is ProjectInfo),
+		[PROJECT_ORGANIZATION_NAME] = R("Organization Name", Txt, e => e is ProjectInfo),
+		[PROJECT_BUILDING_NAME] = R("Building Name", Txt, e => e is ProjectInfo),
 		[MATERIAL_NAME] = R("Name", Txt, e => e is Material, e => e.Name, SetName),
 	};
 }

@@ -16,6 +16,7 @@ namespace DorbeRix.Tests
         private static (Document doc, UIApplication uiApp) NewDocument(string guid, Application app = null)
         {
             var doc = new Document("Résidence Les Tilleuls", app ?? new Application()) { PathName = "/projets/tilleuls.rvt" };
+            new Autodesk.Revit.DB.Architecture.Room(doc, new Level(doc, "RDC", 0), "Séjour", "1", 200, XYZ.Zero, new XYZ(15, 10, 8));
             if (guid != null)
                 ExtStorageManager.SetIListStrValue(doc.ProjectInformation.Id, ExtStorParName.TorbeLorRevitFileGUID_2, doc, new List<string> { guid, "" });
             var uiApp = new UIApplication(doc.Application) { ActiveUIDocument = new UIDocument(doc) };
@@ -96,6 +97,10 @@ namespace DorbeRix.Tests
         {
             var (doc, _) = NewDocument("guid-1");
             doc.ProjectInformation.Number = "2024-17";
+            doc.ProjectInformation.SetParameterValue("Project Name", "Les Tilleuls");
+            doc.ProjectInformation.OrganizationName = "Atelier Nord";
+            doc.ProjectInformation.BuildingName = "Bât. A";
+            doc.ProjectInformation.Status = "APD";
             ThisApplication.CurrentFlatListInst = null;
             ThisApplication.m_FlatSurfaceTables = new Dictionary<string, string> { { "s1", "2024-02-01_08:30;5;260" } };
             var manager = new StatisticManager(doc) { UseSAs = 3, Use2DComRobot = 1 };
@@ -106,6 +111,11 @@ namespace DorbeRix.Tests
             Assert.Equal("guid-1", query["guid"]);
             Assert.Equal("Résidence Les Tilleuls", query["file"]);
             Assert.Equal("2024-17", query["number"]);
+            Assert.Equal("Les Tilleuls", query["project"]);
+            Assert.Equal("Atelier Nord", query["organisation"]);
+            Assert.Equal("Bât. A", query["building"]);
+            Assert.Equal("APD", query["status"]);
+            Assert.False(query.ContainsKey("robotCalls"));
             Assert.Equal("3", query["useSAs"]);
             Assert.Equal("1", query["use2DCom"]);
             Assert.Equal("1;0;0;0;0;0;0;0;", query["instances"]);
@@ -172,6 +182,57 @@ namespace DorbeRix.Tests
             Assert.True(ThisApplication.m_ResetGuidEvent.IsPending);
             // The server refuses, and a check that cannot run (no WPF here) leaves the buttons off too.
             Assert.All(controlled.Panels.SelectMany(x => x.GetItems()), x => Assert.False(x.Enabled));
+        }
+
+        [Fact]
+        public void DocumentOpened_WithoutRoom_StopsBeforeTheConsent()
+        {
+            var app = new Application();
+            StartAddIn(app);
+            var (doc, _) = NewDocument("guid-1", app);
+            doc.Delete(new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Rooms).ToElementIds());
+            TaskDialog.Log.Clear();
+
+            app.RaiseDocumentOpened(doc);
+
+            Assert.Null(ThisApplication.m_CurrentDoc);
+            Assert.Contains(TaskDialog.Log, x => x.Contains("Créez une pièce"));
+        }
+
+        [Fact]
+        public void DocumentOpened_OfTheExampleModelDuringACommand_LeavesTheUsersDocumentCurrent()
+        {
+            var app = new Application();
+            StartAddIn(app);
+            var (doc, _) = NewDocument("guid-1", app);
+            app.RaiseDocumentOpened(doc);
+            TaskDialog.ClearAnswers();
+
+            var example = DorbeRixLibraries.Utils.SixViewFamilyUtility.ExampleDoc(doc);
+
+            Assert.Same(doc, ThisApplication.m_CurrentDoc);
+            Assert.Empty(Stored(example, ExtStorParName.TorbeLorRevitFileGUID_2));
+        }
+
+        [Fact]
+        public void ViewActivated_OnAnotherProject_ReadsItsFlatsSoApplyKeepsTheirStoredData()
+        {
+            var model = new FlatsModel();
+            var app = model.Doc.Application;
+            StartAddIn(app);
+            var (doc, uiApp) = NewDocument("guid-1", app);
+            app.RaiseDocumentOpened(doc);
+            var flats = model.Flats();
+            flats[0].StairCase = "E1";
+            Flat.SaveFlatsExtraDataToExtStorage(model.Doc, flats);
+            ExtStorageManager.SetIListStrValue(model.Doc.ProjectInformation.Id, ExtStorParName.TorbeLorRevitFileGUID_2, model.Doc, new List<string> { "guid-2", "" });
+
+            uiApp.ActiveUIDocument = new UIDocument(model.Doc);
+            uiApp.ActiveUIDocument.ActiveView = new ViewPlan(model.Doc, ViewType.FloorPlan, model.Ground, "Niveau 0");
+            ThisApplication.SaveAllDataToDocument(model.Doc);
+
+            Assert.Equal("E1", model.Flats().Single(x => x.FlatName == "A01").StairCase);
+            Assert.Equal(new[] { "A01", "A02" }, ThisApplication.CurrentFlatListInst.Where(x => x.FlatDoc == model.Doc).Select(x => x.FlatName));
         }
 
         [Fact]
