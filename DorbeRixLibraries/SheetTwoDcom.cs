@@ -52,6 +52,8 @@ namespace DorbeRixLibraries
         public void InitBaseSheet()
         {
             if (Document == null || !Document.IsValidObject) return;
+            // The add-in's title block and plan type (the settings' own defaults) come from the example model when missing.
+            new SixViewFamilyUtility().EnsureNeededTypesExist(Document, new SettingsModel(), false);
             var existing = FindSheet(Document, BaseSheetName);
             if (existing != null)
             {

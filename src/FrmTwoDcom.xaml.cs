@@ -201,10 +201,20 @@ namespace DorbeRix
 
         private void Button_DeleteSheet2D_Click(object sender, RoutedEventArgs e)
         {
+            var btn = sender as Button;
+            if (btn?.DataContext is not Flat curFlat || !UserSimpleDialogManager.GetDeleteSheetsConfirmation()) return;
+            ThisApplication.TwoDComRequestFlats = new List<Flat> { curFlat };
+            ThisApplication.CurrentUpdatingList.Add(APIUpdatingCommands.UpdatingTypeFromMainPage.DeleteTwoDcomSheets);
+            m_exEvent.Raise();
         }
 
         private void Button_RefreshSheet2D_Click(object sender, RoutedEventArgs e)
         {
+            var btn = sender as Button;
+            if (btn?.DataContext is not Flat curFlat) return;
+            ThisApplication.TwoDComRequestFlats = new List<Flat> { curFlat };
+            ThisApplication.CurrentUpdatingList.Add(APIUpdatingCommands.UpdatingTypeFromMainPage.RefreshTwoDComSheetDetailViews);
+            m_exEvent.Raise();
         }
 
         private void Btn2DComRobotHelpVisualization_OnClick(object sender, RoutedEventArgs e)
@@ -337,6 +347,7 @@ namespace DorbeRix
             // leaves the queue unchanged.
             if (UserSimpleDialogManager.GetDeleteSheetsConfirmation())
             {
+                ThisApplication.TwoDComRequestFlats = m_CurrentFlatListInst.Where(x => x.SheetChecker).ToList();
                 ThisApplication.CurrentUpdatingList.Add(APIUpdatingCommands.UpdatingTypeFromMainPage
                     .DeleteTwoDcomSheets);
                 m_exEvent.Raise();
@@ -349,6 +360,7 @@ namespace DorbeRix
 
         private void BtnRefreshSheets_Click(object sender, RoutedEventArgs e)
         {
+            ThisApplication.TwoDComRequestFlats = m_CurrentFlatListInst.Where(x => x.SheetChecker).ToList();
             ThisApplication.CurrentUpdatingList.Add(APIUpdatingCommands.UpdatingTypeFromMainPage
                 .RefreshTwoDComSheetDetailViews);
             m_exEvent.Raise();
@@ -362,6 +374,7 @@ namespace DorbeRix
         private void BtnCreateSheets_Click(object sender, RoutedEventArgs e)
         {
             DebugManager.MethStart("Btn_Sheets_Apply_Click");
+            ThisApplication.TwoDComRequestFlats = m_CurrentFlatListInst.Where(x => x.FlatChecker).ToList();
 
             ThisApplication.CurrentUpdatingList.Add(APIUpdatingCommands.UpdatingTypeFromMainPage
                 .CreateTwoDcomSheets);

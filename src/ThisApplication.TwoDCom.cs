@@ -63,9 +63,13 @@ namespace DorbeRix
             return m_currentBaseTwoDcomSheet;
         }
 
-        private static List<Flat> TickedFlats(Document doc, bool sheetTicks)
+        /// <summary>The flats that the next request of the 2D com list window acts on: its ticked rows, or the row of a row button.</summary>
+        public static List<Flat> TwoDComRequestFlats = new List<Flat>();
+
+        /// <summary>The document's flats named in TwoDComRequestFlats: a model change rebuilds the flats while the window keeps its rows.</summary>
+        private static List<Flat> TickedFlats(Document doc)
         {
-            return CurrentFlatListInst?.Where(x => x.FlatDoc == doc && (sheetTicks ? x.SheetChecker : x.FlatChecker)).ToList()
+            return CurrentFlatListInst?.Where(x => x.FlatDoc == doc && TwoDComRequestFlats.Any(t => t.FlatName == x.FlatName)).ToList()
                    ?? new List<Flat>();
         }
 
@@ -86,17 +90,17 @@ namespace DorbeRix
                     ActivateSheetForActivating(doc);
                     break;
                 case UpdatingType.CreateTwoDcomSheets:
-                    foreach (var flat in TickedFlats(doc, false))
+                    foreach (var flat in TickedFlats(doc))
                     {
                         SheetTwoDcom.Delete2DComSheetForFlat(flat);
                         CreateTwoDComSheets(doc, flat);
                     }
                     break;
                 case UpdatingType.DeleteTwoDcomSheets:
-                    TickedFlats(doc, true).ForEach(SheetTwoDcom.Delete2DComSheetForFlat);
+                    TickedFlats(doc).ForEach(SheetTwoDcom.Delete2DComSheetForFlat);
                     break;
                 case UpdatingType.RefreshTwoDComSheetDetailViews:
-                    TickedFlats(doc, true).ForEach(x => RefreshTwoDComSheetViews(x));
+                    TickedFlats(doc).ForEach(x => RefreshTwoDComSheetViews(x));
                     break;
                 case UpdatingType.RenameExistingSheet:
                     RenameSheetForRenaming(doc);
@@ -105,6 +109,9 @@ namespace DorbeRix
         }
 
         private static void RefreshTwoDComWindow() => m_frmTwoDcomInst?.RefreshingSheetsTab();
+
+        /// <summary>Rooms changed while the 2D com list is open: its "apply changes" button is enabled.</summary>
+        private static void ShowRoomsChangedInTwoDComWindow() => m_frmTwoDcomInst?.SetRedColorForRoomsChangesApply();
 
         private static void RenameSheetForRenaming(Document doc)
         {

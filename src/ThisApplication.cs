@@ -390,7 +390,11 @@ namespace DorbeRix
         {
             var doc = e.GetDocument();
             if (!doc.Equals(m_CurrentDoc)) return;
-            if (RoomsChanged(e, doc)) NeedRefreshRoomSp = true;
+            if (RoomsChanged(e, doc))
+            {
+                NeedRefreshRoomSp = true;
+                RunStep("Actualisation de la liste 2D com", ShowRoomsChangedInTwoDComWindow);
+            }
             if (!ConditionsCheker.MayContinueOnEventExecution) return;
             UpdateAllStaticDataThisAppInstForCurrentDoc(doc);
             RunStep("Actualisation du panneau Surface Assistant", UpdateMainPageInstWithAllStaticDataThisAppInst);

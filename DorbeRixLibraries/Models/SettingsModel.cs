@@ -160,6 +160,9 @@ namespace DorbeRixLibraries.Models
                 case RibbonItemsTorbeLorAssistant.SurfaceAssistantRobots:
                     s.CeilingPlanEnabledChB = s.ElevationEnabledChB = s.SectionEnabledChB = s.ThreeDeeViewEnabledChB =
                         s.LocallisationEnabledChB = s.MarkingEnabledChB = false;
+                    s.FloorPlanTemplatesItem = s.CeilingPlanTemplatesItem = s.ElevationTemplatesItem = s.SectionTemplatesItem =
+                        s.ThreeDeeViewTemplatesItem = s.MaterialScheduleTemplatesItem = s.MaterialTagsItem =
+                            s.MaterialMiddleTagsItem = s.MaterialShortTagsItem = "";
                     s.MarkingPlanTemplatesItem = "xx-TorbeLor-2DCom-Floor-Preview";
                     s.InstanceScheduleTemplatesItem = "xx-TorbeLor-2DCom-Schedule-Rooms";
                     s.LocalisationPlanTemplateCoBsItem = "xx-TorbeLor-2DCom-Schedule-CoBs";

@@ -85,7 +85,9 @@ namespace DorbeRixLibraries.Utils
                 var template = FindViewTemplate(Example(), null, name);
                 if (template != null) RefreshViewTemplate(doc, exampleDoc, template.ViewType, name);
             }
-            foreach (var family in TorbeLorViewFamilies)
+            // The floor plan type serves every robot; the others (same order) only the robots whose settings name a template for those views.
+            var familyTemplates = new[] { "", settings.CeilingPlanTemplatesItem, settings.ElevationTemplatesItem, settings.SectionTemplatesItem, settings.ThreeDeeViewTemplatesItem };
+            foreach (var family in TorbeLorViewFamilies.Where((x, i) => i == 0 || !string.IsNullOrEmpty(familyTemplates[i])))
             {
                 var typeName = string.IsNullOrEmpty(settings.ViewFamilyTypeItem) ? TorbeLorViewFamilyTypeName : settings.ViewFamilyTypeItem;
                 if (!refreshAnyWay && FindViewFamilyType(doc, typeName, family) != null) continue;
@@ -213,28 +215,40 @@ namespace DorbeRixLibraries.Utils
         }
 
         /// <summary>
-        /// Copies the view family type of that name and family from the example model when the
-        /// document lacks it; a template name, when given, is copied as well.
+        /// Copies the view family type of that name and family from the example model, replacing
+        /// the document's one; a template name, when given, is copied as well.
         /// </summary>
         public void RefreshViewFamilyTypesSelectedItem(Document doc, Document exampleDoc, string typeName, string viewTemplateName,
             ViewFamily viewFamily)
         {
             var source = FindViewFamilyType(exampleDoc, typeName, viewFamily);
             if (doc == null || source == null) return;
-            if (FindViewFamilyType(doc, typeName, viewFamily) == null)
-                RunInTransaction(doc, "tRefreshViewFamilyType", () => CopyFromExample(exampleDoc, source.Id, doc));
+            ReloadType(doc, exampleDoc, source.Id, FindViewFamilyType(doc, typeName, viewFamily));
             if (string.IsNullOrEmpty(viewTemplateName)) return;
             var template = FindViewTemplate(exampleDoc, null, viewTemplateName);
             if (template != null) RefreshViewTemplate(doc, exampleDoc, template.ViewType, viewTemplateName);
         }
 
-        /// <summary>Copies the tag type (family symbol) of that category and name from the example model when the document lacks it.</summary>
+        /// <summary>Copies the tag type (family symbol) of that category and name from the example model, replacing the document's one.</summary>
         public void RefreshTagTypes(Document doc, Document exampleDoc, int categoryId, string tagTypeName)
         {
             var source = FindFamilySymbol(exampleDoc, categoryId, tagTypeName);
             if (doc == null || source == null) return;
-            if (FindFamilySymbol(doc, categoryId, tagTypeName) != null) return;
-            RunInTransaction(doc, "tRefreshTagType", () => CopyFromExample(exampleDoc, source.Id, doc));
+            ReloadType(doc, exampleDoc, source.Id, FindFamilySymbol(doc, categoryId, tagTypeName));
+        }
+
+        /// <summary>Copies the type from the example model; the document's old one, renamed aside first, hands its elements to the copy and goes.</summary>
+        private static void ReloadType(Document doc, Document exampleDoc, ElementId sourceId, Element old)
+        {
+            RunInTransaction(doc, "tReloadType", () =>
+            {
+                if (old != null) old.Name += " (ancien)";
+                var copiedId = CopyFromExample(exampleDoc, sourceId, doc);
+                if (old == null) return;
+                new FilteredElementCollector(doc).WhereElementIsNotElementType().Where(x => x.GetTypeId() == old.Id).ToList()
+                    .ForEach(x => x.ChangeTypeId(copiedId));
+                doc.Delete(old.Id);
+            });
         }
 
         private static ElementId CopyFromExample(Document exampleDoc, ElementId sourceId, Document doc)

@@ -8,11 +8,11 @@ namespace DorbeRixLibraries.ViewModels
 {
     /// <summary>
     /// Asks the name and number prefix of a report sheet. SettingsModel is the item's settings read
-    /// from the document (defaults if none) with the answers.
+    /// from the document (defaults if none) with the answers; null when the user cancels.
     /// </summary>
     public class ComReportSheetNameViewModel
     {
-        public SettingsModel SettingsModel { get; }
+        public SettingsModel SettingsModel { get; private set; }
 
         public ComReportSheetNameViewModel(RibbonItemsTorbeLorAssistant itemsTorbeLor, Document doc)
         {
@@ -24,7 +24,11 @@ namespace DorbeRixLibraries.ViewModels
                 QuestionField.Text("Nom de la feuille", SettingsModel.ReportSheetNameTxB),
                 QuestionField.Text("Préfixe du numéro de la feuille", SettingsModel.DefaultPreNumberTxB)
             };
-            if (!Ask(fields)) return;
+            if (!Ask(fields))
+            {
+                SettingsModel = null;
+                return;
+            }
             if (!string.IsNullOrWhiteSpace(fields[0].TextValue)) SettingsModel.ReportSheetNameTxB = fields[0].TextValue.Trim();
             SettingsModel.DefaultPreNumberTxB = fields[1].TextValue.Trim();
         }

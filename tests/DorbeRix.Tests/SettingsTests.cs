@@ -151,10 +151,10 @@ namespace DorbeRix.Tests
                 var s = new SixViewFamilyUtility(doc, item, false).SettingsModel;
                 Assert.All(new[] { s.FloorPlanTemplatesItem, s.CeilingPlanTemplatesItem, s.ElevationTemplatesItem, s.SectionTemplatesItem,
                         s.ThreeDeeViewTemplatesItem, s.MarkingPlanTemplatesItem, s.LocalisationPlanTemplateCoBsItem,
-                        s.InstanceScheduleTemplatesItem, s.MaterialScheduleTemplatesItem },
+                        s.InstanceScheduleTemplatesItem, s.MaterialScheduleTemplatesItem }.Where(x => x != ""),
                     name => Assert.Contains(doc.Elements.OfType<View>(), v => v.IsTemplate && v.Name == name));
                 Assert.NotNull(SixViewFamilyViewCreator.GetTagSymbol(s.DescriptionTagsItem, doc, s.TagElementIdInt));
-                Assert.All(new[] { s.MaterialTagsItem, s.MaterialMiddleTagsItem, s.MaterialShortTagsItem },
+                Assert.All(new[] { s.MaterialTagsItem, s.MaterialMiddleTagsItem, s.MaterialShortTagsItem }.Where(x => x != ""),
                     name => Assert.NotNull(SixViewFamilyViewCreator.GetTagSymbol(name, doc, (int)BuiltInCategory.OST_MaterialTags)));
                 Assert.NotNull(SixViewFamilyViewCreator.GetTagSymbol(s.TitleBlockItem, doc, (int)BuiltInCategory.OST_TitleBlocks));
                 Assert.NotNull(SixViewFamilyUtility.FindViewFamilyType(doc, s.ViewFamilyTypeItem, ViewFamily.Section));

@@ -195,16 +195,86 @@ namespace DorbeRix.Tests
         }
 
         [Fact]
-        public void CreateTwoDcomSheetsRequest_MakesSheetsForTheTickedFlatsOnly()
+        public void CreateTwoDcomSheetsRequest_AfterAModelChange_MakesSheetsForTheFlatsTickedInTheWindow()
         {
             var m = new Model();
             m.UseAsCurrent();
             m["A02"].FlatChecker = true;
+            ThisApplication.TwoDComRequestFlats = m.Flats.Where(x => x.FlatChecker).ToList(); // as BtnCreateSheets_Click
+            m.Flats = ThisApplication.CurrentFlatListInst = Flat.InitFromModelAndUpdateFromExtStorage(m.Doc); // the watcher's rebuild
 
             ThisApplication.RunTwoDComRequest(UpdatingType.CreateTwoDcomSheets, m.Doc);
 
             Assert.True(m["A02"].Sheet2DExist);
             Assert.False(m["A01"].Sheet2DExist);
+        }
+
+        [Fact]
+        public void SettingsWindow_HelpSwitchIsStoredWhereTheReportsReadIt()
+        {
+            var m = new Model();
+            var utility = new TwoComFamilyUtility(RibbonItemsTorbeLorAssistant._2DCOM, m.Doc);
+            var edited = utility.SettingsModel.Copy();
+            edited.ShowHelpTextChB = false;
+
+            utility.ApplySettings(edited);
+
+            Assert.All(new[] { RibbonItemsTorbeLorAssistant._2DCOM, RibbonItemsTorbeLorAssistant.SAsReport },
+                x => Assert.False(new SixViewFamilyUtility(m.Doc, x, false).SettingsModel.ShowHelpTextChB));
+        }
+
+        [Fact]
+        public void ReloadFromInitialFile_ReplacesTheExistingPlanTypeAndTagType()
+        {
+            var m = new Model();
+            var plan = ViewPlan.Create(m.Doc, m.PlanType.Id, m.Ground.Id);
+            var oldTagId = SixViewFamilyUtility.FindFamilySymbol(m.Doc, 0, "xx-TorbeLor-2DCom-Description-Tag-No").Id;
+
+            new SixViewFamilyUtilityForTwoDCom(m.Doc, true);
+
+            Assert.Null(m.Doc.GetElement(m.PlanType.Id));
+            Assert.Equal("xx-TorbeLor", m.Doc.GetElement(plan.GetTypeId()).Name);
+            Assert.Null(m.Doc.GetElement(oldTagId));
+            Assert.NotNull(SixViewFamilyUtility.FindFamilySymbol(m.Doc, 0, "xx-TorbeLor-2DCom-Description-Tag-No"));
+        }
+
+        [Fact]
+        public void FirstTwoDComSettings_BringNoSixViewTypes()
+        {
+            var doc = new Document("Projet");
+
+            new SixViewFamilyUtility(doc, RibbonItemsTorbeLorAssistant.MosaiqueTwoCom, false);
+
+            Assert.DoesNotContain(doc.Elements, x => x.Name.Contains("-6V-"));
+            Assert.Single(doc.Elements.OfType<ViewFamilyType>(), x => x.Name == "xx-TorbeLor");
+        }
+
+        [Fact]
+        public void BaseSheetOfAFreshProject_TakesTheTorbeLorTitleBlockAndPlanType()
+        {
+            var m = new Model();
+            m.Doc.Delete(new List<ElementId> { m.PlanType.Id, m.Doc.Elements.OfType<FamilySymbol>().Single(x => x.Name == "xx-TorbeLor-A3").Id });
+            new FamilySymbol(m.Doc, "Cartouche client", "A1 client", BuiltInCategory.OST_TitleBlocks);
+            var baseSheet = new SheetTwoDcom(m.Doc, m.Flats, false, SheetTwoDcom.DefaultBaseSheetName);
+
+            baseSheet.InitBaseSheet();
+
+            var sheet = baseSheet.GetCurrent2DbaseSheet;
+            var titleBlock = new FilteredElementCollector(m.Doc).OfClass(typeof(FamilyInstance)).First(x => x.OwnerViewId == sheet.Id);
+            Assert.Equal("xx-TorbeLor-A3", m.Doc.GetElement(titleBlock.GetTypeId()).Name);
+            Assert.Equal("xx-TorbeLor", m.Doc.GetElement(m.PlacedPlans(sheet.Id).Single().GetTypeId()).Name);
+        }
+
+        [Fact]
+        public void CancelledReportSheetName_NullSettingsStopTheReport()
+        {
+            var m = new Model();
+            var sheetCount = m.Doc.Elements.OfType<ViewSheet>().Count();
+
+            new SixViewFamilyViewCreatorForTwoDCom(m.Doc, CurrentLevelTable.GetLevelsTable(m.Doc, true), m.Flats, null,
+                RibbonItemsTorbeLorAssistant._2DCOM).CreateReportSheet();
+
+            Assert.Equal(sheetCount, m.Doc.Elements.OfType<ViewSheet>().Count());
         }
 
         [Fact]

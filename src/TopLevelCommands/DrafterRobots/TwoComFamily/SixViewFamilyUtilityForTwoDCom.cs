@@ -446,7 +446,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             };
             using (ProgressVisualizerView visualizerView = new ProgressVisualizerView(visualizer))
             {
-                this.PickingPlanAndTags = CreatePickingPlan(this.Document, this.CurrentView, this.Flats, this);
+                this.PickingPlanAndTags = CreatePickingPlan(this.Document, this.CurrentView, this.Flats, this, visualizerView);
                 this.PickingPlan = this.PickingPlanAndTags?.PickingPlan;
                 visualizerView.Close();
             }

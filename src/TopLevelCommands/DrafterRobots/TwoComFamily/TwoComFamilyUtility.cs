@@ -79,12 +79,18 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             else SettingsModel = null;
         }
 
-        /// <summary>Keeps the edited settings and stores them under the 2D com item.</summary>
+        /// <summary>Keeps the edited settings and stores them under the 2D com item, the help switch also under the reports' items.</summary>
         public void ApplySettings(SettingsModel edited)
         {
             if (edited == null) return;
             SettingsModel = edited;
             SettingsModel.SaveToExtensibleStorage(edited, TwoDComSettingsItem, CurrentDocument, true);
+            foreach (var item in new[] { RibbonItemsTorbeLorAssistant._2DCOM, RibbonItemsTorbeLorAssistant.SAsReport })
+            {
+                var settings = GetSettingsModel(CurrentDocument, item);
+                settings.ShowHelpTextChB = edited.ShowHelpTextChB;
+                SettingsModel.SaveToExtensibleStorage(settings, item, CurrentDocument, false);
+            }
         }
     }
 }

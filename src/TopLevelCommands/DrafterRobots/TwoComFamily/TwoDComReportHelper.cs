@@ -81,6 +81,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
       };
       viewModel.StartLongProcessWithView();
       LongProcessImitation(viewModel);
+      viewModel.Close();
     }
 
     public void LongProcessImitation(ProgressVisualizerBackgroundWorkerViewModel viewModel)
