@@ -44,8 +44,8 @@ public static partial class DocumentJson
 		foreach (JObject o in Arr(root, "filters")) r.Filter(o);
 		foreach (JObject o in Arr(root, "views").OrderByDescending(v => (bool?)v["isTemplate"] ?? false)) r.View(o);
 		foreach (JObject o in Arr(root, "rooms")) r.Common(new Room(doc, r.Find<Level>(o["level"]), (string)o["name"], (string)o["number"], D(o["area"]), P(o["min"]), P(o["max"])), o);
-		foreach (JObject o in Arr(root, "elements").OrderBy(o => ((string)o["class"] ?? "").EndsWith("Tag"))) r.Element(o);
 		foreach (JObject o in Arr(root, "sheets")) r.Sheet(o);
+		foreach (JObject o in Arr(root, "elements").OrderBy(o => ((string)o["class"] ?? "").EndsWith("Tag"))) r.Element(o);
 		foreach (var (view, o) in r.Deferred) r.ViewState(view, o);
 		if (root["activeView"] != null) doc.ActiveView = r.Find<View>(root["activeView"]);
 		doc.IsModified = false;
@@ -106,6 +106,8 @@ public static partial class DocumentJson
 			var cat = Cat(o["category"]);
 			if (cls == "ViewFamilyType" || o["viewFamily"] != null) return new ViewFamilyType(doc, name, Parse<ViewFamily>(o["viewFamily"]));
 			if (cls == "RoomTagType") return new RoomTagType(doc, (string)o["family"] ?? name, name);
+			if (cls == "WallType") return new WallType(doc, name);
+			if (cls == "TextNoteType") return new TextNoteType(doc, name);
 			if (cls == "FamilySymbol" || o["family"] != null) return new FamilySymbol(doc, (string)o["family"] ?? name, name, cat);
 			return new ElementType(doc, name, cat) { FamilyName = (string)o["familyName"] ?? "" };
 		}
@@ -191,6 +193,8 @@ public static partial class DocumentJson
 				"ColorFillLegend" or "OST_ColorFillLegends" => new ColorFillLegend(doc, Owner().Id, o["forCategory"] == null ? InvalidElementId : new ElementId(Cat(o["forCategory"])), min, max),
 				"IndependentTag" => IndependentTag.Create(doc, Owner().Id, new Reference(doc.GetElement(new ElementId((long)Arr(o, "tagged").First()))), (bool?)o["hasLeader"] ?? false,
 					(bool?)o["material"] == true ? TagMode.TM_ADDBY_MATERIAL : TagMode.TM_ADDBY_CATEGORY, TagOrientation.Horizontal, P(o["head"])),
+				"Wall" => new Wall(doc, Find<WallType>(o["type"])?.Id, level, min, max),
+				"TextNote" => TextNote.Create(doc, Owner().Id, P(o["point"]), (string)o["text"], Find<TextNoteType>(o["type"])?.Id ?? InvalidElementId),
 				"RoomTag" => doc.Create.NewRoomTag(new LinkElementId(Find<Room>(o["room"]).Id), new UV(D(o["head"][0]), D(o["head"][1])), Owner().Id),
 				_ => null
 			};
@@ -228,7 +232,7 @@ public static partial class DocumentJson
 		foreach (var p in e.parameters.Values.Where(p => !p.IsLive && p.Value != null).OrderBy(p => p.Definition.Name)) ps[p.Definition.Name] = Val(p.Value);
 		if (ps.Count > 0) o["parameters"] = ps;
 		if (e.entities.Count > 0)
-			o["entities"] = new JArray(e.entities.Values.Select(en => new JObject { ["schema"] = en.SchemaGUID.ToString(), ["schemaName"] = en.Schema.SchemaName, ["fields"] = new JObject(en.values.Select(kv => new JProperty(kv.Key, Val(kv.Value ?? "")))) }));
+			o["entities"] = new JArray(e.entities.Values.Select(en => new JObject { ["schema"] = en.SchemaGUID.ToString(), ["schemaName"] = en.Schema.SchemaName, ["fields"] = new JObject(en.Schema.fields.Select(f => new JProperty(f.FieldName, Val(en.values.GetValueOrDefault(f.FieldName) ?? (f.ContainerType == ContainerType.Array ? new JArray() : ""))))) }));
 		return o;
 	}
 	static JObject Box(BoundingBoxXYZ b) => b == null ? null : new JObject { ["min"] = A(b.Min), ["max"] = A(b.Max) };
@@ -265,7 +269,8 @@ public static partial class DocumentJson
 				("tagged", e is IndependentTag t2 ? new JArray(t2.GetTaggedLocalElementIds().Select(i => i.Value)) : null),
 				("room", e is RoomTag rt2 ? Id(rt2.TaggedLocalRoomId) : null),
 				("material", e is IndependentTag t3 && t3.IsMaterialTag ? true : null),
-				("hasLeader", e is IndependentTag t4 ? t4.HasLeader : e is RoomTag rt3 ? rt3.HasLeader : null))));
+				("hasLeader", e is IndependentTag t4 ? t4.HasLeader : e is RoomTag rt3 ? rt3.HasLeader : null),
+				("text", (e as TextNote)?.Text), ("point", A((e as TextNote)?.Coord)))));
 		root["sheets"] = new JArray(els.OfType<ViewSheet>().Select(s => Base(s, ("number", s.SheetNumber), ("name", s.Name),
 			("titleBlock", els.OfType<FamilyInstance>().Where(f => f.OwnerViewId == s.Id).Select(f => f.Symbol?.Name).FirstOrDefault()),
 			("viewports", new JArray(els.OfType<Viewport>().Where(p => p.SheetId == s.Id).Select(p => Base(p, ("view", Name(p.ViewId)), ("center", A(p.GetBoxCenter())))))),
@@ -288,7 +293,7 @@ public static partial class DocumentJson
 	static JObject View(View v, Func<ElementId, string> name)
 	{
 		var o = Base(v, ("name", v.Name), ("type", v.ViewType.ToString()), ("isTemplate", v.IsTemplate ? true : null), ("level", LevelName(v)),
-			("familyType", name(v.GetTypeId())), ("viewTemplate", name(v.ViewTemplateId)), ("scale", v.Scale), ("cropBox", Box(v.CropBox)), ("cropActive", v.CropBoxActive), ("cropVisible", v.CropBoxVisible));
+			("familyType", Id(v.GetTypeId())), ("viewTemplate", name(v.ViewTemplateId)), ("scale", v.Scale), ("cropBox", Box(v.CropBox)), ("cropActive", v.CropBoxActive), ("cropVisible", v.CropBoxVisible));
 		if (v is View3D v3) { var sb = v3.GetSectionBox(); o["sectionBox"] = new JObject { ["min"] = A(sb.Min), ["max"] = A(sb.Max), ["active"] = v3.IsSectionBoxActive }; }
 		if (v is ViewPlan p) { var r = p.GetViewRange(); o["viewRange"] = new JObject(Enum.GetValues<PlanViewPlane>().Select(pl => new JProperty(pl.ToString(), R(r.GetOffset(pl))))); }
 		if (v.hiddenElements.Count > 0) o["hiddenElements"] = new JArray(v.hiddenElements.Select(i => i.Value));
@@ -296,7 +301,7 @@ public static partial class DocumentJson
 		if (v.filters.Count > 0) o["filters"] = new JArray(v.filters.Select(f => new JObject { ["name"] = name(f), ["visible"] = v.GetFilterVisibility(f) }));
 		if (v is ViewSchedule s)
 		{
-			o["category"] = s.Definition.CategoryId == InvalidElementId ? null : Bic(s.Definition.CategoryId);
+			if (s.Definition.CategoryId != InvalidElementId) o["category"] = Bic(s.Definition.CategoryId);
 			if (s.Definition.IsMaterialTakeoff) o["materialTakeoff"] = true;
 			o["fields"] = new JArray(s.Definition.fields.Select(f => f.GetName()));
 		}

@@ -24,7 +24,7 @@ public static partial class SpecTypeId
 	public static partial class String { public static ForgeTypeId Text { get; } = new("autodesk.spec:spec.string-2.0.0"); public static ForgeTypeId Url { get; } = new("autodesk.spec.string:url-2.0.0"); }
 	public static partial class Int { public static ForgeTypeId Integer { get; } = new("autodesk.spec:spec.int64-2.0.0"); }
 	public static partial class Boolean { public static ForgeTypeId YesNo { get; } = new("autodesk.spec:spec.bool-1.0.0"); }
-	public static ForgeTypeId Reference => new("autodesk.spec:spec.reference-1.0.0");
+	public static ForgeTypeId Reference { get; } = new("autodesk.spec:spec.reference-1.0.0");
 	public static ForgeTypeId Number { get; } = new("autodesk.spec.aec:number-2.0.0");
 	public static ForgeTypeId Length { get; } = new("autodesk.spec.aec:length-2.0.0");
 	public static ForgeTypeId Area { get; } = new("autodesk.spec.aec:area-2.0.0");
@@ -106,6 +106,7 @@ internal static class BipTable
 		[VIEWER_ANNOTATION_CROP_ACTIVE] = R("Annotation Crop", SpecTypeId.Boolean.YesNo, AnyView),
 		[VIEWER_BOUND_OFFSET_FAR] = R("Far Clip Offset", SpecTypeId.Length, AnyView),
 		[VIEWER_BOUND_ACTIVE_FAR] = R("Far Clip Active", SpecTypeId.Boolean.YesNo, AnyView),
+		[VIEWER_VOLUME_OF_INTEREST_CROP] = R("Scope Box", Ref, e => e is ViewPlan),
 		[LEVEL_ELEV] = R("Elevation", SpecTypeId.Length, e => e is Level, e => ((Level)e).Elevation, (e, v) => ((Level)e).Elevation = (double)v),
 		[DATUM_TEXT] = R("Name", Txt, e => e is Level, e => e.Name, SetName),
 		[LEVEL_PARAM] = R("Level", Ref, e => Model(e) && e is not Room && e is not Wall, Lvl, SetLvl),

@@ -172,6 +172,7 @@ namespace DorbeRix.Tests
             var placed = b.Placed(sheet);
             var floorPlan = placed.OfType<ViewPlan>().Single(x => x.Name.EndsWith(" - Plan"));
             Assert.True(floorPlan.CropBoxActive);
+            Assert.True(floorPlan.get_Parameter(BuiltInParameter.VIEWER_VOLUME_OF_INTEREST_CROP).HasValue);
             Assert.Contains(b.Doc.Elements.OfType<RoomTag>(), x => x.OwnerViewId == floorPlan.Id && x.Room == b.Room);
             Assert.True(floorPlan.CropBox.Min.X < 1 && floorPlan.CropBox.Max.X > 15 && floorPlan.CropBox.Max.X < 20);
             Assert.Equal(2, placed.OfType<ViewSection>().Count());
@@ -223,6 +224,36 @@ namespace DorbeRix.Tests
             Assert.Equal("MBR30", FilterValue(b.Placed(sheet).OfType<ViewSchedule>().Single()));
             var marking = b.Placed(sheet).OfType<ViewPlan>().Single();
             Assert.Equal(10, marking.GetElementOverrides(b.Wall.Id).ProjectionLineWeight);
+        }
+
+        [Fact]
+        public void SavedWallSheetProjectReopensAsSavedAndItsRefreshedViewsListTheirType()
+        {
+            var b = new Building();
+            Assert.True(InitialSettingsRevitDoc.CreateTorbeLorSharedParametersNew(b.Doc));
+            b.CreateSheet(RibbonItemsTorbeLorAssistant.Wall, b.Wall);
+            b.Doc.PathName = System.IO.Path.GetTempFileName();
+            b.Doc.Save();
+
+            var doc = b.Doc.Application.OpenDocumentFile(b.Doc.PathName);
+
+            string Elements(Document d) => string.Join("\n", d.Elements.Where(x => !(x is Material || x is Family || x is FamilyInstance))
+                .Select(x => $"{x.Id} {x.GetType().Name} {x.Name} {x.GetTypeId()} {x.OwnerViewId} {(x as TextNote)?.Text}").OrderBy(x => x));
+            string Stored(Document d) => string.Join("\n", System.Enum.GetValues<ExtStorParName>().SelectMany(x => ExtStorageManager.GetIListStrValue(d.ProjectInformation.Id, x, d)));
+            Assert.Equal(Elements(b.Doc), Elements(doc));
+            Assert.Equal(Stored(b.Doc), Stored(doc));
+            var sheet = doc.GetElement(b.Sheet(RibbonItemsTorbeLorAssistant.BSSM_WSRCWall).Id);
+            Assert.Equal(b.Wall.UniqueId, Sp(sheet, SharedParameterNames.ElementId_ItemCode));
+
+            var changed = new List<ElementId>();
+            doc.Application.DocumentChanged += (s, e) => changed.AddRange(e.GetModifiedElementIds());
+            var message = "";
+            var uiApp = new UIApplication(doc.Application) { ActiveUIDocument = new UIDocument(doc) { ActiveView = (View)sheet } };
+            Assert.Equal(Result.Succeeded, new SixViewRefreshOneSheet().Execute(new ExternalCommandData(uiApp), ref message, new ElementSet()));
+
+            var views = changed.Select(doc.GetElement).OfType<View>().Where(x => x.GetTypeId() != ElementId.InvalidElementId).ToList();
+            Assert.NotEmpty(views);
+            Assert.All(views, x => Assert.Equal(doc.GetElement(x.GetTypeId()).Name, x.get_Parameter(BuiltInParameter.ELEM_TYPE_PARAM).AsValueString()));
         }
 
         [Fact]

@@ -440,9 +440,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
         #region View helpers
         public void TurnOffScopeBox(ViewPlan view)
         {
-            // looked up by name: not every API version (nor the stand-in) knows this parameter
-            if (view == null || !Enum.TryParse("VIEWER_VOLUME_OF_INTEREST_CROP", out BuiltInParameter scopeBox)) return;
-            var parameter = view.get_Parameter(scopeBox);
+            var parameter = view?.get_Parameter(BuiltInParameter.VIEWER_VOLUME_OF_INTEREST_CROP);
             if (parameter != null && !parameter.IsReadOnly) parameter.Set(ElementId.InvalidElementId);
         }
 
