@@ -31,15 +31,13 @@ namespace DorbeRixLibraries
 
         private Document Document { get; }
         private List<Flat> Flats { get; }
-        private bool WithProgress { get; }
         private string BaseSheetName { get; }
-        public AbortHandler AbortHandler { get; private set; }
+        public AbortHandler AbortHandler { get; }
 
         public SheetTwoDcom(Document doc, List<Flat> flats, bool withProgress, string baseSheetName)
         {
             Document = doc;
             Flats = flats ?? new List<Flat>();
-            WithProgress = withProgress;
             BaseSheetName = baseSheetName;
         }
 
@@ -60,8 +58,6 @@ namespace DorbeRixLibraries
                 m_curBase2DSheetId = existing.Id;
                 return;
             }
-            if (WithProgress)
-                AbortHandler = new AbortHandler(RibbonItemsTorbeLorAssistant._2DCOM_LIST, false, "");
             using (var t = new Transaction(Document))
             {
                 t.Start("tCreateBase2DComSheet");
@@ -108,7 +104,7 @@ namespace DorbeRixLibraries
             {
                 t.Start("tCreate2DComSheet");
                 var sheet = ViewSheet.Create(doc, TitleBlockTypeId(baseSheet));
-                sheet.SheetNumber = UniqueSheetNumber(doc, $"{sheetNumberPrefix}{flat.FlatName}");
+                sheet.SheetNumber = new SixViewFamilyNamingHelper { Document = doc }.UniqueSheetNumber($"{sheetNumberPrefix}{flat.FlatName}");
                 sheet.Name = $"{sheetNamePrefix} {flat.FlatName}".Trim();
                 sheet.CreateAndSetValuesToSharedParametersHelper(SPManager.SharedParameterNames.FlatName2DCom, flat.FlatName, false);
                 sheet.CreateAndSetValuesToSharedParametersHelper(SPManager.SharedParameterNames.RobotShortName,
@@ -189,7 +185,7 @@ namespace DorbeRixLibraries
                              ?? TitleBlockSymbols(doc).FirstOrDefault();
             var sheet = ViewSheet.Create(doc, titleBlock?.Id ?? ElementId.InvalidElementId);
             sheet.Name = BaseSheetName;
-            sheet.SheetNumber = UniqueSheetNumber(doc, BaseSheetNumber);
+            sheet.SheetNumber = new SixViewFamilyNamingHelper { Document = doc }.UniqueSheetNumber(BaseSheetNumber);
 
             var flatLevelIds = Flats.SelectMany(FlatRooms).Select(x => x.LevelId).Distinct().ToList();
             var levels = new FilteredElementCollector(doc).OfClass(typeof(Level)).Cast<Level>()
@@ -326,15 +322,6 @@ namespace DorbeRixLibraries
         {
             return new FilteredElementCollector(doc).OfClass(typeof(ViewSheet)).Cast<ViewSheet>()
                 .FirstOrDefault(x => x.Name == name);
-        }
-
-        private static string UniqueSheetNumber(Document doc, string number)
-        {
-            var taken = new FilteredElementCollector(doc).OfClass(typeof(ViewSheet)).Cast<ViewSheet>()
-                .Select(x => x.SheetNumber).ToHashSet();
-            var result = number;
-            for (int i = 2; taken.Contains(result); i++) result = $"{number}-{i}";
-            return result;
         }
     }
 }

@@ -7,6 +7,8 @@ using Autodesk.Revit.UI;
 using DorbeRix.Utility;
 using DorbeRixLibraries;
 using DorbeRixLibraries.Models;
+using DorbeRixLibraries.Utils;
+using DorbeRixLibraries.ViewsManager;
 using static DorbeRixLibraries.Constants;
 using UpdatingType = DorbeRix.APIUpdatingCommands.UpdatingTypeFromMainPage;
 
@@ -39,8 +41,6 @@ namespace DorbeRix
             Current2DSheetEtalonNameList = CurrentListsForComboBoxes.ListXDSheetEtalonNames(doc, SheetType.ETAGE) ?? new List<string>();
             Current3DSheetEtalonNameList = CurrentListsForComboBoxes.ListXDSheetEtalonNames(doc, SheetType.GROS_OEUVRE) ?? new List<string>();
             CurrentTextRoomParamNameList = CurrentListsForComboBoxes.ListTextRoomParameterNames(doc) ?? new List<string>();
-            CurrentYesNoRoomParamNameList = RoomParameterNames(doc, SpecTypeId.Boolean.YesNo);
-            CurrentSourfacesRoomParamNameList = RoomParameterNames(doc, SpecTypeId.Area);
 
             CurrentRoomsTableInst = MergeRoomsTable(OrderedClassifiedRoomsModel.InitFromModelAndUpdateFromExtStorage(doc),
                 CurrentRoomsTableInst);
@@ -51,7 +51,6 @@ namespace DorbeRix
                 CurrentFlatListInst?.Where(x => x.FlatDoc == doc).ToList(), true);
             CurrentFlat = CurrentFlatListInst.FirstOrDefault(x => x.FlatName == CurrentFlat?.FlatName);
             CurrentFlatRoomDataInst = CurrentFlat?.FlatRoomDataTable ?? new List<Flat.FlatRoomData>();
-            CurrentFlatExtraDataInst = CurrentFlat?.FlatExtraDataTable ?? new List<Flat.FlatExtraData>();
 
             DebugManager.MethEnd(nameof(UpdateAllStaticDataThisAppInstForCurrentDoc));
         }
@@ -72,16 +71,6 @@ namespace DorbeRix
                 merged[i].AreaSMQ = model.AreaSMQ;
             }
             return merged;
-        }
-
-        private static List<string> RoomParameterNames(Document doc, ForgeTypeId spec)
-        {
-            using var collector = new FilteredElementCollector(doc);
-            var room = collector.OfCategory(BuiltInCategory.OST_Rooms).WhereElementIsNotElementType().FirstElement();
-            if (room == null) return new List<string>();
-            return room.Parameters.Cast<Parameter>()
-                .Where(x => x.Definition != null && spec.Equals(x.Definition.GetDataType()))
-                .Select(x => x.Definition.Name).Distinct().OrderBy(x => x).ToList();
         }
 
         #endregion
@@ -201,9 +190,6 @@ namespace DorbeRix
                         case UpdatingType.UpdateHabitableForRoom:
                             InvokeUpdateHabitableForRoom(UpdateHabitableForRoom);
                             break;
-                        case UpdatingType.ResetGuid:
-                            StatisticManager.ResetGuid(doc, StatisticManager);
-                            break;
                         case UpdatingType.UpdateExtStorage:
                         case UpdatingType.UploadDataForFSTable:
                             DispatchFsRequest(request, doc);
@@ -316,13 +302,13 @@ namespace DorbeRix
             var level = flat?.CurrentLevel;
             if (level == null) return null;
             var box = FlatRoomsBox(flat, level);
-            var viewType = ViewFamilyTypeOf(doc, ViewFamily.FloorPlan);
+            var viewType = ViewUtils.ViewFamilyTypes(doc, ViewFamily.FloorPlan).FirstOrDefault();
             if (box == null || viewType == null) return null;
 
             using var t = new Transaction(doc);
             t.Start("tCreateFlatDetailView");
             var plan = ViewPlan.Create(doc, viewType.Id, level.Id);
-            plan.Name = UniqueViewName(doc, $"{flat.FlatName} - {LevelShortName(level)}");
+            plan.Name = new SixViewFamilyNamingHelper { Document = doc }.UniqueViewName($"{flat.FlatName} - {LevelShortName(level)}");
             plan.CropBox = box;
             plan.CropBoxActive = true;
             plan.CropBoxVisible = true;
@@ -336,7 +322,7 @@ namespace DorbeRix
             var level = flat?.CurrentLevel;
             if (level == null) return null;
             var box = FlatRoomsBox(flat, level);
-            var viewType = ViewFamilyTypeOf(doc, ViewFamily.ThreeDimensional);
+            var viewType = ViewUtils.ViewFamilyTypes(doc, ViewFamily.ThreeDimensional).FirstOrDefault();
             if (box == null || viewType == null) return null;
 
             using (var collector = new FilteredElementCollector(doc))
@@ -352,7 +338,7 @@ namespace DorbeRix
             using var t = new Transaction(doc);
             t.Start("tCreateFlatThreeDView");
             var view = View3D.CreateIsometric(doc, viewType.Id);
-            view.Name = UniqueViewName(doc, $"{flat.FlatName} - {LevelShortName(level)} - 3D");
+            view.Name = new SixViewFamilyNamingHelper { Document = doc }.UniqueViewName($"{flat.FlatName} - {LevelShortName(level)} - 3D");
             view.SetSectionBox(box);
             view.IsSectionBoxActive = true;
             t.Commit();
@@ -378,26 +364,10 @@ namespace DorbeRix
             };
         }
 
-        private static ViewFamilyType ViewFamilyTypeOf(Document doc, ViewFamily family)
-        {
-            using var collector = new FilteredElementCollector(doc);
-            return collector.OfClass(typeof(ViewFamilyType)).OfType<ViewFamilyType>()
-                .FirstOrDefault(x => x.ViewFamily == family);
-        }
-
         private static string LevelShortName(Level level) =>
             CurrentLevelTableInst?.FirstOrDefault(x => x.LevelId == (int)level.Id.Value)?.ShortName is string s && s.Length > 0
                 ? s
                 : level.Name;
-
-        private static string UniqueViewName(Document doc, string name)
-        {
-            using var collector = new FilteredElementCollector(doc);
-            var names = new HashSet<string>(collector.OfClass(typeof(View)).Cast<View>().Select(x => x.Name));
-            var result = name;
-            for (var i = 2; names.Contains(result); i++) result = $"{name} ({i})";
-            return result;
-        }
 
         #endregion
     }

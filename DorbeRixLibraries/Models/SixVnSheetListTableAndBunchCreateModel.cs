@@ -63,7 +63,6 @@ namespace DorbeRixLibraries.Models
         public ElementId SheetId { get; set; }
         public string SheetNumber { get; set; }
         public string SheetName { get; set; }
-        public RibbonItemsTorbeLorAssistant ItemsTorbeLor { get; set; }
         public ElementId ElementId { get; set; }
         public string ElementName { get; set; }
     }
@@ -97,7 +96,7 @@ namespace DorbeRixLibraries.Models
                     .GetElementByTorbelorIdSpValue(doc, sheetItem);
                 Rows.Add(new Existing6VnSheetRow
                 {
-                    SheetId = sheet.Id, SheetNumber = sheet.SheetNumber, SheetName = sheet.Name, ItemsTorbeLor = sheetItem,
+                    SheetId = sheet.Id, SheetNumber = sheet.SheetNumber, SheetName = sheet.Name,
                     ElementId = element?.Id, ElementName = element?.Name
                 });
             }

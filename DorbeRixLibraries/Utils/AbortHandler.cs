@@ -11,10 +11,6 @@ namespace DorbeRixLibraries.Utils
         public TerminateLongProcessException() : base("Le processus a été interrompu par l'utilisateur.")
         {
         }
-
-        public TerminateLongProcessException(string message) : base(message)
-        {
-        }
     }
 
     /// <summary>

@@ -59,7 +59,7 @@ namespace DorbeRixLibraries.Utils
         protected RibbonItemsTorbeLorAssistant ItemsTorbeLor { get; set; }
         protected SettingsModel SettingsModel { get; set; }
         protected List<CurrentLevelTable> Levels { get; set; } = new List<CurrentLevelTable>();
-        protected Document Document { get; set; }
+        public Document Document { get; set; }
 
         public string RobotShortName { get; protected set; } = "";
         public string SheetName { get; set; } = "";
@@ -195,7 +195,7 @@ namespace DorbeRixLibraries.Utils
             return _existingViewNames;
         }
 
-        protected string UniqueSheetNumber(string number)
+        public string UniqueSheetNumber(string number)
         {
             var taken = new HashSet<string>();
             if (Document != null)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Autodesk.Revit.DB;
 using DorbeRixLibraries;
 using DorbeRixLibraries.Models;
@@ -34,22 +33,10 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             SettingsModel = GetSettingsModel(doc, TwoDComSettingsItem);
         }
 
-        /// <summary>
-        /// The stored 2D com settings (or the seed), with the values of the flat when one is given:
-        /// flat name parameter, flat name and type, short name of the flat's lowest level.
-        /// </summary>
+        /// <summary>The stored 2D com settings, or the seed when one is given.</summary>
         public static SettingsModel InitAndSetTwoDComSettingModel(Document doc, Flat flat = null, SettingsModel settingsModel = null)
         {
-            var settings = settingsModel ?? new SixViewFamilyUtility(doc, TwoDComSettingsItem, false).SettingsModel;
-            if (settings == null || flat == null) return settings;
-            settings.FlatNameUniqueParameterName = ThisApplication.CurrentFlatNameParam ?? "";
-            settings.FlatNameValue = flat.FlatName ?? "";
-            settings.FlatTypeValue = flat.FlatType ?? "";
-            var flatLevelIds = flat.GetListAllLevelIDs.Select(x => (int)x.Value).ToList();
-            settings.LevelShortNameValue = ThisApplication.CurrentLevelTableInst?
-                .Where(x => flatLevelIds.Contains(x.LevelId)).OrderBy(x => x.ProjectElevation)
-                .Select(x => x.ShortName).FirstOrDefault() ?? "";
-            return settings;
+            return settingsModel ?? new SixViewFamilyUtility(doc, TwoDComSettingsItem, false).SettingsModel;
         }
 
         public void InitAndShowWindow()
