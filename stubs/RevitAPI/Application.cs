@@ -16,11 +16,9 @@ namespace Autodesk.Revit.ApplicationServices
 		public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
 		public event EventHandler<DocumentOpenedEventArgs> DocumentOpened;
 		public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
-		public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
 		internal void RaiseDocumentChanged(DocumentChangedEventArgs args) => Raise(DocumentChanged, this, args);
 		public void RaiseDocumentOpened(Document doc) => Raise(DocumentOpened, this, new DocumentOpenedEventArgs(doc));
 		public void RaiseDocumentClosing(Document doc) => Raise(DocumentClosing, this, new DocumentClosingEventArgs(doc));
-		public void RaiseDocumentSaving(Document doc) => Raise(DocumentSaving, this, new DocumentSavingEventArgs(doc));
 		internal static void Raise<T>(EventHandler<T> handlers, object sender, T args)
 		{
 			if (handlers == null) return;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 namespace Autodesk.Revit.Attributes
 {
-	public enum TransactionMode { Manual, ReadOnly }
+	public enum TransactionMode { Manual }
 	[AttributeUsage(AttributeTargets.Class)]
 	public partial class TransactionAttribute : Attribute
 	{
@@ -16,19 +16,16 @@ namespace Autodesk.Revit.Exceptions
 {
 	public partial class ApplicationException : System.Exception
 	{
-		public ApplicationException() { }
 		public ApplicationException(string message) : base(message) { }
 	}
 	public partial class OperationCanceledException : ApplicationException
 	{
-		public OperationCanceledException() : base("The user cancelled the operation.") { }
 		public OperationCanceledException(string message) : base(message) { }
 	}
-	public partial class InvalidObjectException : ApplicationException { public InvalidObjectException(string message) : base(message) { } }
 }
 namespace Autodesk.Revit.DB.Events
 {
-	public partial class RevitAPIEventArgs : EventArgs { public bool Cancellable => false; }
+	public partial class RevitAPIEventArgs : EventArgs { }
 	public partial class DocumentChangedEventArgs : RevitAPIEventArgs
 	{
 		readonly Document doc;
@@ -46,10 +43,8 @@ namespace Autodesk.Revit.DB.Events
 	}
 	public partial class DocumentOpenedEventArgs : DocumentEventArgs { public DocumentOpenedEventArgs(Document document) : base(document) { } }
 	public partial class DocumentClosingEventArgs : DocumentEventArgs { public DocumentClosingEventArgs(Document document) : base(document) { } }
-	public partial class DocumentSavingEventArgs : DocumentEventArgs { public DocumentSavingEventArgs(Document document) : base(document) { } }
 }
 namespace Autodesk.Revit.DB.Visual { public partial class Asset { } }
 namespace Autodesk.Revit.DB.IFC { public partial class IFCPlaceholder { } }
-namespace Autodesk.Revit.DB.Structure { public enum StructuralType { NonStructural } }
-namespace Autodesk.Revit.DB.Electrical { public enum ElectricalSystemType { UndefinedSystemType } }
-namespace AdWindows { public partial class AdWindowsPlaceholder { } }
+namespace Autodesk.Revit.DB.Structure { public enum StructuralType { } }
+namespace Autodesk.Revit.DB.Electrical { public enum ElectricalSystemType { } }

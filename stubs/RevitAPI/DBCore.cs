@@ -167,12 +167,7 @@ public partial class Document
 	internal void RaiseChanged(ChangeFrame f, string transactionName) => Application.RaiseDocumentChanged(new DocumentChangedEventArgs(this, f.Added.Select(e => e.Id).ToList(),
 		f.Modified.Where(id => elements.ContainsKey(id.Value) && !f.Added.Any(a => a.Id == id)).ToList(), f.Deleted.Select(e => e.Id).ToList(), transactionName));
 	public bool Save() { if (string.IsNullOrEmpty(PathName)) throw new InvalidOperationException("The document has never been saved."); SaveAs(PathName); return true; }
-	public void SaveAs(string path) { Application.RaiseDocumentSaving(this); System.IO.File.WriteAllText(path, ToJson()); PathName = path; Title = System.IO.Path.GetFileNameWithoutExtension(path); IsModified = false; }
-	public void SaveAs(string path, SaveAsOptions options)
-	{
-		if (System.IO.File.Exists(path) && options?.OverwriteExistingFile != true) throw new InvalidOperationException($"The file {path} already exists.");
-		SaveAs(path);
-	}
+	public void SaveAs(string path) { System.IO.File.WriteAllText(path, ToJson()); PathName = path; Title = System.IO.Path.GetFileNameWithoutExtension(path); IsModified = false; }
 	public bool Close(bool saveModified)
 	{
 		if (openTransaction != null) throw new InvalidOperationException("A transaction is open.");
@@ -184,7 +179,6 @@ public partial class Document
 	}
 	public override string ToString() => Title;
 }
-public partial class SaveAsOptions { public bool OverwriteExistingFile { get; set; } public bool Compact { get; set; } }
 public partial class Settings
 {
 	internal Settings(Document doc) => Categories = new Categories(doc);
@@ -202,7 +196,7 @@ public partial class ProjectInfo : Element
 	public string BuildingName { get => Get(BuiltInParameter.PROJECT_BUILDING_NAME); set => get_Parameter(BuiltInParameter.PROJECT_BUILDING_NAME).Set(value); }
 	string Get(BuiltInParameter p) => get_Parameter(p).AsString();
 }
-public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error }
+public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
 public abstract class TransactionBase : IDisposable
 {
 	private protected readonly Document doc;
@@ -260,7 +254,7 @@ public partial class SubTransaction : TransactionBase
 	public SubTransaction(Document document) : base(document, "sub-transaction") { }
 	public TransactionStatus Start() => doc.openTransaction == null ? throw new InvalidOperationException("A sub-transaction needs an open transaction.") : Open();
 }
-public enum FailureSeverity { None, Warning, Error }
+public enum FailureSeverity { Warning }
 public enum FailureProcessingResult { Continue }
 public interface IFailuresPreprocessor { FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor); }
 public partial class FailureHandlingOptions

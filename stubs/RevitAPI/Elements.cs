@@ -52,7 +52,7 @@ namespace Autodesk.Revit.DB
 	{
 		public Material(Document doc, string name) : base(doc) { Category = doc?.Settings.Categories[OST_Materials]; Name = name; }
 	}
-	public enum FillPatternTarget { Drafting, Model }
+	public enum FillPatternTarget { Drafting }
 	public partial class FillPattern
 	{
 		public FillPattern(string name, FillPatternTarget target, bool solid) { Name = name; Target = target; IsSolidFill = solid; }
@@ -72,8 +72,6 @@ namespace Autodesk.Revit.DB
 	}
 	public partial class WallType : HostObjAttributes { public WallType(Document doc, string name) : base(doc, name, OST_Walls) { } public double Width => GetCompoundStructure()?.GetWidth() ?? 0; }
 	public partial class FloorType : HostObjAttributes { public FloorType(Document doc, string name) : base(doc, name, OST_Floors) { } }
-	public partial class CeilingType : HostObjAttributes { public CeilingType(Document doc, string name) : base(doc, name, OST_Ceilings) { } }
-	public partial class RoofType : HostObjAttributes { public RoofType(Document doc, string name) : base(doc, name, OST_Roofs) { } }
 	public partial class HostObject : Element
 	{
 		public HostObject(Document doc, BuiltInCategory category, ElementId typeId, Level level, XYZ min, XYZ max) : base(doc)
@@ -96,7 +94,6 @@ namespace Autodesk.Revit.DB
 	public partial class Floor : HostObject { public Floor(Document doc, ElementId typeId, Level level, XYZ min, XYZ max) : base(doc, OST_Floors, typeId, level, min, max) { } }
 	public partial class Ceiling : HostObject { public Ceiling(Document doc, ElementId typeId, Level level, XYZ min, XYZ max) : base(doc, OST_Ceilings, typeId, level, min, max) { } }
 	public partial class RoofBase : HostObject { public RoofBase(Document doc, ElementId typeId, Level level, XYZ min, XYZ max) : base(doc, OST_Roofs, typeId, level, min, max) { } }
-	public partial class FootPrintRoof : RoofBase { public FootPrintRoof(Document doc, ElementId typeId, Level level, XYZ min, XYZ max) : base(doc, typeId, level, min, max) { } }
 	public partial class ExtrusionRoof : RoofBase { public ExtrusionRoof(Document doc, ElementId typeId, Level level, XYZ min, XYZ max) : base(doc, typeId, level, min, max) { } }
 	public partial class RevitLinkInstance : Element
 	{
@@ -210,7 +207,6 @@ namespace Autodesk.Revit.DB
 		readonly List<FilterRule> rules;
 		public ElementParameterFilter(FilterRule rule) : this(rule, false) { }
 		public ElementParameterFilter(FilterRule rule, bool inverted) : this(new List<FilterRule> { rule }, inverted) { }
-		public ElementParameterFilter(IList<FilterRule> rules) : this(rules, false) { }
 		public ElementParameterFilter(IList<FilterRule> rules, bool inverted) { this.rules = rules.ToList(); Inverted = inverted; }
 		public IList<FilterRule> GetRules() => rules.ToList();
 		internal override bool Test(Element e) => rules.All(r => r.Matches(e));
@@ -284,7 +280,7 @@ namespace Autodesk.Revit.DB
 		internal override void OnCopied(Element source) => categories = categories.ToList();
 	}
 	public partial class CopyPasteOptions { public void SetDuplicateTypeNamesHandler(IDuplicateTypeNamesHandler handler) { } }
-	public enum DuplicateTypeAction { Abort, UseDestinationTypes }
+	public enum DuplicateTypeAction { UseDestinationTypes }
 	public interface IDuplicateTypeNamesHandler { DuplicateTypeAction OnDuplicateTypeNamesFound(DuplicateTypeNamesHandlerArgs args); }
 	public partial class DuplicateTypeNamesHandlerArgs { }
 	public static partial class ElementTransformUtils
@@ -327,7 +323,6 @@ namespace Autodesk.Revit.DB
 namespace Autodesk.Revit.DB.Architecture
 {
 	public partial class SpatialElement : Element { public SpatialElement(Document doc) : base(doc) { } }
-	public enum SpatialElementBoundaryLocation { Finish, Center }
 	public partial class Room : SpatialElement
 	{
 		string roomName, number;

@@ -36,7 +36,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public enum MaterialFunctionAssignment { None, Structure, Substrate, Insulation, Finish1, Finish2, Membrane, StructuralDeck }
+    public enum MaterialFunctionAssignment { Structure, Insulation, Finish2 }
 
     public partial class CompoundStructureLayer
     {
@@ -55,8 +55,6 @@ namespace Autodesk.Revit.DB
         public static CompoundStructure CreateSimpleCompoundStructure(IList<CompoundStructureLayer> layers) =>
             new CompoundStructure { layers = layers.ToList() };
         public IList<CompoundStructureLayer> GetLayers() => layers.ToList();
-        public void SetLayers(IList<CompoundStructureLayer> newLayers) => layers = newLayers.ToList();
-        public int LayerCount => layers.Count;
         public double GetWidth() => layers.Sum(x => x.Width);
     }
 

@@ -11,7 +11,6 @@ using static Autodesk.Revit.DB.ElementId;
 namespace Autodesk.Revit.DB;
 public partial class ForgeTypeId : IEquatable<ForgeTypeId>
 {
-	public ForgeTypeId() : this("") { }
 	public ForgeTypeId(string typeId) => TypeId = typeId ?? "";
 	public string TypeId { get; }
 	public bool Equals(ForgeTypeId o) => o is not null && o.TypeId == TypeId;
@@ -34,7 +33,6 @@ public static partial class SpecTypeId
 public static partial class GroupTypeId
 {
 	public static ForgeTypeId Data { get; } = new("autodesk.parameter.group:data-1.0.0");
-	public static ForgeTypeId Text { get; } = new("autodesk.parameter.group:text-1.0.0");
 }
 public abstract partial class Definition
 {
@@ -258,8 +256,8 @@ public abstract partial class ElementBinding
 	protected ElementBinding(CategorySet categories) => Categories = categories ?? new CategorySet();
 	public CategorySet Categories { get; set; }
 }
-public partial class InstanceBinding : ElementBinding { public InstanceBinding() : base(null) { } public InstanceBinding(CategorySet categories) : base(categories) { } }
-public partial class TypeBinding : ElementBinding { public TypeBinding() : base(null) { } public TypeBinding(CategorySet categories) : base(categories) { } }
+public partial class InstanceBinding : ElementBinding { public InstanceBinding(CategorySet categories) : base(categories) { } }
+public partial class TypeBinding : ElementBinding { public TypeBinding(CategorySet categories) : base(categories) { } }
 public partial class DefinitionBindingMapIterator
 {
 	readonly List<(Definition def, ElementBinding binding, ForgeTypeId group, ElementId id)> items;

@@ -5,7 +5,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using OperationCanceledException = Autodesk.Revit.Exceptions.OperationCanceledException;
 namespace Autodesk.Revit.UI.Selection;
-public enum ObjectType { Nothing, Element }
+public enum ObjectType { Element }
 public enum PickBoxStyle { Crossing }
 public interface ISelectionFilter { bool AllowElement(Element elem); bool AllowReference(Reference reference, XYZ position); }
 public partial class PickedBox

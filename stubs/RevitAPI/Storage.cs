@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 namespace Autodesk.Revit.DB.ExtensibleStorage
 {
-	public enum AccessLevel { Public, Vendor, Application }
+	public enum AccessLevel { Public }
 	public enum ContainerType { Simple, Array, Map }
 	public partial class FieldBuilder { internal FieldBuilder() { } }
 	public partial class SchemaBuilder
@@ -54,7 +54,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		internal readonly Dictionary<string, object> values = new();
 		public Entity() { }
 		public Entity(Schema schema) => Schema = schema;
-		public Entity(Guid schemaGuid) => Schema = Schema.Lookup(schemaGuid) ?? throw new ArgumentException("No schema with that GUID.");
 		public Entity(Entity other) { Schema = other.Schema; foreach (var kv in other.values) values[kv.Key] = CopyValue(kv.Value); }
 		public Schema Schema { get; }
 		public Guid SchemaGUID => Schema?.GUID ?? Guid.Empty;

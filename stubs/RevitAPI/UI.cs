@@ -76,7 +76,6 @@ namespace Autodesk.Revit.UI
 		public RvtApp Application { get; }
 		public UIDocument ActiveUIDocument { get; set; }
 		public DockablePane GetDockablePane(DockablePaneId id) => Application.ui.Pane(id);
-		public UIDocument OpenAndActivateDocument(string path) => ActiveUIDocument = new UIDocument(Application.OpenDocumentFile(path));
 	}
 	public partial class UIControlledApplication
 	{
@@ -159,11 +158,9 @@ namespace Autodesk.Revit.UI
 		public partial class BuiltInDockablePanes
 		{
 			public static DockablePaneId ProjectBrowser { get; } = new(new Guid("B1F6B7C2-0000-4000-8000-000000000001"));
-			internal static DockablePaneId PropertiesPalette { get; } = new(new Guid("B1F6B7C2-0000-4000-8000-000000000002"));
-			internal static DockablePaneId SystemNavigator { get; } = new(new Guid("B1F6B7C2-0000-4000-8000-000000000003"));
 		}
 	}
-	public enum DockPosition { Top = 59420, Left = 59421, Right = 59422, Bottom = 59423, Floating = 59424, Tabbed = 59425 }
+	public enum DockPosition { Right = 59422, Floating = 59424, Tabbed = 59425 }
 	public partial class DockablePaneState
 	{
 		public DockPosition DockPosition { get; set; } = DockPosition.Floating;
@@ -188,9 +185,9 @@ namespace Autodesk.Revit.UI
 		public void Show() { shown = true; Console.WriteLine($"[DockablePane] show \"{title}\""); }
 		public void Hide() { shown = false; Console.WriteLine($"[DockablePane] hide \"{title}\""); }
 		public bool IsShown() => shown;
-		internal static bool IsBuiltIn(DockablePaneId id) => new[] { DockablePanes.BuiltInDockablePanes.ProjectBrowser, DockablePanes.BuiltInDockablePanes.PropertiesPalette, DockablePanes.BuiltInDockablePanes.SystemNavigator }.Contains(id);
+		internal static bool IsBuiltIn(DockablePaneId id) => id.Equals(DockablePanes.BuiltInDockablePanes.ProjectBrowser);
 	}
-	public enum RibbonItemType { PushButton, PulldownButton }
+	public enum RibbonItemType { PushButton }
 	public abstract partial class RibbonItemData
 	{
 		protected RibbonItemData(string name) => Name = name;
@@ -211,9 +208,7 @@ namespace Autodesk.Revit.UI
 		public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text) { AssemblyName = assemblyName; ClassName = className; }
 		public string AssemblyName { get; set; }
 		public string ClassName { get; set; }
-		public string AvailabilityClassName { get; set; }
 	}
-	public partial class PulldownButtonData : ButtonData { public PulldownButtonData(string name, string text) : base(name, text) { } }
 	public partial class RibbonItem
 	{
 		internal RibbonItem(RibbonItemData d, RibbonItemType type) { Name = d.Name; ItemText = d.Text; ToolTip = d.ToolTip; LongDescription = d.LongDescription; ItemType = type; }
@@ -228,12 +223,10 @@ namespace Autodesk.Revit.UI
 	public partial class RibbonButton : RibbonItem { internal RibbonButton(ButtonData d, RibbonItemType type) : base(d, type) { } }
 	public partial class PushButton : RibbonButton
 	{
-		internal PushButton(PushButtonData d) : base(d, RibbonItemType.PushButton) { AssemblyName = d.AssemblyName; ClassName = d.ClassName; AvailabilityClassName = d.AvailabilityClassName; }
+		internal PushButton(PushButtonData d) : base(d, RibbonItemType.PushButton) { AssemblyName = d.AssemblyName; ClassName = d.ClassName; }
 		public string AssemblyName { get; set; }
 		public string ClassName { get; set; }
-		public string AvailabilityClassName { get; set; }
 	}
-	public partial class PulldownButton : RibbonButton { internal PulldownButton(PulldownButtonData d) : base(d, RibbonItemType.PulldownButton) { } }
 	public partial class RibbonPanel
 	{
 		readonly List<RibbonItem> items = new();
@@ -244,15 +237,15 @@ namespace Autodesk.Revit.UI
 		public RibbonItem AddItem(RibbonItemData data)
 		{
 			if (items.Any(i => i.Name == data.Name)) throw new ArgumentException($"An item named \"{data.Name}\" already exists in the panel.");
-			RibbonItem item = data is PushButtonData p ? new PushButton(p) : data is PulldownButtonData pd ? new PulldownButton(pd) : throw new ArgumentException("Unsupported item data.");
+			RibbonItem item = data is PushButtonData p ? new PushButton(p) : throw new ArgumentException("Unsupported item data.");
 			items.Add(item);
 			return item;
 		}
 		public IList<RibbonItem> GetItems() => items.ToList();
 	}
 	[Flags] public enum TaskDialogCommonButtons { None = 0, Ok = 1, Yes = 2, No = 4, Cancel = 8, Retry = 16, Close = 32 }
-	public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8, CommandLink1 = 1001, CommandLink2 = 1002, CommandLink3 = 1003, CommandLink4 = 1004 }
-	public enum TaskDialogCommandLinkId { CommandLink1 = 1001, CommandLink2 = 1002, CommandLink3 = 1003, CommandLink4 = 1004 }
+	public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8, CommandLink1 = 1001, CommandLink2 = 1002 }
+	public enum TaskDialogCommandLinkId { CommandLink1 = 1001, CommandLink2 = 1002 }
 	public partial class TaskDialog
 	{
 		static readonly Queue<TaskDialogResult> answers = new();
@@ -265,14 +258,13 @@ namespace Autodesk.Revit.UI
 		public bool TitleAutoPrefix { get; set; } = true;
 		public string MainInstruction { get; set; }
 		public string MainContent { get; set; }
-		public string ExpandedContent { get; set; }
 		public TaskDialogCommonButtons CommonButtons { get; set; }
 		public TaskDialogResult DefaultButton { get; set; }
 		public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent) => links.Add((id, mainContent));
 		public TaskDialogResult Show()
 		{
 			Console.WriteLine($"[TaskDialog] {Title}");
-			foreach (var t in new[] { MainInstruction, MainContent, ExpandedContent }) if (!string.IsNullOrEmpty(t)) Console.WriteLine("  " + t.Replace("\n", "\n  "));
+			foreach (var t in new[] { MainInstruction, MainContent }) if (!string.IsNullOrEmpty(t)) Console.WriteLine("  " + t.Replace("\n", "\n  "));
 			foreach (var l in links) Console.WriteLine($"  [{l.id}] {l.text}");
 			if (CommonButtons != TaskDialogCommonButtons.None) Console.WriteLine($"  buttons: {CommonButtons}");
 			lock (Log) Log.Add($"{Title}: {MainInstruction ?? MainContent}");

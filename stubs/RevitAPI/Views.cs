@@ -349,7 +349,6 @@ public partial class ScheduleFieldId : IEquatable<ScheduleFieldId>
 }
 public partial class SchedulableField
 {
-	public SchedulableField() : this(ScheduleFieldType.Instance, InvalidElementId) { }
 	public SchedulableField(ScheduleFieldType fieldType, ElementId parameterId) { FieldType = fieldType; ParameterId = parameterId; }
 	internal string KnownName { get; set; }
 	public ScheduleFieldType FieldType { get; set; }
@@ -369,7 +368,6 @@ public partial class ScheduleField
 }
 public partial class ScheduleFilter
 {
-	public ScheduleFilter() { }
 	public ScheduleFilter(ScheduleFieldId fieldId, ScheduleFilterType filterType) { FieldId = fieldId; FilterType = filterType; }
 	public ScheduleFilter(ScheduleFieldId fieldId, ScheduleFilterType filterType, string value) : this(fieldId, filterType) => Value = value;
 	public ScheduleFieldId FieldId { get; set; }
