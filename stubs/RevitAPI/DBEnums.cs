@@ -56,4 +56,4 @@ public enum TagMode { TM_ADDBY_CATEGORY, TM_ADDBY_MULTICATEGORY, TM_ADDBY_MATERI
 public enum TagOrientation { Horizontal }
 public enum LeaderEndCondition { Attached, Free }
 public enum ScheduleFieldType { Instance, ElementType, Count, Material, MaterialQuantity }
-public enum ScheduleFilterType { Invalid, Equal, NotEqual, GreaterThan, GreaterThanOrEqual, LessThan, LessThanOrEqual, Contains, NotContains, BeginsWith, NotBeginsWith, EndsWith, NotEndsWith, HasParameter, HasValue, HasNoValue }
+public enum ScheduleFilterType { Equal, NotEqual, GreaterThan, GreaterThanOrEqual, LessThan, LessThanOrEqual, Contains, NotContains, BeginsWith, NotBeginsWith, EndsWith, NotEndsWith, HasParameter, HasValue, HasNoValue }
