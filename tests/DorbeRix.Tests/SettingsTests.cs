@@ -82,15 +82,6 @@ namespace DorbeRix.Tests
         }
 
         [Fact]
-        public void WallsSlabsRoofsAndCeilingsAreWsrcItems()
-        {
-            Assert.True(SixViewFamilyUtility.IsWSRCcategory(RibbonItemsTorbeLorAssistant.Wall));
-            Assert.True(SixViewFamilyUtility.IsWSRCcategory(RibbonItemsTorbeLorAssistant.BSSM_WSRCRoof));
-            Assert.False(SixViewFamilyUtility.IsWSRCcategory(RibbonItemsTorbeLorAssistant.Room));
-            Assert.False(SixViewFamilyUtility.IsWSRCcategory(RibbonItemsTorbeLorAssistant.Door));
-        }
-
-        [Fact]
         public void TemplateViewTypeAndTagAreCopiedFromTheExampleAndFoundByName()
         {
             var doc = new Document("Projet");

@@ -87,6 +87,23 @@ namespace DorbeRix.Tests
                 return new ExternalCommandData(new UIApplication(Doc.Application) { ActiveUIDocument = uiDoc });
             }
 
+            /// <summary>A plan of the six-view sheet whose UniqueId is sheetUid. Inside a transaction.</summary>
+            public ViewPlan RobotPlan(string sheetUid)
+            {
+                var plan = ViewPlan.Create(Doc, Doc.Elements.OfType<ViewFamilyType>().First(x => x.ViewFamily == ViewFamily.FloorPlan).Id, Ground.Id);
+                plan.CreateAndSetValuesToSharedParametersHelper(SharedParameterNames.ViewUid, sheetUid, false);
+                return plan;
+            }
+
+            /// <summary>A section of the sheet sheetUid (null: not made by a robot) and Revit's viewer element, its marker, named as the section. Inside a transaction.</summary>
+            public Element SectionMarker(string sheetUid)
+            {
+                var type = Doc.Elements.OfType<ViewFamilyType>().First(x => x.ViewFamily == ViewFamily.Section);
+                var section = ViewSection.CreateSection(Doc, type.Id, new BoundingBoxXYZ { Min = new XYZ(-5, 0, 0), Max = new XYZ(5, 9, 3) });
+                if (sheetUid != null) section.CreateAndSetValuesToSharedParametersHelper(SharedParameterNames.ViewUid, sheetUid, false);
+                return new Element(Doc) { Category = Doc.Settings.Categories[BuiltInCategory.OST_Sections], Name = section.Name };
+            }
+
             public void InTransaction(System.Action action)
             {
                 using (var t = new Transaction(Doc, "test"))
@@ -308,25 +325,14 @@ namespace DorbeRix.Tests
         {
             var b = new Building();
             var message = "";
-            var type = b.Doc.Elements.OfType<ViewFamilyType>().First(x => x.ViewFamily == ViewFamily.Section);
-            var floorType = b.Doc.Elements.OfType<ViewFamilyType>().First(x => x.ViewFamily == ViewFamily.FloorPlan);
             ViewPlan plan = null;
             Element own = null, foreign = null, manual = null;
             b.InTransaction(() =>
             {
-                plan = ViewPlan.Create(b.Doc, floorType.Id, b.Ground.Id);
-                var box = new BoundingBoxXYZ { Min = new XYZ(-5, 0, 0), Max = new XYZ(5, 9, 3) };
-                Element Section(string sheetUid)
-                {
-                    var section = ViewSection.CreateSection(b.Doc, type.Id, box);
-                    if (sheetUid != null) section.CreateAndSetValuesToSharedParametersHelper(SharedParameterNames.ViewUid, sheetUid, false);
-                    // Revit's viewer element: the section marker, named as its view
-                    return new Element(b.Doc) { Category = b.Doc.Settings.Categories[BuiltInCategory.OST_Sections], Name = section.Name };
-                }
-                plan.CreateAndSetValuesToSharedParametersHelper(SharedParameterNames.ViewUid, "feuille-A", false);
-                own = Section("feuille-A");
-                foreign = Section("feuille-B");
-                manual = Section(null);
+                plan = b.RobotPlan("feuille-A");
+                own = b.SectionMarker("feuille-A");
+                foreign = b.SectionMarker("feuille-B");
+                manual = b.SectionMarker(null);
             });
 
             new SixViewHideOneNotNeededSections().Execute(b.Command(plan), ref message, new ElementSet());
@@ -334,6 +340,26 @@ namespace DorbeRix.Tests
             Assert.True(foreign.IsHidden(plan));
             Assert.False(own.IsHidden(plan));
             Assert.False(manual.IsHidden(plan));
+        }
+
+        [Fact]
+        public void HideAllHidesOnEveryRobotPlanTheMarkersOfTheOtherSheetsSections()
+        {
+            var b = new Building();
+            var message = "";
+            ViewPlan planA = null, planB = null;
+            Element markerA = null, markerB = null;
+            b.InTransaction(() =>
+            {
+                planA = b.RobotPlan("feuille-A");
+                planB = b.RobotPlan("feuille-B");
+                markerA = b.SectionMarker("feuille-A");
+                markerB = b.SectionMarker("feuille-B");
+            });
+
+            new SixViewHideAllNotNeededSections().Execute(b.Command(planA), ref message, new ElementSet());
+
+            Assert.True(markerB.IsHidden(planA) && markerA.IsHidden(planB));
         }
 
         [Fact]

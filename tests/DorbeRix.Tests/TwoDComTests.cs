@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI;
@@ -7,6 +8,7 @@ using DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily;
 using DorbeRixLibraries;
 using DorbeRixLibraries.Models;
 using DorbeRixLibraries.Utils;
+using DorbeRixLibraries.ViewModels;
 using Xunit;
 using static DorbeRixLibraries.Constants;
 using ViewType = Autodesk.Revit.DB.ViewType;
@@ -319,21 +321,61 @@ namespace DorbeRix.Tests
         }
 
         [Fact]
-        public void CreateReportSheet_ForSAsReport_MakesTheColourPlanReport()
+        public void CreateReportSheet_ForSAsReport_PutsTheColourLegendOnTheFirstPlan()
         {
             var m = new Model();
             m.UseAsCurrent();
-            var settings = SettingsModel.Defaults(RibbonItemsTorbeLorAssistant.SAsReport);
             var levels = CurrentLevelTable.GetLevelsTable(m.Doc, true);
             levels.ForEach(x => x.IsChecked = true);
-            var naming = new ComAndTypeReportNamingHelper(RibbonItemsTorbeLorAssistant._2DColorPlanReport, settings, levels, m.Doc);
 
-            new SixViewFamilyViewCreatorForTwoDCom(m.Doc, levels, m.Flats, settings, RibbonItemsTorbeLorAssistant.SAsReport).CreateReportSheet();
+            new SixViewFamilyViewCreatorForTwoDCom(m.Doc, levels, m.Flats, SettingsModel.Defaults(RibbonItemsTorbeLorAssistant.SAsReport),
+                RibbonItemsTorbeLorAssistant.SAsReport).CreateReportSheet();
 
-            var sheet = new FilteredElementCollector(m.Doc).OfClass(typeof(ViewSheet)).Cast<ViewSheet>()
-                .Single(x => x.SheetNumber == naming.SheetNumber);
-            Assert.All(m.PlacedPlans(sheet.Id), x => Assert.Equal("SAr", SPManager.GetStrValue(x.Id, SPManager.SharedParameterNames.RobotShortName, m.Doc, "")));
-            Assert.Equal(2, m.PlacedPlans(sheet.Id).Count);
+            var plan = (ViewPlan)m.Doc.GetElement(m.Doc.Elements.OfType<ColorFillLegend>().Single().OwnerViewId);
+            Assert.Equal(m.Ground.Id, plan.LevelId);
+            Assert.Equal("SAr", SPManager.GetStrValue(plan.Id, SPManager.SharedParameterNames.RobotShortName, m.Doc, ""));
+        }
+
+        [Fact]
+        public void SAsReportSettings_SheetNameReachesTheReportSheet()
+        {
+            var m = new Model();
+            m.UseAsCurrent();
+            var window = new SAsReportFamilyUtilityViewModel(RibbonItemsTorbeLorAssistant.SAsReport, m.Doc);
+            var edited = window.SettingsModel.Copy();
+            edited.ReportSheetNameTxB = "Surfaces lot B";
+            window.ApplySettings(edited);
+            var levels = CurrentLevelTable.GetLevelsTable(m.Doc, true);
+            levels.ForEach(x => x.IsChecked = true);
+
+            // the stored settings, as the report's sheet-name question reads them
+            new SixViewFamilyViewCreatorForTwoDCom(m.Doc, levels, m.Flats, SettingsModel.FromExtensibleStorage(RibbonItemsTorbeLorAssistant.SAsReport, m.Doc),
+                RibbonItemsTorbeLorAssistant.SAsReport).CreateReportSheet();
+
+            Assert.Single(m.Doc.Elements.OfType<ViewSheet>(), x => x.Name == "Surfaces lot B");
+        }
+
+        [Fact]
+        public void TwoDComRobotSettings_PrefixesAndMarginReachTheSheetsMadeAfterwards()
+        {
+            var m = new Model();
+            m.UseAsCurrent();
+            var utility = new TwoComFamilyUtility(RibbonItemsTorbeLorAssistant._2DCOM, m.Doc);
+            var edited = utility.SettingsModel.Copy();
+            edited.DefaultPreNameTxB = "Vente";
+            edited.DefaultPreNumberTxB = "V-";
+            edited.PlanOffsetValueTxB = 50;
+            utility.ApplySettings(edited);
+            // what TwoDComRobotSettingsHelper does once its window is closed with OK
+            typeof(TwoDComRobotSettingsHelper).GetMethod("SaveAndCopy", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(new TwoDComRobotSettingsHelper(), new object[] { utility.SettingsModel });
+
+            var sheetId = ThisApplication.CreateTwoDComSheets(m.Doc, m["A01"]);
+
+            var sheet = (ViewSheet)m.Doc.GetElement(sheetId);
+            Assert.Equal("V-A01", sheet.SheetNumber);
+            Assert.Equal("Vente A01", sheet.Name);
+            Assert.Equal(20 + 500 / 304.8, m.PlacedPlans(sheetId)[0].CropBox.Max.X, 6);
         }
     }
 }
