@@ -50,14 +50,14 @@ namespace DorbeRixLibraries
         public void InitBaseSheet()
         {
             if (Document == null || !Document.IsValidObject) return;
-            // The add-in's title block and plan type (the settings' own defaults) come from the example model when missing.
-            new SixViewFamilyUtility().EnsureNeededTypesExist(Document, new SettingsModel(), false);
             var existing = FindSheet(Document, BaseSheetName);
             if (existing != null)
             {
                 m_curBase2DSheetId = existing.Id;
                 return;
             }
+            // The add-in's title block and plan type (the settings' own defaults) come from the example model when missing, for the new base sheet.
+            new SixViewFamilyUtility().EnsureNeededTypesExist(Document, new SettingsModel(), false);
             using (var t = new Transaction(Document))
             {
                 t.Start("tCreateBase2DComSheet");
