@@ -11,10 +11,9 @@ namespace DorbeRix
     {
         public void Execute(UIApplication uiapp)
         {
-            // Throws when no project is active, since ActiveUIDocument is used without a null
-            // check.
+            // Does nothing when no project is active.
             UIDocument uidoc = uiapp.ActiveUIDocument;
-            Autodesk.Revit.DB.Document thisDoc = uidoc.Document;
+            Autodesk.Revit.DB.Document thisDoc = uidoc?.Document;
             if (thisDoc == null) return;
             ThisApplication.UpdateCurrentDocAccordingToStaticDataThisAppInstAndMainPage(thisDoc);
         }

@@ -216,6 +216,7 @@ namespace DorbeRix
         public void SetRedColorForAllApplyButtons()
         {
             BtnApply.Background = System.Windows.Media.Brushes.Red;
+            m_WasWarnedSettingsApply = false;
         }
 
         private void SetDefaultColorForAllApplyButtons()

@@ -359,13 +359,13 @@ namespace DorbeRix
             }
         }
         /// <summary>
-        /// Returns the approval flag, not a test of the send date.
+        /// True when the row holds a send date.
         /// </summary>
         public bool DateEnvoiExist
         {
             get
             {
-                return m_Approved;
+                return m_DateFSSend.Length > 0;
             }
         }
         public string DateFScreation

@@ -50,11 +50,17 @@ namespace DorbeRix
             DgrFlatSurfacesTable.ItemsSource = FlatSurfacesTable.GetFSListTable();
             DgrFlatSurfacesTable.Items.Refresh();
 
+            // CreateSheet runs only after the tables grid is filled, because it hands
+            // DgrFlatSurfacesTable to the handler, and before the room grid, which may stay empty.
+            if (_createSheet)
+            {
+                CreateSheet();
+            }
+
             // prepare sorting table of rooms    
             List<Flat> listFlats = new List<Flat>();
             // Only flats with a positive habitable surface take part; with none of them the room
-            // grid stays empty and a pending CreateSheet request from the constructor is never
-            // run.
+            // grid stays empty.
             if(ThisApplication.CurrentFlatListInst != null)
                 listFlats = ThisApplication.CurrentFlatListInst.Where(a => a.HabSurfDouble > 0).ToList();     
             if (listFlats.Count == 0)
@@ -85,13 +91,6 @@ namespace DorbeRix
             
             DgRooms.ItemsSource = RoomTable;
             DgRooms.Items.Refresh();
-
-            // CreateSheet runs only after the grids are filled, because it hands
-            // DgrFlatSurfacesTable to the handler.
-            if (_createSheet)
-            {
-                CreateSheet();
-            }
         }
 
         private void BtnSurfaceAnalystHelp_OnClick(object sender, RoutedEventArgs e)
@@ -116,10 +115,11 @@ namespace DorbeRix
            
             ((Window)((ContainerForWPFform)Parent)).Hide();// Hide main window while processing..
 
-            // The reordered list replaces the shared table, so the grid now shows every room, not
-            // just the filtered set built on load.
+            // The reordered list replaces the shared table; the grid keeps only the rooms it
+            // showed, in their new order.
+            var shownRooms = DgRooms.ItemsSource.Cast<OrderedClassifiedRoomsModel>().ToList();
             ThisApplication.CurrentRoomsTableInst =  OrderedClassifiedRoomsModel.ChangeRoomsOrder(ThisApplication.CurrentRoomsTableInst, selectedRoom); 
-            DgRooms.ItemsSource = ThisApplication.CurrentRoomsTableInst;
+            DgRooms.ItemsSource = ThisApplication.CurrentRoomsTableInst.Where(shownRooms.Contains).ToList();
             DgRooms.Items.Refresh();
             // A red Apply button marks an order change that has not been sent to the handler yet;
             // Apply clears it.
@@ -135,8 +135,9 @@ namespace DorbeRix
 
             ((Window)((ContainerForWPFform)Parent)).Hide(); // Hide main window while processing..
             
+            var shownRooms = DgRooms.ItemsSource.Cast<OrderedClassifiedRoomsModel>().ToList();
             ThisApplication.CurrentRoomsTableInst = OrderedClassifiedRoomsModel.ChangeRoomsOrder(ThisApplication.CurrentRoomsTableInst, selectedRoom, true);
-            DgRooms.ItemsSource = ThisApplication.CurrentRoomsTableInst;
+            DgRooms.ItemsSource = ThisApplication.CurrentRoomsTableInst.Where(shownRooms.Contains).ToList();
             DgRooms.Items.Refresh();
             BtnApplySettings.Background = Brushes.Red; 
             ((Window)((ContainerForWPFform)Parent)).ShowDialog();

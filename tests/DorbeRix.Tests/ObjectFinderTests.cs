@@ -175,6 +175,26 @@ namespace DorbeRix.Tests
 
             XYZ forward = creator.ThreeDView.GetOrientation().ForwardDirection;
             Assert.Equal(-145, Math.Atan2(forward.Y, forward.X) * 180 / Math.PI, 6);
+
+            // the box turned with the plan, then moved onto a picked centre
+            creator.RotateSectionBoxAccordingToPlanRotation();
+            creator.CenterPickedBox = new XYZ(30, 40, 0);
+            creator.TranslateSectionBox();
+            BoundingBoxXYZ box = creator.ThreeDView.GetSectionBox();
+            XYZ centre = box.Transform.OfPoint((box.Min + box.Max) / 2);
+            Assert.Equal(30, centre.X, 6);
+            Assert.Equal(40, centre.Y, 6);
+        }
+
+        [Fact]
+        public void PlanWithoutLevelOfItsOwn_TakesItsLimitsFromItsViewRange()
+        {
+            var m = new Model();
+            m.Plan.LevelId = ElementId.InvalidElementId;
+            var limits = new ViewRangeLimits(m.Plan);
+
+            Assert.Null(limits.ViewLevel);
+            Assert.Equal(m.Plan.GetViewRange().GetOffset(PlanViewPlane.TopClipPlane), limits.TopLimit, 6);
         }
 
         [Fact]

@@ -150,6 +150,9 @@ namespace DorbeRix.Tests
             Assert.Empty(ThisApplication.CurrentUpdatingList);
             Assert.Equal(new[] { model.SejourA02.Id, model.ChambreA02.Id, model.BalconA02.Id }.OrderBy(x => x.Value),
                 new UIDocument(model.Doc).Selection.GetElementIds().OrderBy(x => x.Value));
+
+            // Raised again after the project is closed: nothing to update, and no crash.
+            new APIExternalEventHandler().Execute(new UIApplication(model.Doc.Application));
         }
 
         [Fact]

@@ -40,7 +40,8 @@ namespace DorbeRix.TopLevelCommands.AnalystRobots
             
             DebugManager.MethEnd(nameof(FsAnalystCreate));
             
-            return Result.Succeeded;
+            // A cancelled document choice or a failed upload gives no reply.
+            return reply == null ? Result.Cancelled : Result.Succeeded;
         }
     }
 }

@@ -31,13 +31,13 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             {
                 return Autodesk.Revit.UI.Result.Failed;
             }
-            // The tooltip is only closed after a successful pick; when picking fails, the method
-            // returns before the Close call.
+            // The tooltip is closed once the pick is over, whether it succeeded or not.
             var frmBottomRightToolTips = new FrmBottomRightToolTips("Please pick an object", null, null, 150, 15000);
             frmBottomRightToolTips.Show();
             bool successfull = task1Creator.PickElementOnScreen();
             if (!successfull)
             {
+                frmBottomRightToolTips.Close();
                 return Autodesk.Revit.UI.Result.Failed;
             }
             frmBottomRightToolTips.Close();

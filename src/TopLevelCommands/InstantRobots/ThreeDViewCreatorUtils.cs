@@ -75,10 +75,10 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             // en utilisant le nouveau centre de la section box et l'ancien
             Transform trf = Transform.CreateTranslation(pointUsedForXy - pointUsedForZ);
 
-            // Composes the translation into the box's own transform, so the box keeps its size and
-            // rotation and only its origin moves. The XY offset comes from the picked centre and
-            // the Z offset is zero, so the height stays as it was.
-            sectionBox.Transform = sectionBox.Transform.Multiply(trf);
+            // Applies the world-space translation after the box's own transform, so the box keeps
+            // its size and rotation and only its origin moves. The XY offset comes from the picked
+            // centre and the Z offset is zero, so the height stays as it was.
+            sectionBox.Transform = trf.Multiply(sectionBox.Transform);
 
             using (Transaction t = new Transaction(PlanView.Document, "translate"))
             {

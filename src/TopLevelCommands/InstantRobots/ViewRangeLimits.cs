@@ -47,10 +47,10 @@ public class ViewRangeLimits
     /// <returns>Top or bottom limit</returns>
     private double TopBottomLimit(PlanViewPlane planViewPlane)
     {
-        // Default computed from the view level first; it is returned when the view range plane has
-        // no usable level. ViewLevel may be null, so this line throws for a view with neither a
-        // level nor a GenLevel.
-        double res = planViewPlane == PlanViewPlane.TopClipPlane
+        // Default computed from the view level; it is returned only when the view range plane has
+        // no usable level, so a view with neither a level nor a GenLevel still gets its range
+        // level.
+        double Default() => planViewPlane == PlanViewPlane.TopClipPlane
                          ? ViewLevel.ProjectElevation + UpperOffset
                          : ViewLevel.ProjectElevation - BottomOffset;
 
@@ -62,13 +62,13 @@ public class ViewRangeLimits
 
         // Non-positive ids cover InvalidElementId and the special "unlimited" level ids, which
         // name no real level.
-        if (lvId.IntegerValue() <= 0) return res;
+        if (lvId.IntegerValue() <= 0) return Default();
 
-        if (_viewPlan.Document.GetElement(lvId) is not Level level) return res;
+        if (_viewPlan.Document.GetElement(lvId) is not Level level) return Default();
 
         // Both branches add the plane offset to the level elevation, so for either plane the
         // result is level elevation plus the stored offset, in feet.
-        res = planViewPlane == PlanViewPlane.TopClipPlane
+        double res = planViewPlane == PlanViewPlane.TopClipPlane
                   ? level.ProjectElevation + offset
                   : level.ProjectElevation + offset;
 
