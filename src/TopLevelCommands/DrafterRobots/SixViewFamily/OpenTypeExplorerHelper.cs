@@ -66,9 +66,14 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily;
          PlanView = sheet.GetViewPlanWithLowestScale();
          PickedElement = strIdValue.GetElementByTorbelorIdSpValue(_doc, ItemsTorbeLor);
          // A sheet callout counts as a match even when no element is found, so PickedElement may
-         // be null while Init returns true.
+         // be null while Init returns true. Otherwise the sheet's item kind and plan are cleared so
+         // the plain-element fallback does not keep them.
          if(PickedElement == null && ItemsTorbeLor != RibbonItemsTorbeLorAssistant.SheetCallout )
+         {
+            ItemsTorbeLor = RibbonItemsTorbeLorAssistant.Nothing;
+            PlanView = null;
             return false;
+         }
 
          return true;
       }

@@ -100,9 +100,9 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 					sixViewFamilyViewCreator = new SixViewFamilyViewCreator(ItemsTorbeLor, SettingsModel, PickedElementId, PickedBoundingBoxXyz, curPlanView, ThisApplication.CurrentLevelTableInst, CurrentDocument);
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
-
+				TaskDialog.Show("SixViewFamilyPicker", ex.Message);
 			}
 		}
 
@@ -315,7 +315,8 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 			}
 			catch (Exception)
 			{
-				return;
+				// A cancelled rectangle is passed on so the caller closes the tooltip window.
+				throw;
 			}
 
 			if (pickedBox == null) return;
@@ -360,8 +361,8 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 				SettingsModel.FlatNameValue = roomFlat.FlatNameValue;
 				SettingsModel.FlatTypeValue = roomFlat.FlatTypeValue;
 				// The room number is removed from the room name, so the name is stored without its
-				// number.
-				SettingsModel.RoomNameValue = room.Name.Replace(room.Number, string.Empty).Trim();
+				// number; a room without a number keeps its whole name.
+				SettingsModel.RoomNameValue = (string.IsNullOrEmpty(room.Number) ? room.Name : room.Name.Replace(room.Number, string.Empty)).Trim();
 				SettingsModel.LevelShortNameValue = ThisApplication.CurrentLevelTableInst.FirstOrDefault(ls => ls.LevelId == curPlanView.GenLevel?.Id.IntegerValue())?.ShortName;
 			}
 
@@ -489,7 +490,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 
 			if (!typeMarkValues.Any()) return typeMarkValue;
 			//If it contains the type, then there is not much detail, a suffix of _1 is added if there is another of the same type mark
-			if (typeMarkValues.Count() == 1 && writeModelNameInTypeMark) return typeMarkValue;
+			if (typeMarkValues.Count() == 1 && writeModelNameInTypeMark && typeMarkValues[0] != typeMarkValue) return typeMarkValue;
 			// Tries "base_1", "base_2" and so on up to "base_999" and returns the first one no
 			// other type uses; if all are taken the last candidate, "base_999", is returned even
 			// though it is in use.
