@@ -177,7 +177,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             BaseFloorPlanes = CreateBaseFloorPlans();
             Schedules = CreateTwoSchedules();
 
-            FillingOutTorbelorRobotSPs(Schedules.FirstOrDefault());
+            Schedules.ForEach(FillingOutTorbelorRobotSPs);
         }
         private List<Autodesk.Revit.DB.View> CreateTwoSchedules()
         {
@@ -189,19 +189,24 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             // switched temporarily. Both are restored below, because SettingsModel and
             // ItemsTorbeLor are shared state.
             var prevRibbonItem = ItemsTorbeLor;
-            PickedElementId = ElementId.InvalidElementId;
-            ItemsTorbeLor = RibbonItemsTorbeLorAssistant.Booklet6Personalized;
-            viewSchedules.Add(CreateSchedules(false).FirstOrDefault());
             // CoBs - template + recording 
             string currSettingsInstanceScheduleTemplatesItem = SettingsModel.InstanceScheduleTemplatesItem;
-            // The second schedule uses the CoBs localisation template instead of the instance
-            // template.
-            SettingsModel.InstanceScheduleTemplatesItem = SettingsModel.LocalisationPlanTemplateCoBsItem;
-            viewSchedules.Add(CreateSchedules(true).FirstOrDefault());
-
-            // reset state to avoid probs in other robots
-            SettingsModel.InstanceScheduleTemplatesItem = currSettingsInstanceScheduleTemplatesItem;
-            ItemsTorbeLor = prevRibbonItem;
+            try
+            {
+                PickedElementId = ElementId.InvalidElementId;
+                ItemsTorbeLor = RibbonItemsTorbeLorAssistant.Booklet6Personalized;
+                viewSchedules.Add(CreateSchedules(false).FirstOrDefault());
+                // The second schedule uses the CoBs localisation template instead of the instance
+                // template.
+                SettingsModel.InstanceScheduleTemplatesItem = SettingsModel.LocalisationPlanTemplateCoBsItem;
+                viewSchedules.Add(CreateSchedules(true).FirstOrDefault());
+            }
+            finally
+            {
+                // reset state to avoid probs in other robots, also when a schedule creation throws
+                SettingsModel.InstanceScheduleTemplatesItem = currSettingsInstanceScheduleTemplatesItem;
+                ItemsTorbeLor = prevRibbonItem;
+            }
             return viewSchedules;
         }
 

@@ -68,7 +68,11 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             return;
           Flat pickedFlat = GetPickedFlat(flats, doc);
           if (pickedFlat == null)
+          {
+            toolTips.Timer.Enabled = false;
+            toolTips.Close();
             return;
+          }
           // Settings are built a second time, now seeded with the picked flat and the settings
           // read earlier.
           SettingsModel = TwoComFamilyUtility.InitAndSetTwoDComSettingModel(CurrentDocument, pickedFlat, SettingsModel);
