@@ -35,12 +35,11 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             var frmBottomRightToolTips = new FrmBottomRightToolTips("Please pick an object", null, null, 150, 15000);
             frmBottomRightToolTips.Show();
             bool successfull = task1Creator.PickElementOnScreen();
+            frmBottomRightToolTips.Close();
             if (!successfull)
             {
-                frmBottomRightToolTips.Close();
                 return Autodesk.Revit.UI.Result.Failed;
             }
-            frmBottomRightToolTips.Close();
             successfull = task1Creator.InitCategoryAndMaterial();
 
             if (!successfull)
