@@ -181,7 +181,7 @@ namespace DorbeRixLibraries
         {
             var doc = Document;
             var settings = SettingsModel.Defaults(RibbonItemsTorbeLorAssistant._2DCOM);
-            var titleBlock = TitleBlockSymbols(doc).FirstOrDefault(x => x.Name == settings.TitleBlockItem)
+            var titleBlock = SixViewFamilyUtility.FindFamilySymbol(doc, (int)BuiltInCategory.OST_TitleBlocks, settings.TitleBlockItem)
                              ?? TitleBlockSymbols(doc).FirstOrDefault();
             var sheet = ViewSheet.Create(doc, titleBlock?.Id ?? ElementId.InvalidElementId);
             sheet.Name = BaseSheetName;
@@ -195,7 +195,7 @@ namespace DorbeRixLibraries
             if (level == null || planType == null) return sheet;
             var plan = ViewPlan.Create(doc, planType.Id, level.Id);
             ViewUtils.RenameView(plan, BasePlanName);
-            Viewport.Create(doc, sheet.Id, plan.Id, SheetCenter(doc, sheet));
+            Viewport.Create(doc, sheet.Id, plan.Id, SheetCenter(sheet));
             return sheet;
         }
 
@@ -225,7 +225,7 @@ namespace DorbeRixLibraries
                 double sheetX = center.X;
                 foreach (var level in levels)
                 {
-                    var box = RoomsBox(rooms.Where(x => x.LevelId == level.Id), offset);
+                    var box = gUtil.RoomsBox(rooms.Where(x => x.LevelId == level.Id), offset);
                     if (box == null) continue;
                     var plan = ViewPlan.Create(doc, basePlan.GetTypeId(), level.Id);
                     plan.ViewTemplateId = basePlan.ViewTemplateId;
@@ -236,7 +236,7 @@ namespace DorbeRixLibraries
                     ViewUtils.RenameView(plan, $"{sheet.SheetNumber} - {level.Name}");
                     double width = (box.Max.X - box.Min.X) / Math.Max(1, plan.Scale);
                     Viewport.Create(doc, sheet.Id, plan.Id, new XYZ(sheetX, center.Y, 0));
-                    sheetX += width + MmToFeet(GapBetweenPlansInMm);
+                    sheetX += width + gUtil.ConvertMillimetresToFeet(GapBetweenPlansInMm);
                 }
             }
             foreach (var baseSchedule in SheetScheduleInstances(doc, baseSheet))
@@ -248,27 +248,13 @@ namespace DorbeRixLibraries
             var stored = new GeometricalSettings(doc).Read(GeometricalSettingsKeys.Plan_scale);
             double mm = double.TryParse(stored.Replace(',', '.'), System.Globalization.NumberStyles.Float,
                 System.Globalization.CultureInfo.InvariantCulture, out var value) && value > 0 ? value : DefaultCropOffsetInMm;
-            return MmToFeet(mm);
-        }
-
-        private static double MmToFeet(double mm) => mm / 304.8;
-
-        private static BoundingBoxXYZ RoomsBox(IEnumerable<Room> rooms, double offset)
-        {
-            var boxes = rooms.Select(x => x.get_BoundingBox(null)).Where(x => x != null).ToList();
-            if (!boxes.Any()) return null;
-            return new BoundingBoxXYZ
-            {
-                Min = new XYZ(boxes.Min(b => b.Min.X) - offset, boxes.Min(b => b.Min.Y) - offset, boxes.Min(b => b.Min.Z)),
-                Max = new XYZ(boxes.Max(b => b.Max.X) + offset, boxes.Max(b => b.Max.Y) + offset, boxes.Max(b => b.Max.Z))
-            };
+            return gUtil.ConvertMillimetresToFeet(mm);
         }
 
         private static List<Room> FlatRooms(Flat flat)
         {
             if (flat?.FlatDoc == null) return new List<Room>();
-            return new FilteredElementCollector(flat.FlatDoc).OfCategory(BuiltInCategory.OST_Rooms)
-                .WhereElementIsNotElementType().OfType<Room>().Where(flat.RoomIsInFlat).ToList();
+            return flat.FlatRoomDataTable.Select(x => x.RoomObj).Where(x => x.IsValidObject).ToList();
         }
 
         private static void DeleteSheetAndItsOwnViews(Document doc, ViewSheet sheet)
@@ -305,16 +291,12 @@ namespace DorbeRixLibraries
 
         private static ElementId TitleBlockTypeId(ViewSheet sheet)
         {
-            var titleBlock = new FilteredElementCollector(sheet.Document).OfCategory(BuiltInCategory.OST_TitleBlocks)
-                .WhereElementIsNotElementType().FirstOrDefault(x => x.OwnerViewId == sheet.Id);
-            return titleBlock?.GetTypeId() ?? ElementId.InvalidElementId;
+            return ViewUtils.TitleBlockOn(sheet)?.GetTypeId() ?? ElementId.InvalidElementId;
         }
 
-        private static XYZ SheetCenter(Document doc, ViewSheet sheet)
+        private static XYZ SheetCenter(ViewSheet sheet)
         {
-            var titleBlock = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_TitleBlocks)
-                .WhereElementIsNotElementType().FirstOrDefault(x => x.OwnerViewId == sheet.Id);
-            var box = titleBlock?.get_BoundingBox(sheet);
+            var box = ViewUtils.TitleBlockOn(sheet)?.get_BoundingBox(sheet);
             return box == null ? new XYZ(0.7, 0.5, 0) : (box.Min + box.Max) / 2;
         }
 

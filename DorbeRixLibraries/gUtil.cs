@@ -42,17 +42,25 @@ namespace DorbeRixLibraries
         // Rectangle autour de toutes les pièces placées, agrandi de offsetMm ; null sans pièce.
         public static CurveLoop GetAllRoomsOffsetCropRegion(Document doc, double offsetMm)
         {
-            List<BoundingBoxXYZ> boxes;
+            BoundingBoxXYZ box;
             using (var collector = new FilteredElementCollector(doc))
             {
-                boxes = collector.OfCategory(BuiltInCategory.OST_Rooms).OfType<Room>()
-                    .Select(x => x.get_BoundingBox(null)).Where(x => x != null).ToList();
+                box = RoomsBox(collector.OfCategory(BuiltInCategory.OST_Rooms).OfType<Room>(), ConvertMillimetresToFeet(offsetMm));
             }
+            if (box == null) return null;
+            return RectangleLoop(new XYZ(box.Min.X, box.Min.Y, 0), new XYZ(box.Max.X, box.Max.Y, 0));
+        }
+
+        // Union of the rooms' boxes, widened by the offset (feet) in X and Y only; null when no room has a box.
+        public static BoundingBoxXYZ RoomsBox(IEnumerable<Room> rooms, double offset)
+        {
+            var boxes = rooms.Select(x => x.get_BoundingBox(null)).Where(x => x != null).ToList();
             if (!boxes.Any()) return null;
-            var offset = ConvertMillimetresToFeet(offsetMm);
-            var min = new XYZ(boxes.Min(b => b.Min.X) - offset, boxes.Min(b => b.Min.Y) - offset, 0);
-            var max = new XYZ(boxes.Max(b => b.Max.X) + offset, boxes.Max(b => b.Max.Y) + offset, 0);
-            return RectangleLoop(min, max);
+            return new BoundingBoxXYZ
+            {
+                Min = new XYZ(boxes.Min(b => b.Min.X) - offset, boxes.Min(b => b.Min.Y) - offset, boxes.Min(b => b.Min.Z)),
+                Max = new XYZ(boxes.Max(b => b.Max.X) + offset, boxes.Max(b => b.Max.Y) + offset, boxes.Max(b => b.Max.Z))
+            };
         }
 
         public static CurveLoop RectangleLoop(XYZ min, XYZ max)

@@ -351,18 +351,9 @@ namespace DorbeRix
             new UIDocument(doc).ActiveView = view;
         }
 
-        private static BoundingBoxXYZ FlatRoomsBox(Flat flat, Level level)
-        {
-            var boxes = flat.FlatRoomDataTable.Where(x => x.RoomObj.IsValidObject && x.RoomObj.LevelId == level.Id)
-                .Select(x => x.RoomObj.get_BoundingBox(null)).Where(x => x != null).ToList();
-            if (!boxes.Any()) return null;
-            var margin = 1000 / 304.8;
-            return new BoundingBoxXYZ
-            {
-                Min = new XYZ(boxes.Min(b => b.Min.X) - margin, boxes.Min(b => b.Min.Y) - margin, boxes.Min(b => b.Min.Z)),
-                Max = new XYZ(boxes.Max(b => b.Max.X) + margin, boxes.Max(b => b.Max.Y) + margin, boxes.Max(b => b.Max.Z))
-            };
-        }
+        private static BoundingBoxXYZ FlatRoomsBox(Flat flat, Level level) => gUtil.RoomsBox(
+            flat.FlatRoomDataTable.Where(x => x.RoomObj.IsValidObject && x.RoomObj.LevelId == level.Id).Select(x => x.RoomObj),
+            gUtil.ConvertMillimetresToFeet(1000));
 
         private static string LevelShortName(Level level) =>
             CurrentLevelTableInst?.FirstOrDefault(x => x.LevelId == (int)level.Id.Value)?.ShortName is string s && s.Length > 0

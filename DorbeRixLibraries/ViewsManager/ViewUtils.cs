@@ -16,6 +16,15 @@ namespace DorbeRixLibraries.ViewsManager
             }
         }
 
+        // le cartouche posé sur la feuille, sinon null
+        public static Element TitleBlockOn(ViewSheet sheet)
+        {
+            if (sheet == null) return null;
+            using var collector = new FilteredElementCollector(sheet.Document);
+            return collector.OfCategory(BuiltInCategory.OST_TitleBlocks).WhereElementIsNotElementType()
+                .FirstOrDefault(x => x.OwnerViewId == sheet.Id);
+        }
+
         // le type de vue "xx-TorbeLor" de la famille, sinon le premier type de cette famille
         public static ViewFamilyType TorbelorViewFamilyType(Document doc, ViewFamily viewFamily)
         {

@@ -264,11 +264,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
         public XYZ GetUpperLeftCornerOfTitleBlock(bool insideMargin)
         {
             var margin = insideMargin ? gUtil.ConvertMillimetresToFeet(20) : 0;
-            Element titleBlock;
-            using (var collector = new FilteredElementCollector(CurrentDocument))
-                titleBlock = collector.OfCategory(BuiltInCategory.OST_TitleBlocks).WhereElementIsNotElementType()
-                    .FirstOrDefault(x => x.OwnerViewId == ViewSheet?.Id);
-            var box = titleBlock?.get_BoundingBox(ViewSheet);
+            var box = ViewUtils.TitleBlockOn(ViewSheet)?.get_BoundingBox(ViewSheet);
             if (box == null) return new XYZ(margin, gUtil.ConvertMillimetresToFeet(297) - margin, 0);
             return new XYZ(box.Min.X + margin, box.Max.Y - margin, 0);
         }
