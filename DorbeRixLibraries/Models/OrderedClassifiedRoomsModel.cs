@@ -112,7 +112,8 @@ namespace DorbeRixLibraries.Models
             using var collector = new FilteredElementCollector(doc);
             foreach (var room in collector.OfCategory(BuiltInCategory.OST_Rooms).WhereElementIsNotElementType().OfType<Room>().ToList())
             {
-                var row = table.FirstOrDefault(x => x.Name == RoomName(room));
+                var name = RoomName(room);
+                var row = table.FirstOrDefault(x => x.Name == name);
                 if (row == null) continue;
                 room.SetSpValue(SPManager.SharedParameterNames.RoomIsHabitable, row.Habitable ? "1" : "0");
                 room.SetSpValue(SPManager.SharedParameterNames.RoomOrder, row.Order.ToString());

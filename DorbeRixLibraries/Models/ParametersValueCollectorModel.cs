@@ -186,17 +186,16 @@ namespace DorbeRixLibraries.Models
             var changed = 0;
             using var t = new Transaction(doc, "tTorbeLorImportFromSpreadSheet");
             t.Start();
+            ILookup<ElementId, Element> instancesByType;
+            using (var collector = new FilteredElementCollector(doc))
+            {
+                instancesByType = collector.WhereElementIsNotElementType().ToLookup(e => e.GetTypeId());
+            }
             foreach (var row in rows.Where(x => !x.IsManual))
             {
                 var holder = doc.GetElement(row.Key);
                 if (holder == null) continue;
-                List<Element> instances;
-                using (var collector = new FilteredElementCollector(doc))
-                {
-                    instances = holder is ElementType
-                        ? collector.WhereElementIsNotElementType().Where(e => e.GetTypeId() == holder.Id).ToList()
-                        : new List<Element> { holder };
-                }
+                var instances = holder is ElementType ? instancesByType[holder.Id].ToList() : new List<Element> { holder };
                 foreach (var cell in row.Cells.Where(x => !FixedColumns.Contains(x.Key)))
                 {
                     if (Summary(instances, cell.Key) == cell.Value) continue;
