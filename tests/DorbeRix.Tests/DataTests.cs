@@ -79,14 +79,6 @@ namespace DorbeRix.Tests
         }
     }
 
-    /// <summary>Tests that set ThisApplication's static state share this collection.</summary>
-    [CollectionDefinition(Name)]
-    public class ThisApplicationStateCollection
-    {
-        public const string Name = "ThisApplication static state";
-    }
-
-    [Collection(ThisApplicationStateCollection.Name)]
     public class DataTests
     {
         [Fact]

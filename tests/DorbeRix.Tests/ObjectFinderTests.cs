@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI;
@@ -61,18 +60,15 @@ namespace DorbeRix.Tests
             }
         }
 
-        private static object Call(object target, string method, params object[] args) =>
-            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
-
         // the steps before the view, as in the command; the room box is left null when it fails
         private static ThreeDViewCreatorUtils PickedAndBoxed(Model m)
         {
             Selection.ClearQueues();
             Selection.QueuePick(m.Wall);
             var creator = new ThreeDViewCreatorUtils { PlanView = m.Plan };
-            Call(creator, "PickElementOnScreen");
+            creator.PickElementOnScreen();
             creator.InitCategoryAndMaterial();
-            Call(creator, "InitThreeDCroppedBondingBoxAllRooms");
+            creator.InitThreeDCroppedBondingBoxAllRooms();
             return creator;
         }
 
@@ -85,12 +81,12 @@ namespace DorbeRix.Tests
 
             var creator = new ThreeDViewCreatorUtils { PlanView = m.UiDoc.ActiveView as ViewPlan };
             Assert.True(creator.CheckAndInformUserViewIsNotPlanView());
-            Assert.True((bool)Call(creator, "PickElementOnScreen"));
+            Assert.True(creator.PickElementOnScreen());
             Assert.True(creator.InitCategoryAndMaterial());
-            Assert.True((bool)Call(creator, "InitThreeDCroppedBondingBoxAllRooms"));
+            Assert.True(creator.InitThreeDCroppedBondingBoxAllRooms());
             Assert.True(creator.CreateThreeDView(ViewName, TemplateName));
             m.Plan.CopyGraphicSettingsFromOneViewToOther(creator.ThreeDView);
-            Call(creator, "SetHalftonForPickedObjectCategory", false);
+            creator.SetHalftonForPickedObjectCategory(false);
             creator.ApplyFiltersToView();
             m.UiDoc.ActiveView = creator.ThreeDView;
 
@@ -230,7 +226,7 @@ namespace DorbeRix.Tests
             foreach (Room room in m.Doc.Elements.OfType<Room>()) room.BoundingBox = null;
             var creator = PickedAndBoxed(m);
 
-            Assert.False((bool)Call(creator, "InitThreeDCroppedBondingBoxAllRooms"));
+            Assert.False(creator.InitThreeDCroppedBondingBoxAllRooms());
             Assert.Null(creator.BbThreeDView);
             Assert.False(creator.CreateThreeDView(ViewName, TemplateName));
             Assert.True(m.OldView.IsValidObject);

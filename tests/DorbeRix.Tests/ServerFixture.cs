@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
+using DorbeRixLibraries.Models;
 using Xunit;
 
 // The add-in keeps its state in static fields (ThisApplication), so the tests run one at a time.
@@ -58,7 +59,7 @@ namespace DorbeRix.Tests
             server.BeginOutputReadLine();
             server.BeginErrorReadLine();
             WaitUntilAnswering();
-            Environment.SetEnvironmentVariable("TORBELOR_SERVER_URL", BaseUrl);
+            Environment.SetEnvironmentVariable(TorbeLorServerConnector.ServerUrlVariable, BaseUrl);
         }
 
         private void WaitUntilAnswering()
@@ -94,7 +95,7 @@ namespace DorbeRix.Tests
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("TORBELOR_SERVER_URL", null);
+            Environment.SetEnvironmentVariable(TorbeLorServerConnector.ServerUrlVariable, null);
             if (!server.HasExited) server.Kill(entireProcessTree: true);
             server.WaitForExit();
             server.Dispose();

@@ -61,7 +61,7 @@ namespace DorbeRix.Tests
                 Doc.Elements.OfType<ViewSheet>().Single(x => x.ItemTorbeLor() == item);
 
             public List<View> Placed(ViewSheet sheet) =>
-                Doc.Elements.OfType<Viewport>().Where(x => x.SheetId == sheet.Id).Select(x => (View)Doc.GetElement(x.ViewId))
+                sheet.GetAllPlacedViews().Select(x => (View)Doc.GetElement(x))
                     .Concat(Doc.Elements.OfType<ScheduleSheetInstance>().Where(x => x.OwnerViewId == sheet.Id).Select(x => (View)Doc.GetElement(x.ScheduleId)))
                     .ToList();
 

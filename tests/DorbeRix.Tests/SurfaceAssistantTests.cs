@@ -9,7 +9,6 @@ using Xunit;
 
 namespace DorbeRix.Tests
 {
-    [Collection(ThisApplicationStateCollection.Name)]
     public class SurfaceAssistantTests
     {
         private static FlatsModel LoadedModel(bool withSharedParameters = true)

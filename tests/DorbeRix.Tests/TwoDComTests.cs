@@ -16,7 +16,6 @@ using UpdatingType = DorbeRix.APIUpdatingCommands.UpdatingTypeFromMainPage;
 
 namespace DorbeRix.Tests
 {
-    [Collection(ThisApplicationStateCollection.Name)]
     public class TwoDComTests
     {
         private const double CropOffsetFt = 1000 / 304.8;
