@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 
@@ -23,12 +22,7 @@ namespace DorbeRixLibraries.Extensions
             {
                 var tag = doc.Create.NewRoomTag(new LinkElementId(room.Id), new UV(point.X, point.Y), view.Id);
                 if (tag == null) return ElementId.InvalidElementId;
-                FamilySymbol tagType;
-                using (var collector = new FilteredElementCollector(doc))
-                {
-                    tagType = collector.OfClass(typeof(FamilySymbol)).OfCategory(BuiltInCategory.OST_RoomTags)
-                        .Cast<FamilySymbol>().FirstOrDefault(x => x.Name == tagTypeName);
-                }
+                var tagType = Utils.SixViewFamilyUtility.FindFamilySymbol(doc, (int)BuiltInCategory.OST_RoomTags, tagTypeName);
                 if (tagType != null) tag.ChangeTypeId(tagType.Id);
                 return tag.Id;
             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
+using DorbeRixLibraries.Extensions;
 using DorbeRixLibraries.Models;
 using DorbeRixLibraries.Views;
 
@@ -53,13 +54,12 @@ namespace DorbeRixLibraries.ViewModels
             foreach (var (id, width) in materials)
             {
                 if (!(doc.GetElement(id) is Material m)) continue;
-                var model = m.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL)?.AsString();
                 choices.Add(new MaterialChoice
                 {
                     MaterialElementIdInt = (int)m.Id.Value,
                     Width = width,
                     Label = width > 0 ? $"{m.Name} ({Math.Round(width * 304.8)} mm)" : m.Name,
-                    ModelName = string.IsNullOrEmpty(model) ? m.Name : model
+                    ModelName = m.ModelNameSecure(doc)
                 });
             }
             return choices;

@@ -15,11 +15,8 @@ namespace DorbeRixLibraries.ViewModels
     public class SAsReportFamilyUtilityViewModel : SixViewFamilyUtility
     {
         public SAsReportFamilyUtilityViewModel(RibbonItemsTorbeLorAssistant itemsTorbeLor, Document doc)
+            : base(doc, itemsTorbeLor, false)
         {
-            if (doc == null || !doc.IsValidObject) return;
-            CurrentDocument = doc;
-            ItemsTorbeLor = itemsTorbeLor;
-            SettingsModel = GetSettingsModel(doc, itemsTorbeLor);
         }
 
         public void InitAndShowWindow()

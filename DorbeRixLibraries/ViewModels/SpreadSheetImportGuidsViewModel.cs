@@ -5,7 +5,6 @@ using System.Windows.Interop;
 using Autodesk.Revit.DB;
 using DorbeRixLibraries.Models;
 using DorbeRixLibraries.Views;
-using Newtonsoft.Json;
 
 namespace DorbeRixLibraries.ViewModels
 {
@@ -34,11 +33,10 @@ namespace DorbeRixLibraries.ViewModels
         {
             if (index >= 0 && index < items.Count) return items[index];
             if (string.IsNullOrWhiteSpace(newName)) return null;
-            var settings = SpreadSheetImportSettingsViewModel.Load(doc);
             return new SpreadSheetImportGuidModel
             {
                 ShortName = newName.Trim(),
-                TemplateGsheetForExportModel = JsonConvert.DeserializeObject<TemplateGsheetForExportModel>(JsonConvert.SerializeObject(settings))
+                TemplateGsheetForExportModel = SpreadSheetImportSettingsViewModel.Load(doc)
             };
         }
 
