@@ -11,14 +11,7 @@ namespace DorbeRixLibraries.Extensions
         {
             if (sheetId == null || !(doc?.GetElement(sheetId) is ViewSheet sheet)) return;
             var ids = new List<ElementId> { sheet.Id };
-            using (var collector = new FilteredElementCollector(doc))
-            {
-                foreach (var element in collector)
-                {
-                    if (element is Viewport viewport && viewport.SheetId == sheet.Id) ids.Add(viewport.ViewId);
-                    if (element is ScheduleSheetInstance schedule && schedule.OwnerViewId == sheet.Id) ids.Add(schedule.ScheduleId);
-                }
-            }
+            ids.AddRange(sheet.PlacedViews().Select(x => x.Id));
             Utils.SixViewFamilyUtility.RunInTransaction(doc, "tDeleteSheetWithViews", () => doc.Delete(ids.Distinct().ToList()));
         }
 

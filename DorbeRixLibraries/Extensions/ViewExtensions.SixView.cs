@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -15,6 +16,19 @@ namespace DorbeRixLibraries.Extensions
             var value = SPManager.GetStrValue(sheet.Id, SPManager.SharedParameterNames.ItemTorbeLor, sheet.Document, string.Empty);
             if (string.IsNullOrEmpty(value) || char.IsDigit(value[0])) return RibbonItemsTorbeLorAssistant.None;
             return Enum.TryParse(value, out RibbonItemsTorbeLorAssistant item) ? item : RibbonItemsTorbeLorAssistant.None;
+        }
+
+        // Les vues posées sur la feuille : celles de ses fenêtres, puis ses nomenclatures.
+        public static List<View> PlacedViews(this ViewSheet sheet)
+        {
+            var doc = sheet.Document;
+            var ids = sheet.GetAllPlacedViews().ToList();
+            using (var collector = new FilteredElementCollector(doc))
+            {
+                ids.AddRange(collector.OfClass(typeof(ScheduleSheetInstance)).Cast<ScheduleSheetInstance>()
+                    .Where(x => x.OwnerViewId == sheet.Id).Select(x => x.ScheduleId));
+            }
+            return ids.Select(doc.GetElement).OfType<View>().ToList();
         }
 
         // Le plan posé sur la feuille dont l'échelle est la plus petite.

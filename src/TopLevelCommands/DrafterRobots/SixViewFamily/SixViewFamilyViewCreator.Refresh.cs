@@ -38,7 +38,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             creator.TopBottomLimitOffsetInCm = settings.VerticaloffsetValueTxB;
             creator.SixViewFamilyNamingHelper = new SixViewFamilyNamingHelper(item, settings, creator.ProcessedLevels, doc);
             creator.ReadTypeNameAndMark();
-            var placed = PlacedViews(sheet);
+            var placed = sheet.PlacedViews();
             creator.Schedules = placed.OfType<ViewSchedule>().Cast<View>().ToList();
             var markingPlans = placed.Where(x => RoleOfView(x) == ViewSixVType.Marking).ToList();
 
@@ -88,7 +88,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 {
                     var added = CreateMarkingPlans(missing);
                     foreach (var plan in added) CreateAndSetValuesToSharedParameters(plan, ViewSixVType.Marking);
-                    var below = PlacedViews(ViewSheet).Select(x => LowestPoint(x)).DefaultIfEmpty(GetUpperLeftCornerOfTitleBlock(true)).OrderBy(x => x.Y).First();
+                    var below = ViewSheet.PlacedViews().Select(x => LowestPoint(x)).DefaultIfEmpty(GetUpperLeftCornerOfTitleBlock(true)).OrderBy(x => x.Y).First();
                     InsertViewsOnSheetHelper(new XYZ(GetUpperLeftCornerOfTitleBlock(true).X, below.Y - gUtil.ConvertMillimetresToFeet(SheetGapMm), 0), XYZ.Zero, added, string.Empty, ViewSixVType.Marking, out _);
                     MarkingPlans.AddRange(added);
                 }
@@ -106,21 +106,6 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             }
         }
 
-        /// <summary>The views placed on the sheet (viewports and schedules).</summary>
-        protected static List<View> PlacedViews(ViewSheet sheet)
-        {
-            var doc = sheet.Document;
-            var views = new List<View>();
-            using (var collector = new FilteredElementCollector(doc))
-            {
-                foreach (var element in collector)
-                {
-                    if (element is Viewport viewport && viewport.SheetId == sheet.Id) views.Add(doc.GetElement(viewport.ViewId) as View);
-                    if (element is ScheduleSheetInstance instance && instance.OwnerViewId == sheet.Id) views.Add(doc.GetElement(instance.ScheduleId) as View);
-                }
-            }
-            return views.Where(x => x != null).ToList();
-        }
         #endregion
 
         #region Hiding section markers
@@ -162,7 +147,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 
         private static List<View> PlansToClean(Document doc, View activeView)
         {
-            if (activeView is ViewSheet sheet) return PlacedViews(sheet).OfType<ViewPlan>().Cast<View>().ToList();
+            if (activeView is ViewSheet sheet) return sheet.PlacedViews().OfType<ViewPlan>().Cast<View>().ToList();
             if (activeView is ViewPlan) return new List<View> { activeView };
             if (activeView != null) return new List<View>();
             using (var collector = new FilteredElementCollector(doc))
@@ -180,7 +165,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             if (doc == null) return;
             var plans = sheetIds == null
                 ? PlansToClean(doc, null)
-                : sheetIds.Select(doc.GetElement).OfType<ViewSheet>().SelectMany(x => PlacedViews(x).OfType<ViewPlan>()).Cast<View>().ToList();
+                : sheetIds.Select(doc.GetElement).OfType<ViewSheet>().SelectMany(x => x.PlacedViews().OfType<ViewPlan>()).Cast<View>().ToList();
             if (!plans.Any()) return;
             var abortHandler = new AbortHandler(RibbonItemsTorbeLorAssistant.None, true,
                 $"Masquage des coupes des autres feuilles 6V sur {plans.Count} plan(s).");
