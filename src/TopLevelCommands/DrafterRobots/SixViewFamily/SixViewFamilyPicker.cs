@@ -308,16 +308,8 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 				return;
 			}
 
-			PickedBox pickedBox = null;
-			try
-			{
-				pickedBox = uiDoc.Selection.PickBox(PickBoxStyle.Crossing, "Dessinez un rectangle avec votre souris pour délimiter l'axonométrie.");
-			}
-			catch (Exception)
-			{
-				// A cancelled rectangle is passed on so the caller closes the tooltip window.
-				throw;
-			}
+			// A cancelled rectangle throws on to the caller, which closes the tooltip window.
+			PickedBox pickedBox = uiDoc.Selection.PickBox(PickBoxStyle.Crossing, "Dessinez un rectangle avec votre souris pour délimiter l'axonométrie.");
 
 			if (pickedBox == null) return;
 			// The picked corners can come in any order depending on drag direction, so they are

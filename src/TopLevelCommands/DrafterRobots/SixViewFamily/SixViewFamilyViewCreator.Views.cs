@@ -285,7 +285,8 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 
         /// <summary>
         /// On each marking plan: elements of the picked type in red, the other elements of the
-        /// category faded; reset first clears the overrides of the category (refresh).
+        /// category faded; each element's overrides are replaced, so a refresh (reset) needs no
+        /// clearing first.
         /// </summary>
         public virtual void OverrideGraphicForSelectedTypeElementsOnMarkingView(List<View> views, bool reset = false)
         {
@@ -298,13 +299,13 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             var faded = new OverrideGraphicSettings();
             faded.SetSurfaceTransparency(50);
             faded.SetHalftone(true);
+            var pickedType = OverrideForPickedType();
             foreach (var view in views.Where(x => x != null))
             {
                 foreach (var element in elements)
                 {
-                    if (reset) view.SetElementOverrides(element.Id, new OverrideGraphicSettings());
                     var same = element.Id == picked.Id || typeId != ElementId.InvalidElementId && element.GetTypeId() == typeId;
-                    view.SetElementOverrides(element.Id, same ? OverrideForPickedType() : faded);
+                    view.SetElementOverrides(element.Id, same ? pickedType : faded);
                 }
             }
         }
