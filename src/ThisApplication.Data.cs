@@ -20,12 +20,6 @@ namespace DorbeRix
     /// </summary>
     public partial class ThisApplication
     {
-        private static readonly UpdatingType[] TwoDComRequests =
-        {
-            UpdatingType.SetActiveSheet, UpdatingType.CreateTwoDcomSheets, UpdatingType.DeleteTwoDcomSheets,
-            UpdatingType.RenameExistingSheet, UpdatingType.RefreshTwoDComSheetDetailViews
-        };
-
         #region data
 
         /// <summary>
@@ -116,16 +110,7 @@ namespace DorbeRix
             UpdateAllStaticDataThisAppInstForCurrentDoc(doc);
             m_SurfAssistPageInst?.FullRefreshingMainPage(true, false, true, false);
             m_frmTwoDcomInst?.RefreshingSheetsTab();
-
-            if (m_FSContainerForm == null || m_FSContainerForm.IsVisible) return;
-            try
-            {
-                m_FSContainerForm.ShowDialog();
-            }
-            catch (InvalidOperationException)
-            {
-                m_FSContainerForm = null; // closed by the user meanwhile
-            }
+            ShowFsContainerFormAgain();
         }
 
         private static void InvokeUpdateHabitableForRoom(UpdateHabitableForRoomModel model)
@@ -194,8 +179,11 @@ namespace DorbeRix
                         case UpdatingType.UploadDataForFSTable:
                             DispatchFsRequest(request, doc);
                             break;
-                        default:
-                            if (TwoDComRequests.Contains(request)) DispatchTwoDComRequest(request, doc);
+                        case UpdatingType.CreateTwoDcomSheets:
+                        case UpdatingType.DeleteTwoDcomSheets:
+                        case UpdatingType.RenameExistingSheet:
+                        case UpdatingType.RefreshTwoDComSheetDetailViews:
+                            DispatchTwoDComRequest(request, doc);
                             break;
                     }
                 }

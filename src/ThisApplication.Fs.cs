@@ -37,20 +37,25 @@ namespace DorbeRix
                 m_dgr_FlatSurfacesTable.ItemsSource = FlatSurfacesTable.GetFSListTable();
                 m_dgr_FlatSurfacesTable.Items.Refresh();
             }
-            if (m_FSContainerForm != null)
-            {
-                if (m_FSContainerForm.IsVisible) return;
-                try
-                {
-                    m_FSContainerForm.ShowDialog();
-                    return;
-                }
-                catch (InvalidOperationException)
-                {
-                    m_FSContainerForm = null; // closed by the user meanwhile
-                }
-            }
+            if (ShowFsContainerFormAgain()) return;
             if (!string.IsNullOrEmpty(newId)) new frmFlatSurfaceTables(newId).ShowDialog();
+        }
+
+        /// <summary>Shows the hidden FS tables window again; false when there is none, or the user closed it meanwhile.</summary>
+        private static bool ShowFsContainerFormAgain()
+        {
+            if (m_FSContainerForm == null) return false;
+            if (m_FSContainerForm.IsVisible) return true;
+            try
+            {
+                m_FSContainerForm.ShowDialog();
+                return true;
+            }
+            catch (InvalidOperationException)
+            {
+                m_FSContainerForm = null; // closed by the user meanwhile
+                return false;
+            }
         }
     }
 }

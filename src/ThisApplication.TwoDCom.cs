@@ -44,11 +44,6 @@ namespace DorbeRix
         public static void SetActiveSheet(Document doc)
         {
             CurrentUpdatingList?.RemoveAll(x => x == UpdatingType.SetActiveSheet);
-            ActivateSheetForActivating(doc);
-        }
-
-        private static void ActivateSheetForActivating(Document doc)
-        {
             if (doc == null || !doc.IsValidObject) return;
             if (doc.GetElement(m_SheetIdForActivating) is View sheet) new UIDocument(doc).ActiveView = sheet;
         }
@@ -86,9 +81,6 @@ namespace DorbeRix
             if (doc == null || !doc.IsValidObject) return;
             switch (request)
             {
-                case UpdatingType.SetActiveSheet:
-                    ActivateSheetForActivating(doc);
-                    break;
                 case UpdatingType.CreateTwoDcomSheets:
                     foreach (var flat in TickedFlats(doc))
                     {
