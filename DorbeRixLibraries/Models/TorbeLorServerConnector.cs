@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
+using DorbeRixLibraries.Extensions;
 using Newtonsoft.Json;
 
 namespace DorbeRixLibraries.Models
@@ -53,7 +53,7 @@ namespace DorbeRixLibraries.Models
         {
             var link = MailtoLink(extraData, subjectPrefix, to, body, addExtraData);
             DebugManager.VarValue(nameof(CallEmailClient), link);
-            Process.Start(new ProcessStartInfo(link) { UseShellExecute = true });
+            link.OpenAsUrlInBrowser();
         }
 
         public static string MailtoLink(EmailExtraDataModel extraData, string subjectPrefix, string to, string body, bool addExtraData)
