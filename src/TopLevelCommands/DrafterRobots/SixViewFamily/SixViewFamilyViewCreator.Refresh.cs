@@ -105,7 +105,6 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 return viewport?.GetBoxOutline().MinimumPoint ?? GetUpperLeftCornerOfTitleBlock(true);
             }
         }
-
         #endregion
 
         #region Hiding section markers
