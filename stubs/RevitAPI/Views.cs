@@ -357,12 +357,11 @@ public partial class SchedulableField
 }
 public partial class ScheduleField
 {
-	internal ScheduleField(ScheduleDefinition def, ScheduleFieldId id, SchedulableField f) { Definition = def; FieldId = id; FieldType = f.FieldType; ParameterId = f.ParameterId; ColumnHeading = f.GetName(def.Document); }
+	internal ScheduleField(ScheduleDefinition def, ScheduleFieldId id, SchedulableField f) { Definition = def; FieldId = id; FieldType = f.FieldType; ParameterId = f.ParameterId; }
 	internal ScheduleDefinition Definition { get; }
 	public ScheduleFieldId FieldId { get; }
 	public ScheduleFieldType FieldType { get; }
 	public ElementId ParameterId { get; }
-	public string ColumnHeading { get; set; }
 	public string GetName() => GetSchedulableField().GetName(Definition.Document);
 	public SchedulableField GetSchedulableField() => new(FieldType, ParameterId);
 }
@@ -452,7 +451,7 @@ public partial class ViewSchedule : View
 		base.OnCopied(source);
 		var old = Definition;
 		Definition = new ScheduleDefinition(this, old.CategoryId) { IsMaterialTakeoff = old.IsMaterialTakeoff };
-		foreach (var f in old.fields) Definition.AddField(f.GetSchedulableField()).ColumnHeading = f.ColumnHeading;
+		foreach (var f in old.fields) Definition.AddField(f.GetSchedulableField());
 		Definition.filterList.AddRange(old.filterList);
 	}
 	internal IEnumerable<Element> RowElements()
@@ -464,21 +463,8 @@ public partial class ViewSchedule : View
 	}
 	Parameter ValueOf(Element e, ElementId material, ScheduleField f) => f.FieldType == ScheduleFieldType.ElementType ? Document.GetElement(e.GetTypeId())?.ParameterById(f.ParameterId)
 		: f.FieldType == ScheduleFieldType.Material ? Document.GetElement(material)?.ParameterById(f.ParameterId) : e.ParameterById(f.ParameterId) ?? Document.GetElement(e.GetTypeId())?.ParameterById(f.ParameterId);
-	string Text(Element e, ElementId material, ScheduleField f)
-	{
-		if (f.FieldType == ScheduleFieldType.Count) return "1";
-		if (f.FieldType == ScheduleFieldType.MaterialQuantity) return (e.GetMaterialVolume(material) * 0.028316846592).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + " m³";
-		var p = ValueOf(e, material, f);
-		return p == null ? "" : p.StorageType == StorageType.String ? p.AsString() ?? "" : p.AsValueString();
-	}
-	internal List<List<string>> Cells()
-	{
-		var rows = RowElements().SelectMany(e => Definition.IsMaterialTakeoff ? e.GetMaterialIds(false).Select(m => (e, m)) : new[] { (e, m: InvalidElementId) })
-			.Where(r => Definition.filterList.All(fl => Definition.GetField(fl.FieldId).FieldType == ScheduleFieldType.Count || fl.Accepts(ValueOf(r.e, r.m, Definition.GetField(fl.FieldId)))));
-		var body = rows.Select(r => Definition.fields.Select(f => Text(r.e, r.m, f)).ToList()).ToList();
-		body.Insert(0, Definition.fields.Select(c => c.ColumnHeading).ToList());
-		return body;
-	}
+	internal int RowCount() => RowElements().SelectMany(e => Definition.IsMaterialTakeoff ? e.GetMaterialIds(false).Select(m => (e, m)) : new[] { (e, m: InvalidElementId) })
+		.Count(r => Definition.filterList.All(fl => Definition.GetField(fl.FieldId).FieldType == ScheduleFieldType.Count || fl.Accepts(ValueOf(r.e, r.m, Definition.GetField(fl.FieldId)))));
 }
 public partial class ScheduleSheetInstance : Element
 {
@@ -498,7 +484,7 @@ public partial class ScheduleSheetInstance : Element
 		{
 			point = value;
 			var s = Document.GetElement(ScheduleId) as ViewSchedule;
-			double w = Math.Max(1, s?.Definition.fields.Count ?? 1) * 0.1, h = ((s?.Cells().Count ?? 0) + 1) * 0.02;
+			double w = Math.Max(1, s?.Definition.fields.Count ?? 1) * 0.1, h = ((s == null ? 0 : s.RowCount() + 1) + 1) * 0.02;
 			BoundingBox = new BoundingBoxXYZ { Min = new XYZ(value.X, value.Y - h, 0), Max = new XYZ(value.X + w, value.Y, 0) };
 			Touch();
 		}
