@@ -66,13 +66,12 @@ public partial class View : Element
 	internal void AssignName(string value, bool checkCharacters)
 	{
 		if (string.IsNullOrWhiteSpace(value) || checkCharacters && value.IndexOfAny("{}[]:\\|;<>?`~".ToCharArray()) >= 0) throw new ArgumentException($"The view name \"{value}\" is not valid.");
-		if (this is not ViewSheet && Document != null && Document.Elements.OfType<View>().Any(v => v != this && v is not ViewSheet && v.ViewType == ViewType && v.IsTemplate == IsTemplate && v.Name == value))
-			throw new ArgumentException($"The name \"{value}\" is already in use by another view of that type.");
+		if (Taken(value)) throw new ArgumentException($"The name \"{value}\" is already in use by another view of that type.");
 		base.Name = value;
 	}
+	bool Taken(string n) => this is not ViewSheet && Document != null && Document.Elements.OfType<View>().Any(v => v != this && v is not ViewSheet && v.ViewType == ViewType && v.IsTemplate == IsTemplate && v.Name == n);
 	internal string UniqueName(string wanted)
 	{
-		bool Taken(string n) => Document.Elements.OfType<View>().Any(v => v != this && v.ViewType == ViewType && v.IsTemplate == IsTemplate && v.Name == n);
 		if (!Taken(wanted)) return wanted;
 		int i = 1; while (Taken($"{wanted} ({i})")) i++;
 		return $"{wanted} ({i})";
@@ -128,9 +127,7 @@ public partial class View : Element
 	{
 		if (!CanViewBeDuplicated(option)) throw new InvalidOperationException("The view cannot be duplicated with this option.");
 		var c = (View)CopyInto(Document);
-		var baseName = option == ViewDuplicateOption.AsDependent ? $"{Name} - Dépendant" : $"{Name} Copie";
-		int i = 1; while (Document.Elements.OfType<View>().Any(v => v != c && v.ViewType == ViewType && !v.IsTemplate && v.Name == $"{baseName} {i}")) i++;
-		c.AssignName($"{baseName} {i}", false);
+		c.AssignName(NextName(Document, ViewType, option == ViewDuplicateOption.AsDependent ? $"{Name} - Dépendant " : $"{Name} Copie "), false);
 		if (option == ViewDuplicateOption.AsDependent) c.primaryViewId = Id;
 		if (option == ViewDuplicateOption.WithDetailing)
 			foreach (var e in Document.Elements.Where(e => e.OwnerViewId == Id && e is not Viewport).ToList()) e.CopyInto(Document).OwnerViewId = c.Id;
@@ -254,8 +251,7 @@ public partial class View3D : View
 	public static View3D CreateIsometric(Document document, ElementId viewFamilyTypeId)
 	{
 		var t = FamilyType(document, viewFamilyTypeId, ViewFamily.ThreeDimensional);
-		int i = 1; while (document.Elements.OfType<View3D>().Any(v => !v.IsTemplate && v.Name == "Vue 3D " + i)) i++;
-		return new View3D(document, "Vue 3D " + i) { TypeId = t.Id };
+		return new View3D(document, NextName(document, ViewType.ThreeD, "Vue 3D ")) { TypeId = t.Id };
 	}
 	public bool IsSectionBoxActive { get; set; }
 	public void SetSectionBox(BoundingBoxXYZ box) { sectionBox = box.Copy(); IsSectionBoxActive = true; Touch(); }
