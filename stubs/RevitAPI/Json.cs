@@ -113,7 +113,7 @@ public static partial class DocumentJson
 		}
 		public void Shared(JObject o)
 		{
-			var spec = (string)o["type"] switch { "INTEGER" => SpecTypeId.Int.Integer, "YESNO" => SpecTypeId.Boolean.YesNo, "AREA" => SpecTypeId.Area, "NUMBER" => SpecTypeId.Number, "LENGTH" => SpecTypeId.Length, _ => SpecTypeId.String.Text };
+			var spec = DefinitionFile.Short.TryGetValue((string)o["type"] ?? "TEXT", out var t) ? t : SpecTypeId.String.Text;
 			var def = new ExternalDefinition((string)o["name"], spec, o["guid"] != null ? Guid.Parse((string)o["guid"]) : Guid.NewGuid());
 			var cats = new CategorySet();
 			foreach (var c in Arr(o, "categories")) cats.Insert(doc.Settings.Categories[Cat(c)]);
@@ -254,7 +254,7 @@ public static partial class DocumentJson
 				shared.Add(new JObject
 				{
 					["id"] = SharedParameterElement.Lookup(doc, x.GUID)?.Id.Value, ["name"] = x.Name, ["guid"] = x.GUID.ToString(),
-					["type"] = x.Storage == StorageType.Integer ? (x.Spec == SpecTypeId.Boolean.YesNo ? "YESNO" : "INTEGER") : x.Storage == StorageType.Double ? (x.Spec == SpecTypeId.Area ? "AREA" : "NUMBER") : "TEXT",
+					["type"] = DefinitionFile.Short.FirstOrDefault(kv => kv.Value == x.Spec).Key ?? "TEXT",
 					["binding"] = it.Current is TypeBinding ? "type" : "instance", ["categories"] = new JArray(((ElementBinding)it.Current).Categories.Select(c => c.BuiltInCategory.ToString()))
 				});
 		root["sharedParameters"] = shared;

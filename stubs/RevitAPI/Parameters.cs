@@ -301,7 +301,7 @@ public partial class BindingMap : IEnumerable
 }
 public partial class DefinitionFile
 {
-	static readonly Dictionary<string, ForgeTypeId> Short = new()
+	internal static readonly Dictionary<string, ForgeTypeId> Short = new()
 	{
 		["TEXT"] = SpecTypeId.String.Text, ["INTEGER"] = SpecTypeId.Int.Integer, ["YESNO"] = SpecTypeId.Boolean.YesNo, ["AREA"] = SpecTypeId.Area,
 		["NUMBER"] = SpecTypeId.Number, ["LENGTH"] = SpecTypeId.Length, ["VOLUME"] = SpecTypeId.Volume, ["ANGLE"] = SpecTypeId.Angle, ["URL"] = SpecTypeId.String.Url,
