@@ -122,7 +122,7 @@ public partial class View : Element
 	public void SetFilterOverrides(ElementId filterId, OverrideGraphicSettings o) { if (!filters.Contains(filterId)) AddFilter(filterId); Put(filterOverrides, filterId, o); }
 	public OverrideGraphicSettings GetFilterOverrides(ElementId filterId) => Get(filterOverrides, filterId);
 	public ViewCropRegionShapeManager GetCropRegionShapeManager() => new(this);
-	public virtual bool CanViewBeDuplicated(ViewDuplicateOption option) => this is not ViewSheet && !IsTemplate && (option != ViewDuplicateOption.AsDependent || this is ViewPlan || this is ViewSection);
+	public bool CanViewBeDuplicated(ViewDuplicateOption option) => this is not ViewSheet && !IsTemplate && (option != ViewDuplicateOption.AsDependent || this is ViewPlan || this is ViewSection);
 	public ElementId Duplicate(ViewDuplicateOption option)
 	{
 		if (!CanViewBeDuplicated(option)) throw new InvalidOperationException("The view cannot be duplicated with this option.");
@@ -305,7 +305,6 @@ public partial class ViewSheet : View
 		}
 	}
 	public ISet<ElementId> GetAllPlacedViews() => new HashSet<ElementId>(Document.Elements.OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.ViewId));
-	public override bool CanViewBeDuplicated(ViewDuplicateOption option) => false;
 }
 public partial class Viewport : Element
 {
