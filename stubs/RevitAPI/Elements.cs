@@ -114,7 +114,6 @@ namespace Autodesk.Revit.DB
 	{
 		public Reference(Element element) => ElementId = element.Id;
 		public ElementId ElementId { get; }
-		public XYZ GlobalPoint { get; set; }
 		public override string ToString() => $"Reference to {ElementId}";
 	}
 	public partial class LinkElementId

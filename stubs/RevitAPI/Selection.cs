@@ -27,10 +27,10 @@ public partial class Selection
 		Console.WriteLine($"[Selection] {what}: {prompt}");
 		lock (q) { if (q.Count == 0) { Console.WriteLine("  -> cancelled (nothing queued)"); throw new OperationCanceledException("The user aborted the pick operation."); } return q.Dequeue(); }
 	}
-	Reference Filtered(Reference r, ISelectionFilter filter, ObjectType type)
+	Reference Filtered(Reference r, ISelectionFilter filter)
 	{
 		var e = uidoc.Document.GetElement(r.ElementId);
-		if (filter != null && (e == null || !filter.AllowElement(e) || (type != ObjectType.Element && !filter.AllowReference(r, r.GlobalPoint ?? XYZ.Zero))))
+		if (filter != null && (e == null || !filter.AllowElement(e)))
 		{
 			Console.WriteLine($"  -> {r.ElementId} rejected by the selection filter");
 			throw new OperationCanceledException("The queued pick was rejected by the selection filter.");
@@ -39,7 +39,7 @@ public partial class Selection
 		return r;
 	}
 	public Reference PickObject(ObjectType objectType, ISelectionFilter selectionFilter) => PickObject(objectType, selectionFilter, "");
-	public Reference PickObject(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt) => Filtered(Next(picks, "PickObject", statusPrompt), selectionFilter, objectType);
+	public Reference PickObject(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt) => Filtered(Next(picks, "PickObject", statusPrompt), selectionFilter);
 	public PickedBox PickBox(PickBoxStyle style, string statusPrompt) { var b = Next(boxes, "PickBox", statusPrompt); Console.WriteLine($"  -> {b.Min} .. {b.Max}"); return b; }
 	public ICollection<ElementId> GetElementIds() => uidoc.Document.selectedIds.Where(id => uidoc.Document.GetElement(id) != null).ToList();
 	public void SetElementIds(ICollection<ElementId> ids) { uidoc.Document.selectedIds.Clear(); uidoc.Document.selectedIds.AddRange(ids); }
