@@ -12,33 +12,24 @@ public partial class OverrideGraphicSettings
 	public OverrideGraphicSettings(OverrideGraphicSettings other) { if (other != null) foreach (var p in GetType().GetProperties()) p.SetValue(this, p.GetValue(other)); }
 	public int ProjectionLineWeight { get; private set; } = -1;
 	public Color ProjectionLineColor { get; private set; } = Color.InvalidColorValue;
-	public int CutLineWeight { get; private set; } = -1;
-	public Color CutLineColor { get; private set; } = Color.InvalidColorValue;
 	public int Transparency { get; private set; }
 	public bool Halftone { get; private set; }
 	public ElementId SurfaceForegroundPatternId { get; private set; } = InvalidElementId;
-	public Color SurfaceForegroundPatternColor { get; private set; } = Color.InvalidColorValue;
-	public ElementId SurfaceBackgroundPatternId { get; private set; } = InvalidElementId;
-	public Color SurfaceBackgroundPatternColor { get; private set; } = Color.InvalidColorValue;
-	public ElementId CutForegroundPatternId { get; private set; } = InvalidElementId;
-	public Color CutForegroundPatternColor { get; private set; } = Color.InvalidColorValue;
-	public ElementId CutBackgroundPatternId { get; private set; } = InvalidElementId;
-	public Color CutBackgroundPatternColor { get; private set; } = Color.InvalidColorValue;
 	OverrideGraphicSettings With(Action a) { a(); return this; }
 	public OverrideGraphicSettings SetProjectionLineWeight(int w) => With(() => ProjectionLineWeight = w);
 	public OverrideGraphicSettings SetProjectionLineColor(Color c) => With(() => ProjectionLineColor = c);
-	public OverrideGraphicSettings SetCutLineWeight(int w) => With(() => CutLineWeight = w);
-	public OverrideGraphicSettings SetCutLineColor(Color c) => With(() => CutLineColor = c);
+	public OverrideGraphicSettings SetCutLineWeight(int w) => this;
+	public OverrideGraphicSettings SetCutLineColor(Color c) => this;
 	public OverrideGraphicSettings SetSurfaceTransparency(int t) => t < 0 || t > 100 ? throw new ArgumentOutOfRangeException(nameof(t)) : With(() => Transparency = t);
 	public OverrideGraphicSettings SetHalftone(bool h) => With(() => Halftone = h);
 	public OverrideGraphicSettings SetSurfaceForegroundPatternId(ElementId id) => With(() => SurfaceForegroundPatternId = id);
-	public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color c) => With(() => SurfaceForegroundPatternColor = c);
-	public OverrideGraphicSettings SetSurfaceBackgroundPatternId(ElementId id) => With(() => SurfaceBackgroundPatternId = id);
-	public OverrideGraphicSettings SetSurfaceBackgroundPatternColor(Color c) => With(() => SurfaceBackgroundPatternColor = c);
-	public OverrideGraphicSettings SetCutForegroundPatternId(ElementId id) => With(() => CutForegroundPatternId = id);
-	public OverrideGraphicSettings SetCutForegroundPatternColor(Color c) => With(() => CutForegroundPatternColor = c);
-	public OverrideGraphicSettings SetCutBackgroundPatternId(ElementId id) => With(() => CutBackgroundPatternId = id);
-	public OverrideGraphicSettings SetCutBackgroundPatternColor(Color c) => With(() => CutBackgroundPatternColor = c);
+	public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color c) => this;
+	public OverrideGraphicSettings SetSurfaceBackgroundPatternId(ElementId id) => this;
+	public OverrideGraphicSettings SetSurfaceBackgroundPatternColor(Color c) => this;
+	public OverrideGraphicSettings SetCutForegroundPatternId(ElementId id) => this;
+	public OverrideGraphicSettings SetCutForegroundPatternColor(Color c) => this;
+	public OverrideGraphicSettings SetCutBackgroundPatternId(ElementId id) => this;
+	public OverrideGraphicSettings SetCutBackgroundPatternColor(Color c) => this;
 }
 public partial class View : Element
 {
