@@ -257,17 +257,12 @@ public partial class SubTransaction : TransactionBase
 public enum FailureSeverity { Warning }
 public enum FailureProcessingResult { Continue }
 public interface IFailuresPreprocessor { FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor); }
-public partial class FailureHandlingOptions
-{
-	public IFailuresPreprocessor Preprocessor { get; private set; }
-	public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor p) { Preprocessor = p; return this; }
-}
-public partial class FailureMessageAccessor { public FailureSeverity Severity { get; set; } = FailureSeverity.Warning; }
+public partial class FailureHandlingOptions { public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor p) => this; }
+public partial class FailureMessageAccessor { }
 public partial class FailuresAccessor
 {
-	public List<FailureMessageAccessor> Messages { get; } = new();
-	public IList<FailureMessageAccessor> GetFailureMessages(FailureSeverity s) => Messages.Where(m => m.Severity == s).ToList();
-	public void DeleteWarning(FailureMessageAccessor m) => Messages.Remove(m);
+	public IList<FailureMessageAccessor> GetFailureMessages(FailureSeverity s) => new List<FailureMessageAccessor>();
+	public void DeleteWarning(FailureMessageAccessor m) { }
 }
 public partial class FilteredElementCollector : IEnumerable<Element>, IDisposable
 {
