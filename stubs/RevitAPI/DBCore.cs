@@ -276,7 +276,6 @@ public partial class FilteredElementCollector : IEnumerable<Element>, IDisposabl
 	public FilteredElementCollector WhereElementIsNotElementType() => Add(e => e is not ElementType);
 	public IList<Element> ToElements() => this.ToList();
 	public ICollection<ElementId> ToElementIds() => this.Select(e => e.Id).ToList();
-	public Element FirstElement() => this.FirstOrDefault();
 	public IEnumerator<Element> GetEnumerator() => doc.Elements.Where(e => tests.All(t => t(e))).ToList().GetEnumerator();
 	IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	public void Dispose() { }

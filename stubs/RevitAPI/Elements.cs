@@ -52,25 +52,22 @@ namespace Autodesk.Revit.DB
 	{
 		public Material(Document doc, string name) : base(doc) { Category = doc?.Settings.Categories[OST_Materials]; Name = name; }
 	}
-	public enum FillPatternTarget { Drafting }
 	public partial class FillPattern
 	{
-		public FillPattern(string name, FillPatternTarget target, bool solid) { Name = name; Target = target; IsSolidFill = solid; }
-		public string Name { get; set; }
-		public FillPatternTarget Target { get; set; }
+		public FillPattern(bool solid) => IsSolidFill = solid;
 		public bool IsSolidFill { get; }
 	}
 	public partial class FillPatternElement : Element
 	{
 		readonly FillPattern pattern;
-		public FillPatternElement(Document doc, string name, bool isSolid, FillPatternTarget target = FillPatternTarget.Drafting) : base(doc) { Name = name; pattern = new FillPattern(name, target, isSolid); }
+		public FillPatternElement(Document doc, string name, bool isSolid) : base(doc) { Name = name; pattern = new FillPattern(isSolid); }
 		public FillPattern GetFillPattern() => pattern;
 	}
 	public partial class HostObjAttributes
 	{
 		internal override void OnCopied(Element source) { if (structure != null) structure = CompoundStructure.CreateSimpleCompoundStructure(structure.GetLayers().Select(l => new CompoundStructureLayer(l.Width, l.Function, l.MaterialId)).ToList()); }
 	}
-	public partial class WallType : HostObjAttributes { public WallType(Document doc, string name) : base(doc, name, OST_Walls) { } public double Width => GetCompoundStructure()?.GetWidth() ?? 0; }
+	public partial class WallType : HostObjAttributes { public WallType(Document doc, string name) : base(doc, name, OST_Walls) { } }
 	public partial class FloorType : HostObjAttributes { public FloorType(Document doc, string name) : base(doc, name, OST_Floors) { } }
 	public partial class HostObject : Element
 	{
@@ -103,12 +100,11 @@ namespace Autodesk.Revit.DB
 	}
 	public partial class ColorFillLegend : Element
 	{
-		public ColorFillLegend(Document doc, ElementId viewId, ElementId categoryId, XYZ min, XYZ max) : base(doc)
+		public ColorFillLegend(Document doc, ElementId viewId, XYZ min, XYZ max) : base(doc)
 		{
-			Category = doc.Settings.Categories[OST_ColorFillLegends]; OwnerViewId = viewId; ColorFillCategoryId = categoryId ?? InvalidElementId;
+			Category = doc.Settings.Categories[OST_ColorFillLegends]; OwnerViewId = viewId;
 			BoundingBox = new BoundingBoxXYZ { Min = min, Max = max }; Location = new LocationPoint(new XYZ(min.X, max.Y, 0)); Name = "Légende de remplissage de couleur";
 		}
-		public ElementId ColorFillCategoryId { get; }
 	}
 	public partial class Reference
 	{
@@ -199,7 +195,6 @@ namespace Autodesk.Revit.DB
 		public bool Inverted { get; protected set; }
 		internal abstract bool Test(Element e);
 		public bool PassesFilter(Element element) => Test(element) != Inverted;
-		public bool PassesFilter(Document document, ElementId id) => PassesFilter(document.GetElement(id));
 	}
 	public partial class ElementParameterFilter : ElementFilter
 	{

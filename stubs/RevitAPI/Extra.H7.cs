@@ -55,7 +55,6 @@ namespace Autodesk.Revit.DB
         public static CompoundStructure CreateSimpleCompoundStructure(IList<CompoundStructureLayer> layers) =>
             new CompoundStructure { layers = layers.ToList() };
         public IList<CompoundStructureLayer> GetLayers() => layers.ToList();
-        public double GetWidth() => layers.Sum(x => x.Width);
     }
 
     // Stand-in: the type of a wall, floor, roof or ceiling, with its layers.

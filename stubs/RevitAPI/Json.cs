@@ -190,7 +190,7 @@ public static partial class DocumentJson
 			Element e = ((string)o["class"] ?? cat.ToString()) switch
 			{
 				"DataStorage" => DataStorage.Create(doc),
-				"ColorFillLegend" or "OST_ColorFillLegends" => new ColorFillLegend(doc, Owner().Id, o["forCategory"] == null ? InvalidElementId : new ElementId(Cat(o["forCategory"])), min, max),
+				"ColorFillLegend" or "OST_ColorFillLegends" => new ColorFillLegend(doc, Owner().Id, min, max),
 				"IndependentTag" => IndependentTag.Create(doc, Owner().Id, new Reference(doc.GetElement(new ElementId((long)Arr(o, "tagged").First()))), (bool?)o["hasLeader"] ?? false,
 					(bool?)o["material"] == true ? TagMode.TM_ADDBY_MATERIAL : TagMode.TM_ADDBY_CATEGORY, TagOrientation.Horizontal, P(o["head"])),
 				"Wall" => new Wall(doc, Find<WallType>(o["type"])?.Id, level, min, max),

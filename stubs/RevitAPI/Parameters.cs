@@ -38,7 +38,6 @@ public abstract partial class Definition
 {
 	public string Name { get; protected set; }
 	internal ForgeTypeId Spec { get; set; } = SpecTypeId.String.Text;
-	public ForgeTypeId GetDataType() => Spec;
 	internal StorageType Storage => Spec == SpecTypeId.String.Text || Spec == SpecTypeId.String.Url ? StorageType.String : Spec == SpecTypeId.Int.Integer || Spec == SpecTypeId.Boolean.YesNo ? StorageType.Integer
 		: Spec == SpecTypeId.Reference ? StorageType.ElementId : StorageType.Double;
 	internal static ForgeTypeId SpecFor(StorageType st) => st == StorageType.Integer ? SpecTypeId.Int.Integer : st == StorageType.Double ? SpecTypeId.Number : st == StorageType.ElementId ? SpecTypeId.Reference : SpecTypeId.String.Text;

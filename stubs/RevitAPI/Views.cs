@@ -403,8 +403,7 @@ public partial class ScheduleDefinition
 		}
 		return list;
 	}
-	public ScheduleField AddField(SchedulableField f) => InsertField(f, fields.Count);
-	public ScheduleField InsertField(SchedulableField f, int index) { var sf = new ScheduleField(this, new ScheduleFieldId(nextField++), f); fields.Insert(index, sf); Owner.Touch(); return sf; }
+	public ScheduleField AddField(SchedulableField f) { var sf = new ScheduleField(this, new ScheduleFieldId(nextField++), f); fields.Add(sf); Owner.Touch(); return sf; }
 	public int GetFieldCount() => fields.Count;
 	public ScheduleField GetField(int index) => fields[index];
 	public ScheduleField GetField(ScheduleFieldId id) => fields.First(f => f.FieldId.Equals(id));
