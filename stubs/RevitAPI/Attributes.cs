@@ -8,8 +8,7 @@ namespace Autodesk.Revit.Attributes
 	[AttributeUsage(AttributeTargets.Class)]
 	public partial class TransactionAttribute : Attribute
 	{
-		public TransactionAttribute(TransactionMode mode) => Mode = mode;
-		public TransactionMode Mode { get; }
+		public TransactionAttribute(TransactionMode mode) { }
 	}
 }
 namespace Autodesk.Revit.Exceptions
@@ -25,18 +24,17 @@ namespace Autodesk.Revit.Exceptions
 }
 namespace Autodesk.Revit.DB.Events
 {
-	public partial class RevitAPIEventArgs : EventArgs { }
-	public partial class DocumentChangedEventArgs : RevitAPIEventArgs
+	public partial class DocumentChangedEventArgs : EventArgs
 	{
 		readonly Document doc;
 		readonly ICollection<ElementId> added, modified, deleted;
-		public DocumentChangedEventArgs(Document document, ICollection<ElementId> added, ICollection<ElementId> modified, ICollection<ElementId> deleted, string transactionName) { doc = document; this.added = added; this.modified = modified; this.deleted = deleted; }
+		public DocumentChangedEventArgs(Document document, ICollection<ElementId> added, ICollection<ElementId> modified, ICollection<ElementId> deleted) { doc = document; this.added = added; this.modified = modified; this.deleted = deleted; }
 		public Document GetDocument() => doc;
 		public ICollection<ElementId> GetAddedElementIds() => added.ToList();
 		public ICollection<ElementId> GetModifiedElementIds() => modified.ToList();
 		public ICollection<ElementId> GetDeletedElementIds() => deleted.ToList();
 	}
-	public abstract class DocumentEventArgs : RevitAPIEventArgs
+	public abstract class DocumentEventArgs : EventArgs
 	{
 		protected DocumentEventArgs(Document document) => Document = document;
 		public Document Document { get; }

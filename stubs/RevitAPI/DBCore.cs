@@ -103,7 +103,7 @@ public partial class Document
 		Title = title ?? "";
 		Application = application ?? new RvtApp();
 		Application.documents.Add(this);
-		Settings = new Settings(this);
+		Settings = new Settings();
 		ParameterBindings = new BindingMap(this);
 		ProjectInformation = new ProjectInfo(this);
 	}
@@ -164,8 +164,8 @@ public partial class Document
 		return gone;
 	}
 	internal void Undo(ChangeFrame f) { for (int i = f.Added.Count - 1; i >= 0; i--) elements.Remove(f.Added[i].Id.Value); foreach (var e in f.Deleted) elements[e.Id.Value] = e; }
-	internal void RaiseChanged(ChangeFrame f, string transactionName) => Application.RaiseDocumentChanged(new DocumentChangedEventArgs(this, f.Added.Select(e => e.Id).ToList(),
-		f.Modified.Where(id => elements.ContainsKey(id.Value) && !f.Added.Any(a => a.Id == id)).ToList(), f.Deleted.Select(e => e.Id).ToList(), transactionName));
+	internal void RaiseChanged(ChangeFrame f) => Application.RaiseDocumentChanged(new DocumentChangedEventArgs(this, f.Added.Select(e => e.Id).ToList(),
+		f.Modified.Where(id => elements.ContainsKey(id.Value) && !f.Added.Any(a => a.Id == id)).ToList(), f.Deleted.Select(e => e.Id).ToList()));
 	public bool Save() { if (string.IsNullOrEmpty(PathName)) throw new InvalidOperationException("The document has never been saved."); SaveAs(PathName); return true; }
 	public void SaveAs(string path) { System.IO.File.WriteAllText(path, ToJson()); PathName = path; Title = System.IO.Path.GetFileNameWithoutExtension(path); IsModified = false; }
 	public bool Close(bool saveModified)
@@ -181,16 +181,16 @@ public partial class Document
 }
 public partial class Settings
 {
-	internal Settings(Document doc) => Categories = new Categories(doc);
+	internal Settings() => Categories = new Categories();
 	public Categories Categories { get; }
 }
 public partial class ProjectInfo : Element
 {
 	public ProjectInfo(Document doc) : base(doc) { Category = doc.Settings.Categories[OST_ProjectInformation]; base.Name = "Informations sur le projet"; }
-	public new string Name { get => Get(BuiltInParameter.PROJECT_NAME); set => get_Parameter(BuiltInParameter.PROJECT_NAME).Set(value); }
+	public new string Name => Get(BuiltInParameter.PROJECT_NAME);
 	public string Number { get => Get(BuiltInParameter.PROJECT_NUMBER); set => get_Parameter(BuiltInParameter.PROJECT_NUMBER).Set(value); }
-	public string ClientName { get => Get(BuiltInParameter.CLIENT_NAME); set => get_Parameter(BuiltInParameter.CLIENT_NAME).Set(value); }
-	public string Address { get => Get(BuiltInParameter.PROJECT_ADDRESS); set => get_Parameter(BuiltInParameter.PROJECT_ADDRESS).Set(value); }
+	public string ClientName => Get(BuiltInParameter.CLIENT_NAME);
+	public string Address => Get(BuiltInParameter.PROJECT_ADDRESS);
 	public string Status { get => Get(BuiltInParameter.PROJECT_STATUS); set => get_Parameter(BuiltInParameter.PROJECT_STATUS).Set(value); }
 	public string OrganizationName { get => Get(BuiltInParameter.PROJECT_ORGANIZATION_NAME); set => get_Parameter(BuiltInParameter.PROJECT_ORGANIZATION_NAME).Set(value); }
 	public string BuildingName { get => Get(BuiltInParameter.PROJECT_BUILDING_NAME); set => get_Parameter(BuiltInParameter.PROJECT_BUILDING_NAME).Set(value); }
@@ -233,13 +233,12 @@ public partial class Transaction : TransactionBase
 		doc.openTransaction = this;
 		return Open();
 	}
-	public TransactionStatus Commit() { Close(true); doc.RaiseChanged(frame, name); return status; }
+	public TransactionStatus Commit() { Close(true); doc.RaiseChanged(frame); return status; }
 }
 public partial class TransactionGroup : TransactionBase
 {
 	public TransactionGroup(Document document) : base(document, "group") { }
-	public string Name { get; private set; }
-	public TransactionStatus Start(string name) { Name = name; return Start(); }
+	public TransactionStatus Start(string name) => Start();
 	public TransactionStatus Start()
 	{
 		if (status != TransactionStatus.Uninitialized) throw new InvalidOperationException("The group has already been started.");

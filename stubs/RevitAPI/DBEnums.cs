@@ -9,9 +9,8 @@ public enum BuiltInCategory { INVALID = -1, OST_Rooms = -2000160, OST_Sheets = -
 public enum CategoryType { Model, Annotation, Internal }
 public partial class Category
 {
-	internal Category(Document doc, BuiltInCategory bic)
+	internal Category(BuiltInCategory bic)
 	{
-		Document = doc;
 		BuiltInCategory = bic;
 		Id = new ElementId((long)bic);
 		var raw = bic.ToString().Substring(4).Replace("_", " ");
@@ -19,7 +18,6 @@ public partial class Category
 		CategoryType = Categories.Annotations.Contains(bic) || Name.EndsWith("Tags") ? CategoryType.Annotation
 			: Categories.Internals.Contains(bic) ? CategoryType.Internal : CategoryType.Model;
 	}
-	internal Document Document { get; }
 	public ElementId Id { get; }
 	public string Name { get; set; }
 	public BuiltInCategory BuiltInCategory { get; }
@@ -39,7 +37,7 @@ public partial class Categories : IEnumerable<Category>
 	internal static readonly HashSet<BuiltInCategory> Internals = new HashSet<BuiltInCategory> {
 		BuiltInCategory.OST_Materials, BuiltInCategory.OST_ProjectInformation };
 	readonly Dictionary<BuiltInCategory, Category> map;
-	internal Categories(Document doc) { map = Enum.GetValues(typeof(BuiltInCategory)).Cast<BuiltInCategory>().Where(b => b != BuiltInCategory.INVALID) .Distinct().ToDictionary(b => b, b => new Category(doc, b)); }
+	internal Categories() { map = Enum.GetValues(typeof(BuiltInCategory)).Cast<BuiltInCategory>().Where(b => b != BuiltInCategory.INVALID) .Distinct().ToDictionary(b => b, b => new Category(b)); }
 	[System.Runtime.CompilerServices.IndexerName("ItemAt")] public Category this[BuiltInCategory bic] => get_Item(bic);
 	public Category get_Item(BuiltInCategory bic) => map.TryGetValue(bic, out var c) ? c : null;
 	public IEnumerator<Category> GetEnumerator() => map.Values.GetEnumerator();

@@ -127,12 +127,12 @@ namespace Autodesk.Revit.DB
 			var target = doc.GetElement(referenceToTag.ElementId) ?? throw new ArgumentException("The reference does not point at an element.");
 			var tagCat = tagMode == TagMode.TM_ADDBY_MATERIAL ? OST_MaterialTags : tagMode == TagMode.TM_ADDBY_MULTICATEGORY ? OST_MultiCategoryTags : TagCategoryFor(target.Category);
 			var type = doc.Elements.OfType<FamilySymbol>().FirstOrDefault(s => s.Category?.BuiltInCategory == tagCat);
-			return Create(doc, type?.Id ?? InvalidElementId, ownerViewId, referenceToTag, addLeader, tagOrientation, pnt, tagCat);
+			return Create(doc, type?.Id ?? InvalidElementId, ownerViewId, referenceToTag, addLeader, pnt, tagCat);
 		}
-		static IndependentTag Create(Document doc, ElementId typeId, ElementId ownerViewId, Reference r, bool leader, TagOrientation o, XYZ pnt, BuiltInCategory cat)
+		static IndependentTag Create(Document doc, ElementId typeId, ElementId ownerViewId, Reference r, bool leader, XYZ pnt, BuiltInCategory cat)
 		{
 			if (doc.GetElement(ownerViewId) is not View view) throw new ArgumentException("ownerViewId is not a view.");
-			var t = new IndependentTag(doc) { OwnerViewId = ownerViewId, TypeId = typeId, HasLeader = leader, TagOrientation = o, IsMaterialTag = cat == OST_MaterialTags, Category = doc.Settings.Categories[cat] };
+			var t = new IndependentTag(doc) { OwnerViewId = ownerViewId, TypeId = typeId, HasLeader = leader, IsMaterialTag = cat == OST_MaterialTags, Category = doc.Settings.Categories[cat] };
 			t.taggedIds.Add(r.ElementId);
 			t.Name = doc.GetElement(typeId)?.Name ?? "";
 			t.Location = new LocationPoint(pnt);
@@ -149,7 +149,6 @@ namespace Autodesk.Revit.DB
 		};
 		public bool HasLeader { get; set; }
 		public LeaderEndCondition LeaderEndCondition { get; set; } = LeaderEndCondition.Attached;
-		public TagOrientation TagOrientation { get; set; }
 		public bool IsMaterialTag { get; private set; }
 		public XYZ TagHeadPosition { get => ((LocationPoint)Location).Point; set => Location.Move(value - TagHeadPosition); }
 		public string TagText
@@ -316,8 +315,7 @@ namespace Autodesk.Revit.DB
 }
 namespace Autodesk.Revit.DB.Architecture
 {
-	public partial class SpatialElement : Element { public SpatialElement(Document doc) : base(doc) { } }
-	public partial class Room : SpatialElement
+	public partial class Room : Element
 	{
 		string roomName, number;
 		public Room(Document doc, Level level, string name, string number, double area, XYZ min, XYZ max) : base(doc)
@@ -348,7 +346,7 @@ namespace Autodesk.Revit.DB.Architecture
 		}
 		public ElementId TaggedLocalRoomId { get; }
 		public Room Room => Document.GetElement(TaggedLocalRoomId) as Room;
-		public XYZ TagHeadPosition { get => ((LocationPoint)Location).Point; set => Location.Move(value - TagHeadPosition); }
+		public XYZ TagHeadPosition => ((LocationPoint)Location).Point;
 		public bool HasLeader { get; set; }
 		public XYZ LeaderEnd
 		{

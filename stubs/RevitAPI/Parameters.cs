@@ -44,8 +44,7 @@ public abstract partial class Definition
 }
 public partial class InternalDefinition : Definition
 {
-	internal InternalDefinition(string name, ForgeTypeId spec, BuiltInParameter bip = INVALID) { Name = name; Spec = spec; BuiltInParameter = bip; }
-	public BuiltInParameter BuiltInParameter { get; }
+	internal InternalDefinition(string name, ForgeTypeId spec) { Name = name; Spec = spec; }
 }
 public partial class ExternalDefinition : Definition
 {
@@ -183,7 +182,7 @@ public partial class Element
 	{
 		if (!BipTable.Map.TryGetValue(parameterId, out var info) || !info.Applies(this)) return null;
 		var key = "#" + parameterId;
-		if (!parameters.TryGetValue(key, out var p)) parameters[key] = p = new Parameter(this, new InternalDefinition(info.Name, info.Spec, parameterId), new ElementId(parameterId), info);
+		if (!parameters.TryGetValue(key, out var p)) parameters[key] = p = new Parameter(this, new InternalDefinition(info.Name, info.Spec), new ElementId(parameterId), info);
 		return p;
 	}
 	public Parameter LookupParameter(string name)
@@ -229,8 +228,7 @@ public partial class Element
 }
 public partial class ParameterElement : Element
 {
-	public ParameterElement(Document doc, Definition definition) : base(doc) { Definition = definition; Name = definition.Name; }
-	public Definition Definition { get; }
+	public ParameterElement(Document doc, Definition definition) : base(doc) => Name = definition.Name;
 }
 public partial class SharedParameterElement : ParameterElement
 {

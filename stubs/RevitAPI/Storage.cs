@@ -19,7 +19,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		FieldBuilder Add(string name, System.Type valueType, ContainerType c)
 		{
 			if (schema.fields.Any(f => f.FieldName == name)) throw new ArgumentException($"The field \"{name}\" already exists.");
-			schema.fields.Add(new Field(schema, name, valueType, c));
+			schema.fields.Add(new Field(name, valueType, c));
 			return new FieldBuilder();
 		}
 		public FieldBuilder AddSimpleField(string fieldName, System.Type fieldType) => Add(fieldName, fieldType, ContainerType.Simple);
@@ -43,8 +43,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 	}
 	public partial class Field
 	{
-		internal Field(Schema s, string name, System.Type valueType, ContainerType c) { Schema = s; FieldName = name; ValueType = valueType; ContainerType = c; }
-		public Schema Schema { get; }
+		internal Field(string name, System.Type valueType, ContainerType c) { FieldName = name; ValueType = valueType; ContainerType = c; }
 		public string FieldName { get; }
 		public System.Type ValueType { get; }
 		public ContainerType ContainerType { get; }

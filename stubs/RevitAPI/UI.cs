@@ -205,35 +205,24 @@ namespace Autodesk.Revit.UI
 	}
 	public partial class PushButtonData : ButtonData
 	{
-		public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text) { AssemblyName = assemblyName; ClassName = className; }
-		public string AssemblyName { get; set; }
-		public string ClassName { get; set; }
+		public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text) { }
 	}
 	public partial class RibbonItem
 	{
-		internal RibbonItem(RibbonItemData d, RibbonItemType type) { Name = d.Name; ItemText = d.Text; ToolTip = d.ToolTip; LongDescription = d.LongDescription; ItemType = type; }
+		internal RibbonItem(RibbonItemData d, RibbonItemType type) { Name = d.Name; ItemText = d.Text; ItemType = type; }
 		public string Name { get; }
 		public string ItemText { get; set; }
-		public string ToolTip { get; set; }
-		public string LongDescription { get; set; }
 		public bool Enabled { get; set; } = true;
 		public RibbonItemType ItemType { get; }
 		public override string ToString() => $"{ItemType} {Name} \"{ItemText?.Replace("\n", " ")}\"{(Enabled ? "" : " (disabled)")}";
 	}
-	public partial class RibbonButton : RibbonItem { internal RibbonButton(ButtonData d, RibbonItemType type) : base(d, type) { } }
-	public partial class PushButton : RibbonButton
-	{
-		internal PushButton(PushButtonData d) : base(d, RibbonItemType.PushButton) { AssemblyName = d.AssemblyName; ClassName = d.ClassName; }
-		public string AssemblyName { get; set; }
-		public string ClassName { get; set; }
-	}
+	public partial class PushButton : RibbonItem { internal PushButton(PushButtonData d) : base(d, RibbonItemType.PushButton) { } }
 	public partial class RibbonPanel
 	{
 		readonly List<RibbonItem> items = new();
-		internal RibbonPanel(string tab, string name) { Tab = tab; Name = name; Title = name; }
+		internal RibbonPanel(string tab, string name) { Tab = tab; Name = name; }
 		public string Tab { get; }
 		public string Name { get; }
-		public string Title { get; set; }
 		public RibbonItem AddItem(RibbonItemData data)
 		{
 			if (items.Any(i => i.Name == data.Name)) throw new ArgumentException($"An item named \"{data.Name}\" already exists in the panel.");
