@@ -120,11 +120,12 @@ public partial class Document
 	public bool IsModifiable => openTransaction != null;
 	public View ActiveView { get => activeView != null && activeView.IsValidObject ? activeView : null; set => activeView = value; }
 	public IEnumerable<Element> Elements => elements.Values.ToList();
-	public Guid DocumentGuid { get => documentGuid; set { documentGuid = value; foreach (var e in elements.Values) e.UniqueId = $"{value}-{e.Id.Value:x8}"; } }
+	public Guid DocumentGuid { get => documentGuid; set { documentGuid = value; foreach (var e in elements.Values) e.UniqueId = UniqueIdOf(e.Id.Value); } }
+	internal string UniqueIdOf(long id) => $"{DocumentGuid}-{id:x8}";
 	internal void AddElement(Element e)
 	{
 		long v = nextId++;
-		e.Document = this; e.Id = new ElementId(v); e.UniqueId = $"{DocumentGuid}-{v:x8}";
+		e.Document = this; e.Id = new ElementId(v); e.UniqueId = UniqueIdOf(v);
 		elements[v] = e;
 		IsModified = true;
 		frames.LastOrDefault()?.Added.Add(e);

@@ -21,7 +21,7 @@ public partial class Document
 		elements.Remove(old.Value);
 		e.Id = new ElementId(id);
 		foreach (var x in elements.Values) { if (x.OwnerViewId == old) x.OwnerViewId = e.Id; if (x.LevelId == old) x.LevelId = e.Id; if (x.TypeId == old) x.TypeId = e.Id; }
-		e.UniqueId = $"{DocumentGuid}-{id:x8}";
+		e.UniqueId = UniqueIdOf(id);
 		elements[id] = e;
 		nextId = Math.Max(nextId, id + 1);
 	}
