@@ -53,11 +53,10 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		internal readonly Dictionary<string, object> values = new();
 		public Entity() { }
 		public Entity(Schema schema) => Schema = schema;
-		public Entity(Entity other) { Schema = other.Schema; foreach (var kv in other.values) values[kv.Key] = CopyValue(kv.Value); }
 		public Schema Schema { get; }
 		public Guid SchemaGUID => Schema?.GUID ?? Guid.Empty;
 		public bool IsValid() => Schema != null;
-		internal Entity Copy() => new(this);
+		internal Entity Copy() { var c = new Entity(Schema); foreach (var kv in values) c.values[kv.Key] = CopyValue(kv.Value); return c; }
 		static object CopyValue(object v)
 		{
 			if (v is Entity e) return e.Copy();
