@@ -103,7 +103,7 @@ public partial class Document
 		Title = title ?? "";
 		Application = application ?? new RvtApp();
 		Application.documents.Add(this);
-		Settings = new Settings(this);
+		Settings = new Settings();
 		ParameterBindings = new BindingMap(this);
 		ProjectInformation = new ProjectInfo(this);
 	}
@@ -120,11 +120,12 @@ public partial class Document
 	public bool IsModifiable => openTransaction != null;
 	public View ActiveView { get => activeView != null && activeView.IsValidObject ? activeView : null; set => activeView = value; }
 	public IEnumerable<Element> Elements => elements.Values.ToList();
-	public Guid DocumentGuid { get => documentGuid; set { documentGuid = value; foreach (var e in elements.Values) e.UniqueId = $"{value}-{e.Id.Value:x8}"; } }
+	public Guid DocumentGuid { get => documentGuid; set { documentGuid = value; foreach (var e in elements.Values) e.UniqueId = UniqueIdOf(e.Id.Value); } }
+	internal string UniqueIdOf(long id) => $"{DocumentGuid}-{id:x8}";
 	internal void AddElement(Element e)
 	{
 		long v = nextId++;
-		e.Document = this; e.Id = new ElementId(v); e.UniqueId = $"{DocumentGuid}-{v:x8}";
+		e.Document = this; e.Id = new ElementId(v); e.UniqueId = UniqueIdOf(v);
 		elements[v] = e;
 		IsModified = true;
 		frames.LastOrDefault()?.Added.Add(e);
@@ -164,8 +165,8 @@ public partial class Document
 		return gone;
 	}
 	internal void Undo(ChangeFrame f) { for (int i = f.Added.Count - 1; i >= 0; i--) elements.Remove(f.Added[i].Id.Value); foreach (var e in f.Deleted) elements[e.Id.Value] = e; }
-	internal void RaiseChanged(ChangeFrame f, string transactionName) => Application.RaiseDocumentChanged(new DocumentChangedEventArgs(this, f.Added.Select(e => e.Id).ToList(),
-		f.Modified.Where(id => elements.ContainsKey(id.Value) && !f.Added.Any(a => a.Id == id)).ToList(), f.Deleted.Select(e => e.Id).ToList(), transactionName));
+	internal void RaiseChanged(ChangeFrame f) => Application.RaiseDocumentChanged(new DocumentChangedEventArgs(this, f.Added.Select(e => e.Id).ToList(),
+		f.Modified.Where(id => elements.ContainsKey(id.Value) && !f.Added.Any(a => a.Id == id)).ToList(), f.Deleted.Select(e => e.Id).ToList()));
 	public bool Save() { if (string.IsNullOrEmpty(PathName)) throw new InvalidOperationException("The document has never been saved."); SaveAs(PathName); return true; }
 	public void SaveAs(string path) { System.IO.File.WriteAllText(path, ToJson()); PathName = path; Title = System.IO.Path.GetFileNameWithoutExtension(path); IsModified = false; }
 	public bool Close(bool saveModified)
@@ -181,16 +182,16 @@ public partial class Document
 }
 public partial class Settings
 {
-	internal Settings(Document doc) => Categories = new Categories(doc);
+	internal Settings() => Categories = new Categories();
 	public Categories Categories { get; }
 }
 public partial class ProjectInfo : Element
 {
 	public ProjectInfo(Document doc) : base(doc) { Category = doc.Settings.Categories[OST_ProjectInformation]; base.Name = "Informations sur le projet"; }
-	public new string Name { get => Get(BuiltInParameter.PROJECT_NAME); set => get_Parameter(BuiltInParameter.PROJECT_NAME).Set(value); }
+	public new string Name => Get(BuiltInParameter.PROJECT_NAME);
 	public string Number { get => Get(BuiltInParameter.PROJECT_NUMBER); set => get_Parameter(BuiltInParameter.PROJECT_NUMBER).Set(value); }
-	public string ClientName { get => Get(BuiltInParameter.CLIENT_NAME); set => get_Parameter(BuiltInParameter.CLIENT_NAME).Set(value); }
-	public string Address { get => Get(BuiltInParameter.PROJECT_ADDRESS); set => get_Parameter(BuiltInParameter.PROJECT_ADDRESS).Set(value); }
+	public string ClientName => Get(BuiltInParameter.CLIENT_NAME);
+	public string Address => Get(BuiltInParameter.PROJECT_ADDRESS);
 	public string Status { get => Get(BuiltInParameter.PROJECT_STATUS); set => get_Parameter(BuiltInParameter.PROJECT_STATUS).Set(value); }
 	public string OrganizationName { get => Get(BuiltInParameter.PROJECT_ORGANIZATION_NAME); set => get_Parameter(BuiltInParameter.PROJECT_ORGANIZATION_NAME).Set(value); }
 	public string BuildingName { get => Get(BuiltInParameter.PROJECT_BUILDING_NAME); set => get_Parameter(BuiltInParameter.PROJECT_BUILDING_NAME).Set(value); }
@@ -233,13 +234,12 @@ public partial class Transaction : TransactionBase
 		doc.openTransaction = this;
 		return Open();
 	}
-	public TransactionStatus Commit() { Close(true); doc.RaiseChanged(frame, name); return status; }
+	public TransactionStatus Commit() { Close(true); doc.RaiseChanged(frame); return status; }
 }
 public partial class TransactionGroup : TransactionBase
 {
 	public TransactionGroup(Document document) : base(document, "group") { }
-	public string Name { get; private set; }
-	public TransactionStatus Start(string name) { Name = name; return Start(); }
+	public TransactionStatus Start(string name) => Start();
 	public TransactionStatus Start()
 	{
 		if (status != TransactionStatus.Uninitialized) throw new InvalidOperationException("The group has already been started.");
@@ -257,17 +257,12 @@ public partial class SubTransaction : TransactionBase
 public enum FailureSeverity { Warning }
 public enum FailureProcessingResult { Continue }
 public interface IFailuresPreprocessor { FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor); }
-public partial class FailureHandlingOptions
-{
-	public IFailuresPreprocessor Preprocessor { get; private set; }
-	public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor p) { Preprocessor = p; return this; }
-}
-public partial class FailureMessageAccessor { public FailureSeverity Severity { get; set; } = FailureSeverity.Warning; }
+public partial class FailureHandlingOptions { public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor p) => this; }
+public partial class FailureMessageAccessor { }
 public partial class FailuresAccessor
 {
-	public List<FailureMessageAccessor> Messages { get; } = new();
-	public IList<FailureMessageAccessor> GetFailureMessages(FailureSeverity s) => Messages.Where(m => m.Severity == s).ToList();
-	public void DeleteWarning(FailureMessageAccessor m) => Messages.Remove(m);
+	public IList<FailureMessageAccessor> GetFailureMessages(FailureSeverity s) => new List<FailureMessageAccessor>();
+	public void DeleteWarning(FailureMessageAccessor m) { }
 }
 public partial class FilteredElementCollector : IEnumerable<Element>, IDisposable
 {
@@ -281,7 +276,6 @@ public partial class FilteredElementCollector : IEnumerable<Element>, IDisposabl
 	public FilteredElementCollector WhereElementIsNotElementType() => Add(e => e is not ElementType);
 	public IList<Element> ToElements() => this.ToList();
 	public ICollection<ElementId> ToElementIds() => this.Select(e => e.Id).ToList();
-	public Element FirstElement() => this.FirstOrDefault();
 	public IEnumerator<Element> GetEnumerator() => doc.Elements.Where(e => tests.All(t => t(e))).ToList().GetEnumerator();
 	IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	public void Dispose() { }

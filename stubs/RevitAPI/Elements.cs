@@ -52,25 +52,22 @@ namespace Autodesk.Revit.DB
 	{
 		public Material(Document doc, string name) : base(doc) { Category = doc?.Settings.Categories[OST_Materials]; Name = name; }
 	}
-	public enum FillPatternTarget { Drafting }
 	public partial class FillPattern
 	{
-		public FillPattern(string name, FillPatternTarget target, bool solid) { Name = name; Target = target; IsSolidFill = solid; }
-		public string Name { get; set; }
-		public FillPatternTarget Target { get; set; }
+		public FillPattern(bool solid) => IsSolidFill = solid;
 		public bool IsSolidFill { get; }
 	}
 	public partial class FillPatternElement : Element
 	{
 		readonly FillPattern pattern;
-		public FillPatternElement(Document doc, string name, bool isSolid, FillPatternTarget target = FillPatternTarget.Drafting) : base(doc) { Name = name; pattern = new FillPattern(name, target, isSolid); }
+		public FillPatternElement(Document doc, string name, bool isSolid) : base(doc) { Name = name; pattern = new FillPattern(isSolid); }
 		public FillPattern GetFillPattern() => pattern;
 	}
 	public partial class HostObjAttributes
 	{
 		internal override void OnCopied(Element source) { if (structure != null) structure = CompoundStructure.CreateSimpleCompoundStructure(structure.GetLayers().Select(l => new CompoundStructureLayer(l.Width, l.Function, l.MaterialId)).ToList()); }
 	}
-	public partial class WallType : HostObjAttributes { public WallType(Document doc, string name) : base(doc, name, OST_Walls) { } public double Width => GetCompoundStructure()?.GetWidth() ?? 0; }
+	public partial class WallType : HostObjAttributes { public WallType(Document doc, string name) : base(doc, name, OST_Walls) { } }
 	public partial class FloorType : HostObjAttributes { public FloorType(Document doc, string name) : base(doc, name, OST_Floors) { } }
 	public partial class HostObject : Element
 	{
@@ -103,18 +100,16 @@ namespace Autodesk.Revit.DB
 	}
 	public partial class ColorFillLegend : Element
 	{
-		public ColorFillLegend(Document doc, ElementId viewId, ElementId categoryId, XYZ min, XYZ max) : base(doc)
+		public ColorFillLegend(Document doc, ElementId viewId, XYZ min, XYZ max) : base(doc)
 		{
-			Category = doc.Settings.Categories[OST_ColorFillLegends]; OwnerViewId = viewId; ColorFillCategoryId = categoryId ?? InvalidElementId;
+			Category = doc.Settings.Categories[OST_ColorFillLegends]; OwnerViewId = viewId;
 			BoundingBox = new BoundingBoxXYZ { Min = min, Max = max }; Location = new LocationPoint(new XYZ(min.X, max.Y, 0)); Name = "Légende de remplissage de couleur";
 		}
-		public ElementId ColorFillCategoryId { get; }
 	}
 	public partial class Reference
 	{
 		public Reference(Element element) => ElementId = element.Id;
 		public ElementId ElementId { get; }
-		public XYZ GlobalPoint { get; set; }
 		public override string ToString() => $"Reference to {ElementId}";
 	}
 	public partial class LinkElementId
@@ -132,12 +127,12 @@ namespace Autodesk.Revit.DB
 			var target = doc.GetElement(referenceToTag.ElementId) ?? throw new ArgumentException("The reference does not point at an element.");
 			var tagCat = tagMode == TagMode.TM_ADDBY_MATERIAL ? OST_MaterialTags : tagMode == TagMode.TM_ADDBY_MULTICATEGORY ? OST_MultiCategoryTags : TagCategoryFor(target.Category);
 			var type = doc.Elements.OfType<FamilySymbol>().FirstOrDefault(s => s.Category?.BuiltInCategory == tagCat);
-			return Create(doc, type?.Id ?? InvalidElementId, ownerViewId, referenceToTag, addLeader, tagOrientation, pnt, tagCat);
+			return Create(doc, type?.Id ?? InvalidElementId, ownerViewId, referenceToTag, addLeader, pnt, tagCat);
 		}
-		static IndependentTag Create(Document doc, ElementId typeId, ElementId ownerViewId, Reference r, bool leader, TagOrientation o, XYZ pnt, BuiltInCategory cat)
+		static IndependentTag Create(Document doc, ElementId typeId, ElementId ownerViewId, Reference r, bool leader, XYZ pnt, BuiltInCategory cat)
 		{
 			if (doc.GetElement(ownerViewId) is not View view) throw new ArgumentException("ownerViewId is not a view.");
-			var t = new IndependentTag(doc) { OwnerViewId = ownerViewId, TypeId = typeId, HasLeader = leader, TagOrientation = o, IsMaterialTag = cat == OST_MaterialTags, Category = doc.Settings.Categories[cat] };
+			var t = new IndependentTag(doc) { OwnerViewId = ownerViewId, TypeId = typeId, HasLeader = leader, IsMaterialTag = cat == OST_MaterialTags, Category = doc.Settings.Categories[cat] };
 			t.taggedIds.Add(r.ElementId);
 			t.Name = doc.GetElement(typeId)?.Name ?? "";
 			t.Location = new LocationPoint(pnt);
@@ -154,7 +149,6 @@ namespace Autodesk.Revit.DB
 		};
 		public bool HasLeader { get; set; }
 		public LeaderEndCondition LeaderEndCondition { get; set; } = LeaderEndCondition.Attached;
-		public TagOrientation TagOrientation { get; set; }
 		public bool IsMaterialTag { get; private set; }
 		public XYZ TagHeadPosition { get => ((LocationPoint)Location).Point; set => Location.Move(value - TagHeadPosition); }
 		public string TagText
@@ -200,7 +194,6 @@ namespace Autodesk.Revit.DB
 		public bool Inverted { get; protected set; }
 		internal abstract bool Test(Element e);
 		public bool PassesFilter(Element element) => Test(element) != Inverted;
-		public bool PassesFilter(Document document, ElementId id) => PassesFilter(document.GetElement(id));
 	}
 	public partial class ElementParameterFilter : ElementFilter
 	{
@@ -322,8 +315,7 @@ namespace Autodesk.Revit.DB
 }
 namespace Autodesk.Revit.DB.Architecture
 {
-	public partial class SpatialElement : Element { public SpatialElement(Document doc) : base(doc) { } }
-	public partial class Room : SpatialElement
+	public partial class Room : Element
 	{
 		string roomName, number;
 		public Room(Document doc, Level level, string name, string number, double area, XYZ min, XYZ max) : base(doc)
@@ -354,7 +346,7 @@ namespace Autodesk.Revit.DB.Architecture
 		}
 		public ElementId TaggedLocalRoomId { get; }
 		public Room Room => Document.GetElement(TaggedLocalRoomId) as Room;
-		public XYZ TagHeadPosition { get => ((LocationPoint)Location).Point; set => Location.Move(value - TagHeadPosition); }
+		public XYZ TagHeadPosition => ((LocationPoint)Location).Point;
 		public bool HasLeader { get; set; }
 		public XYZ LeaderEnd
 		{

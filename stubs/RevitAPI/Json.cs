@@ -21,7 +21,7 @@ public partial class Document
 		elements.Remove(old.Value);
 		e.Id = new ElementId(id);
 		foreach (var x in elements.Values) { if (x.OwnerViewId == old) x.OwnerViewId = e.Id; if (x.LevelId == old) x.LevelId = e.Id; if (x.TypeId == old) x.TypeId = e.Id; }
-		e.UniqueId = $"{DocumentGuid}-{id:x8}";
+		e.UniqueId = UniqueIdOf(id);
 		elements[id] = e;
 		nextId = Math.Max(nextId, id + 1);
 	}
@@ -113,7 +113,7 @@ public static partial class DocumentJson
 		}
 		public void Shared(JObject o)
 		{
-			var spec = (string)o["type"] switch { "INTEGER" => SpecTypeId.Int.Integer, "YESNO" => SpecTypeId.Boolean.YesNo, "AREA" => SpecTypeId.Area, "NUMBER" => SpecTypeId.Number, "LENGTH" => SpecTypeId.Length, _ => SpecTypeId.String.Text };
+			var spec = DefinitionFile.Short.TryGetValue((string)o["type"] ?? "TEXT", out var t) ? t : SpecTypeId.String.Text;
 			var def = new ExternalDefinition((string)o["name"], spec, o["guid"] != null ? Guid.Parse((string)o["guid"]) : Guid.NewGuid());
 			var cats = new CategorySet();
 			foreach (var c in Arr(o, "categories")) cats.Insert(doc.Settings.Categories[Cat(c)]);
@@ -190,7 +190,7 @@ public static partial class DocumentJson
 			Element e = ((string)o["class"] ?? cat.ToString()) switch
 			{
 				"DataStorage" => DataStorage.Create(doc),
-				"ColorFillLegend" or "OST_ColorFillLegends" => new ColorFillLegend(doc, Owner().Id, o["forCategory"] == null ? InvalidElementId : new ElementId(Cat(o["forCategory"])), min, max),
+				"ColorFillLegend" or "OST_ColorFillLegends" => new ColorFillLegend(doc, Owner().Id, min, max),
 				"IndependentTag" => IndependentTag.Create(doc, Owner().Id, new Reference(doc.GetElement(new ElementId((long)Arr(o, "tagged").First()))), (bool?)o["hasLeader"] ?? false,
 					(bool?)o["material"] == true ? TagMode.TM_ADDBY_MATERIAL : TagMode.TM_ADDBY_CATEGORY, TagOrientation.Horizontal, P(o["head"])),
 				"Wall" => new Wall(doc, Find<WallType>(o["type"])?.Id, level, min, max),
@@ -254,7 +254,7 @@ public static partial class DocumentJson
 				shared.Add(new JObject
 				{
 					["id"] = SharedParameterElement.Lookup(doc, x.GUID)?.Id.Value, ["name"] = x.Name, ["guid"] = x.GUID.ToString(),
-					["type"] = x.Storage == StorageType.Integer ? (x.Spec == SpecTypeId.Boolean.YesNo ? "YESNO" : "INTEGER") : x.Storage == StorageType.Double ? (x.Spec == SpecTypeId.Area ? "AREA" : "NUMBER") : "TEXT",
+					["type"] = DefinitionFile.Short.FirstOrDefault(kv => kv.Value == x.Spec).Key ?? "TEXT",
 					["binding"] = it.Current is TypeBinding ? "type" : "instance", ["categories"] = new JArray(((ElementBinding)it.Current).Categories.Select(c => c.BuiltInCategory.ToString()))
 				});
 		root["sharedParameters"] = shared;

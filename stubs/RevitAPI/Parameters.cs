@@ -38,15 +38,13 @@ public abstract partial class Definition
 {
 	public string Name { get; protected set; }
 	internal ForgeTypeId Spec { get; set; } = SpecTypeId.String.Text;
-	public ForgeTypeId GetDataType() => Spec;
 	internal StorageType Storage => Spec == SpecTypeId.String.Text || Spec == SpecTypeId.String.Url ? StorageType.String : Spec == SpecTypeId.Int.Integer || Spec == SpecTypeId.Boolean.YesNo ? StorageType.Integer
 		: Spec == SpecTypeId.Reference ? StorageType.ElementId : StorageType.Double;
 	internal static ForgeTypeId SpecFor(StorageType st) => st == StorageType.Integer ? SpecTypeId.Int.Integer : st == StorageType.Double ? SpecTypeId.Number : st == StorageType.ElementId ? SpecTypeId.Reference : SpecTypeId.String.Text;
 }
 public partial class InternalDefinition : Definition
 {
-	internal InternalDefinition(string name, ForgeTypeId spec, BuiltInParameter bip = INVALID) { Name = name; Spec = spec; BuiltInParameter = bip; }
-	public BuiltInParameter BuiltInParameter { get; }
+	internal InternalDefinition(string name, ForgeTypeId spec) { Name = name; Spec = spec; }
 }
 public partial class ExternalDefinition : Definition
 {
@@ -184,7 +182,7 @@ public partial class Element
 	{
 		if (!BipTable.Map.TryGetValue(parameterId, out var info) || !info.Applies(this)) return null;
 		var key = "#" + parameterId;
-		if (!parameters.TryGetValue(key, out var p)) parameters[key] = p = new Parameter(this, new InternalDefinition(info.Name, info.Spec, parameterId), new ElementId(parameterId), info);
+		if (!parameters.TryGetValue(key, out var p)) parameters[key] = p = new Parameter(this, new InternalDefinition(info.Name, info.Spec), new ElementId(parameterId), info);
 		return p;
 	}
 	public Parameter LookupParameter(string name)
@@ -230,8 +228,7 @@ public partial class Element
 }
 public partial class ParameterElement : Element
 {
-	public ParameterElement(Document doc, Definition definition) : base(doc) { Definition = definition; Name = definition.Name; }
-	public Definition Definition { get; }
+	public ParameterElement(Document doc, Definition definition) : base(doc) => Name = definition.Name;
 }
 public partial class SharedParameterElement : ParameterElement
 {
@@ -301,7 +298,7 @@ public partial class BindingMap : IEnumerable
 }
 public partial class DefinitionFile
 {
-	static readonly Dictionary<string, ForgeTypeId> Short = new()
+	internal static readonly Dictionary<string, ForgeTypeId> Short = new()
 	{
 		["TEXT"] = SpecTypeId.String.Text, ["INTEGER"] = SpecTypeId.Int.Integer, ["YESNO"] = SpecTypeId.Boolean.YesNo, ["AREA"] = SpecTypeId.Area,
 		["NUMBER"] = SpecTypeId.Number, ["LENGTH"] = SpecTypeId.Length, ["VOLUME"] = SpecTypeId.Volume, ["ANGLE"] = SpecTypeId.Angle, ["URL"] = SpecTypeId.String.Url,

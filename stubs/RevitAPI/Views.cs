@@ -12,33 +12,24 @@ public partial class OverrideGraphicSettings
 	public OverrideGraphicSettings(OverrideGraphicSettings other) { if (other != null) foreach (var p in GetType().GetProperties()) p.SetValue(this, p.GetValue(other)); }
 	public int ProjectionLineWeight { get; private set; } = -1;
 	public Color ProjectionLineColor { get; private set; } = Color.InvalidColorValue;
-	public int CutLineWeight { get; private set; } = -1;
-	public Color CutLineColor { get; private set; } = Color.InvalidColorValue;
 	public int Transparency { get; private set; }
 	public bool Halftone { get; private set; }
 	public ElementId SurfaceForegroundPatternId { get; private set; } = InvalidElementId;
-	public Color SurfaceForegroundPatternColor { get; private set; } = Color.InvalidColorValue;
-	public ElementId SurfaceBackgroundPatternId { get; private set; } = InvalidElementId;
-	public Color SurfaceBackgroundPatternColor { get; private set; } = Color.InvalidColorValue;
-	public ElementId CutForegroundPatternId { get; private set; } = InvalidElementId;
-	public Color CutForegroundPatternColor { get; private set; } = Color.InvalidColorValue;
-	public ElementId CutBackgroundPatternId { get; private set; } = InvalidElementId;
-	public Color CutBackgroundPatternColor { get; private set; } = Color.InvalidColorValue;
 	OverrideGraphicSettings With(Action a) { a(); return this; }
 	public OverrideGraphicSettings SetProjectionLineWeight(int w) => With(() => ProjectionLineWeight = w);
 	public OverrideGraphicSettings SetProjectionLineColor(Color c) => With(() => ProjectionLineColor = c);
-	public OverrideGraphicSettings SetCutLineWeight(int w) => With(() => CutLineWeight = w);
-	public OverrideGraphicSettings SetCutLineColor(Color c) => With(() => CutLineColor = c);
+	public OverrideGraphicSettings SetCutLineWeight(int w) => this;
+	public OverrideGraphicSettings SetCutLineColor(Color c) => this;
 	public OverrideGraphicSettings SetSurfaceTransparency(int t) => t < 0 || t > 100 ? throw new ArgumentOutOfRangeException(nameof(t)) : With(() => Transparency = t);
 	public OverrideGraphicSettings SetHalftone(bool h) => With(() => Halftone = h);
 	public OverrideGraphicSettings SetSurfaceForegroundPatternId(ElementId id) => With(() => SurfaceForegroundPatternId = id);
-	public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color c) => With(() => SurfaceForegroundPatternColor = c);
-	public OverrideGraphicSettings SetSurfaceBackgroundPatternId(ElementId id) => With(() => SurfaceBackgroundPatternId = id);
-	public OverrideGraphicSettings SetSurfaceBackgroundPatternColor(Color c) => With(() => SurfaceBackgroundPatternColor = c);
-	public OverrideGraphicSettings SetCutForegroundPatternId(ElementId id) => With(() => CutForegroundPatternId = id);
-	public OverrideGraphicSettings SetCutForegroundPatternColor(Color c) => With(() => CutForegroundPatternColor = c);
-	public OverrideGraphicSettings SetCutBackgroundPatternId(ElementId id) => With(() => CutBackgroundPatternId = id);
-	public OverrideGraphicSettings SetCutBackgroundPatternColor(Color c) => With(() => CutBackgroundPatternColor = c);
+	public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color c) => this;
+	public OverrideGraphicSettings SetSurfaceBackgroundPatternId(ElementId id) => this;
+	public OverrideGraphicSettings SetSurfaceBackgroundPatternColor(Color c) => this;
+	public OverrideGraphicSettings SetCutForegroundPatternId(ElementId id) => this;
+	public OverrideGraphicSettings SetCutForegroundPatternColor(Color c) => this;
+	public OverrideGraphicSettings SetCutBackgroundPatternId(ElementId id) => this;
+	public OverrideGraphicSettings SetCutBackgroundPatternColor(Color c) => this;
 }
 public partial class View : Element
 {
@@ -66,13 +57,12 @@ public partial class View : Element
 	internal void AssignName(string value, bool checkCharacters)
 	{
 		if (string.IsNullOrWhiteSpace(value) || checkCharacters && value.IndexOfAny("{}[]:\\|;<>?`~".ToCharArray()) >= 0) throw new ArgumentException($"The view name \"{value}\" is not valid.");
-		if (this is not ViewSheet && Document != null && Document.Elements.OfType<View>().Any(v => v != this && v is not ViewSheet && v.ViewType == ViewType && v.IsTemplate == IsTemplate && v.Name == value))
-			throw new ArgumentException($"The name \"{value}\" is already in use by another view of that type.");
+		if (Taken(value)) throw new ArgumentException($"The name \"{value}\" is already in use by another view of that type.");
 		base.Name = value;
 	}
+	bool Taken(string n) => this is not ViewSheet && Document != null && Document.Elements.OfType<View>().Any(v => v != this && v is not ViewSheet && v.ViewType == ViewType && v.IsTemplate == IsTemplate && v.Name == n);
 	internal string UniqueName(string wanted)
 	{
-		bool Taken(string n) => Document.Elements.OfType<View>().Any(v => v != this && v.ViewType == ViewType && v.IsTemplate == IsTemplate && v.Name == n);
 		if (!Taken(wanted)) return wanted;
 		int i = 1; while (Taken($"{wanted} ({i})")) i++;
 		return $"{wanted} ({i})";
@@ -123,14 +113,12 @@ public partial class View : Element
 	public void SetFilterOverrides(ElementId filterId, OverrideGraphicSettings o) { if (!filters.Contains(filterId)) AddFilter(filterId); Put(filterOverrides, filterId, o); }
 	public OverrideGraphicSettings GetFilterOverrides(ElementId filterId) => Get(filterOverrides, filterId);
 	public ViewCropRegionShapeManager GetCropRegionShapeManager() => new(this);
-	public virtual bool CanViewBeDuplicated(ViewDuplicateOption option) => this is not ViewSheet && !IsTemplate && (option != ViewDuplicateOption.AsDependent || this is ViewPlan || this is ViewSection);
+	public bool CanViewBeDuplicated(ViewDuplicateOption option) => this is not ViewSheet && !IsTemplate && (option != ViewDuplicateOption.AsDependent || this is ViewPlan || this is ViewSection);
 	public ElementId Duplicate(ViewDuplicateOption option)
 	{
 		if (!CanViewBeDuplicated(option)) throw new InvalidOperationException("The view cannot be duplicated with this option.");
 		var c = (View)CopyInto(Document);
-		var baseName = option == ViewDuplicateOption.AsDependent ? $"{Name} - Dépendant" : $"{Name} Copie";
-		int i = 1; while (Document.Elements.OfType<View>().Any(v => v != c && v.ViewType == ViewType && !v.IsTemplate && v.Name == $"{baseName} {i}")) i++;
-		c.AssignName($"{baseName} {i}", false);
+		c.AssignName(NextName(Document, ViewType, option == ViewDuplicateOption.AsDependent ? $"{Name} - Dépendant " : $"{Name} Copie "), false);
 		if (option == ViewDuplicateOption.AsDependent) c.primaryViewId = Id;
 		if (option == ViewDuplicateOption.WithDetailing)
 			foreach (var e in Document.Elements.Where(e => e.OwnerViewId == Id && e is not Viewport).ToList()) e.CopyInto(Document).OwnerViewId = c.Id;
@@ -254,8 +242,7 @@ public partial class View3D : View
 	public static View3D CreateIsometric(Document document, ElementId viewFamilyTypeId)
 	{
 		var t = FamilyType(document, viewFamilyTypeId, ViewFamily.ThreeDimensional);
-		int i = 1; while (document.Elements.OfType<View3D>().Any(v => !v.IsTemplate && v.Name == "Vue 3D " + i)) i++;
-		return new View3D(document, "Vue 3D " + i) { TypeId = t.Id };
+		return new View3D(document, NextName(document, ViewType.ThreeD, "Vue 3D ")) { TypeId = t.Id };
 	}
 	public bool IsSectionBoxActive { get; set; }
 	public void SetSectionBox(BoundingBoxXYZ box) { sectionBox = box.Copy(); IsSectionBoxActive = true; Touch(); }
@@ -309,7 +296,6 @@ public partial class ViewSheet : View
 		}
 	}
 	public ISet<ElementId> GetAllPlacedViews() => new HashSet<ElementId>(Document.Elements.OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.ViewId));
-	public override bool CanViewBeDuplicated(ViewDuplicateOption option) => false;
 }
 public partial class Viewport : Element
 {
@@ -357,12 +343,11 @@ public partial class SchedulableField
 }
 public partial class ScheduleField
 {
-	internal ScheduleField(ScheduleDefinition def, ScheduleFieldId id, SchedulableField f) { Definition = def; FieldId = id; FieldType = f.FieldType; ParameterId = f.ParameterId; ColumnHeading = f.GetName(def.Document); }
+	internal ScheduleField(ScheduleDefinition def, ScheduleFieldId id, SchedulableField f) { Definition = def; FieldId = id; FieldType = f.FieldType; ParameterId = f.ParameterId; }
 	internal ScheduleDefinition Definition { get; }
 	public ScheduleFieldId FieldId { get; }
 	public ScheduleFieldType FieldType { get; }
 	public ElementId ParameterId { get; }
-	public string ColumnHeading { get; set; }
 	public string GetName() => GetSchedulableField().GetName(Definition.Document);
 	public SchedulableField GetSchedulableField() => new(FieldType, ParameterId);
 }
@@ -418,8 +403,7 @@ public partial class ScheduleDefinition
 		}
 		return list;
 	}
-	public ScheduleField AddField(SchedulableField f) => InsertField(f, fields.Count);
-	public ScheduleField InsertField(SchedulableField f, int index) { var sf = new ScheduleField(this, new ScheduleFieldId(nextField++), f); fields.Insert(index, sf); Owner.Touch(); return sf; }
+	public ScheduleField AddField(SchedulableField f) { var sf = new ScheduleField(this, new ScheduleFieldId(nextField++), f); fields.Add(sf); Owner.Touch(); return sf; }
 	public int GetFieldCount() => fields.Count;
 	public ScheduleField GetField(int index) => fields[index];
 	public ScheduleField GetField(ScheduleFieldId id) => fields.First(f => f.FieldId.Equals(id));
@@ -452,7 +436,7 @@ public partial class ViewSchedule : View
 		base.OnCopied(source);
 		var old = Definition;
 		Definition = new ScheduleDefinition(this, old.CategoryId) { IsMaterialTakeoff = old.IsMaterialTakeoff };
-		foreach (var f in old.fields) Definition.AddField(f.GetSchedulableField()).ColumnHeading = f.ColumnHeading;
+		foreach (var f in old.fields) Definition.AddField(f.GetSchedulableField());
 		Definition.filterList.AddRange(old.filterList);
 	}
 	internal IEnumerable<Element> RowElements()
@@ -464,21 +448,8 @@ public partial class ViewSchedule : View
 	}
 	Parameter ValueOf(Element e, ElementId material, ScheduleField f) => f.FieldType == ScheduleFieldType.ElementType ? Document.GetElement(e.GetTypeId())?.ParameterById(f.ParameterId)
 		: f.FieldType == ScheduleFieldType.Material ? Document.GetElement(material)?.ParameterById(f.ParameterId) : e.ParameterById(f.ParameterId) ?? Document.GetElement(e.GetTypeId())?.ParameterById(f.ParameterId);
-	string Text(Element e, ElementId material, ScheduleField f)
-	{
-		if (f.FieldType == ScheduleFieldType.Count) return "1";
-		if (f.FieldType == ScheduleFieldType.MaterialQuantity) return (e.GetMaterialVolume(material) * 0.028316846592).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + " m³";
-		var p = ValueOf(e, material, f);
-		return p == null ? "" : p.StorageType == StorageType.String ? p.AsString() ?? "" : p.AsValueString();
-	}
-	internal List<List<string>> Cells()
-	{
-		var rows = RowElements().SelectMany(e => Definition.IsMaterialTakeoff ? e.GetMaterialIds(false).Select(m => (e, m)) : new[] { (e, m: InvalidElementId) })
-			.Where(r => Definition.filterList.All(fl => Definition.GetField(fl.FieldId).FieldType == ScheduleFieldType.Count || fl.Accepts(ValueOf(r.e, r.m, Definition.GetField(fl.FieldId)))));
-		var body = rows.Select(r => Definition.fields.Select(f => Text(r.e, r.m, f)).ToList()).ToList();
-		body.Insert(0, Definition.fields.Select(c => c.ColumnHeading).ToList());
-		return body;
-	}
+	internal int RowCount() => RowElements().SelectMany(e => Definition.IsMaterialTakeoff ? e.GetMaterialIds(false).Select(m => (e, m)) : new[] { (e, m: InvalidElementId) })
+		.Count(r => Definition.filterList.All(fl => Definition.GetField(fl.FieldId).FieldType == ScheduleFieldType.Count || fl.Accepts(ValueOf(r.e, r.m, Definition.GetField(fl.FieldId)))));
 }
 public partial class ScheduleSheetInstance : Element
 {
@@ -498,7 +469,7 @@ public partial class ScheduleSheetInstance : Element
 		{
 			point = value;
 			var s = Document.GetElement(ScheduleId) as ViewSchedule;
-			double w = Math.Max(1, s?.Definition.fields.Count ?? 1) * 0.1, h = ((s?.Cells().Count ?? 0) + 1) * 0.02;
+			double w = Math.Max(1, s?.Definition.fields.Count ?? 1) * 0.1, h = ((s == null ? 0 : s.RowCount() + 1) + 1) * 0.02;
 			BoundingBox = new BoundingBoxXYZ { Min = new XYZ(value.X, value.Y - h, 0), Max = new XYZ(value.X + w, value.Y, 0) };
 			Touch();
 		}
