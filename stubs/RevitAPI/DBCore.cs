@@ -138,7 +138,7 @@ public partial class Document
 		var id = e.Id;
 		return elements.Values.Where(d => d != e && (d.OwnerViewId == id || d is Viewport vp && (vp.ViewId == id || vp.SheetId == id) || d is ScheduleSheetInstance si && si.ScheduleId == id
 			|| d is IndependentTag t && t.taggedIds.Contains(id) || d is Architecture.RoomTag rt && rt.TaggedLocalRoomId == id
-			|| e is Level && d is ViewPlan v && !v.IsTemplate && v.LevelId == id || e is View && d is View dv && dv.primaryViewId == id)).ToList();
+			|| e is Level && d is ViewPlan v && !v.IsTemplate && v.LevelId == id)).ToList();
 	}
 	public ICollection<ElementId> Delete(ElementId elementId) => Delete(new List<ElementId> { elementId });
 	public ICollection<ElementId> Delete(ICollection<ElementId> elementIds)

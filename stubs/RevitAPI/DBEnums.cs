@@ -47,7 +47,7 @@ public enum BuiltInParameter { INVALID = -1, ALL_MODEL_MODEL = -1002101, ALL_MOD
 public enum StorageType { Integer, Double, String, ElementId }
 public enum ViewType { Undefined = 0, FloorPlan = 1, CeilingPlan = 2, Elevation = 3, ThreeD = 4, Schedule = 5, DrawingSheet = 6, ProjectBrowser = 7, DraftingView = 10, Legend = 11, EngineeringPlan = 115, AreaPlan = 116, Section = 117, Detail = 118 }
 public enum ViewFamily { ThreeDimensional, Sheet, FloorPlan, CeilingPlan, AreaPlan, StructuralPlan, Elevation, Section, Detail, Legend, Drafting, Schedule }
-public enum ViewDuplicateOption { Duplicate, AsDependent, WithDetailing }
+public enum ViewDuplicateOption { Duplicate }
 public enum ViewDetailLevel { Coarse }
 public enum PlanViewPlane { TopClipPlane, CutPlane, BottomClipPlane, UnderlayBottom, ViewDepthPlane }
 public enum TagMode { TM_ADDBY_CATEGORY, TM_ADDBY_MULTICATEGORY, TM_ADDBY_MATERIAL }

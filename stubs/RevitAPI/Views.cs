@@ -37,7 +37,6 @@ public partial class View : Element
 	internal Dictionary<ElementId, OverrideGraphicSettings> elementOverrides = new(), categoryOverrides = new(), filterOverrides = new();
 	internal List<ElementId> filters = new();
 	internal Dictionary<ElementId, bool> filterVisibility = new();
-	internal ElementId primaryViewId = InvalidElementId;
 	internal CurveLoop cropShape;
 	BoundingBoxXYZ cropBox = new() { Min = new XYZ(-50, -50, -50), Max = new XYZ(50, 50, 50) };
 	ElementId viewTemplateId = InvalidElementId;
@@ -113,15 +112,11 @@ public partial class View : Element
 	public void SetFilterOverrides(ElementId filterId, OverrideGraphicSettings o) { if (!filters.Contains(filterId)) AddFilter(filterId); Put(filterOverrides, filterId, o); }
 	public OverrideGraphicSettings GetFilterOverrides(ElementId filterId) => Get(filterOverrides, filterId);
 	public ViewCropRegionShapeManager GetCropRegionShapeManager() => new(this);
-	public bool CanViewBeDuplicated(ViewDuplicateOption option) => this is not ViewSheet && !IsTemplate && (option != ViewDuplicateOption.AsDependent || this is ViewPlan || this is ViewSection);
 	public ElementId Duplicate(ViewDuplicateOption option)
 	{
-		if (!CanViewBeDuplicated(option)) throw new InvalidOperationException("The view cannot be duplicated with this option.");
+		if (this is ViewSheet || IsTemplate) throw new InvalidOperationException("The view cannot be duplicated with this option.");
 		var c = (View)CopyInto(Document);
-		c.AssignName(NextName(Document, ViewType, option == ViewDuplicateOption.AsDependent ? $"{Name} - Dépendant " : $"{Name} Copie "), false);
-		if (option == ViewDuplicateOption.AsDependent) c.primaryViewId = Id;
-		if (option == ViewDuplicateOption.WithDetailing)
-			foreach (var e in Document.Elements.Where(e => e.OwnerViewId == Id && e is not Viewport).ToList()) e.CopyInto(Document).OwnerViewId = c.Id;
+		c.AssignName(NextName(Document, ViewType, $"{Name} Copie "), false);
 		return c.Id;
 	}
 	internal override void OnCopied(Element source)
@@ -129,7 +124,7 @@ public partial class View : Element
 		hiddenElements = new(hiddenElements); hiddenCategories = new(hiddenCategories);
 		elementOverrides = Copy(elementOverrides); categoryOverrides = Copy(categoryOverrides); filterOverrides = Copy(filterOverrides);
 		filters = filters.ToList(); filterVisibility = new(filterVisibility);
-		cropBox = cropBox.Copy(); primaryViewId = InvalidElementId;
+		cropBox = cropBox.Copy();
 	}
 	internal static ViewType TypeOf(ViewFamily f) => f switch
 	{
