@@ -37,24 +37,24 @@ namespace DorbeRix
             if (!doc.IsValidObject)
                 return null;
 
-            var uiFamilyInstanceCollection = new FilteredElementCollector(doc)
+            var sheets = new FilteredElementCollector(doc)
                 .OfCategory(BuiltInCategory.OST_Sheets)
                 .WhereElementIsNotElementType()
                 .Cast<ViewSheet>().ToList();
-            if (uiFamilyInstanceCollection == null)
+            if (sheets == null)
                 return null;
-            if (uiFamilyInstanceCollection.Count == 0)
+            if (sheets.Count == 0)
                 return null;
 
-            var groundPlanFamilyInstanceCollection = new List<ViewSheet>();
+            var matchingSheets = new List<ViewSheet>();
             // Only the first view that resolves to a View decides for each sheet, because the
             // trailing break leaves the inner loop after it.
-            foreach (var vs in uiFamilyInstanceCollection.ToList())
+            foreach (var vs in sheets.ToList())
             {
-                foreach (var viewportId in vs.GetAllPlacedViews())
+                foreach (var viewId in vs.GetAllPlacedViews())
                 {
-                    var viewport = doc.GetElement(viewportId) as View;
-                    if (viewport == null)
+                    var view = doc.GetElement(viewId) as View;
+                    if (view == null)
                         continue;
                     // A sheet type other than ETAGE or GROS_OEUVRE adds nothing, so the method
                     // then returns null.
@@ -63,27 +63,27 @@ namespace DorbeRix
                         case DorbeRixLibraries.Constants.SheetType.ETAGE:
                             // Here continue leaves the switch as well as skipping the break below,
                             // so the same sheet's next view is tried.
-                            if (viewport.ViewType != ViewType.FloorPlan)
+                            if (view.ViewType != ViewType.FloorPlan)
                                 continue;
-                            groundPlanFamilyInstanceCollection.Add(vs);
+                            matchingSheets.Add(vs);
                             break;
                         case DorbeRixLibraries.Constants.SheetType.GROS_OEUVRE:
-                            if (viewport.ViewType != ViewType.ThreeD)
+                            if (view.ViewType != ViewType.ThreeD)
                                 continue;
-                            groundPlanFamilyInstanceCollection.Add(vs);
+                            matchingSheets.Add(vs);
                             break;
                     }
                     break;
                 }
             }
 
-            if (groundPlanFamilyInstanceCollection == null)
+            if (matchingSheets == null)
                 return null;
-            if (groundPlanFamilyInstanceCollection.Count == 0)
+            if (matchingSheets.Count == 0)
                 return null;
 
             // Sorting is ordinal-culture string order on SheetNumber, so "10" comes before "9".
-            var names = groundPlanFamilyInstanceCollection.OrderBy(a => a.SheetNumber).Select(a => a.SheetNumber)
+            var names = matchingSheets.OrderBy(a => a.SheetNumber).Select(a => a.SheetNumber)
                 .ToList();
             return names;
         }
