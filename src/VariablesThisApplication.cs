@@ -83,9 +83,8 @@ namespace DorbeRix
                 return null;
 
             // Sorting is ordinal-culture string order on SheetNumber, so "10" comes before "9".
-            var names = matchingSheets.OrderBy(a => a.SheetNumber).Select(a => a.SheetNumber)
+            return matchingSheets.OrderBy(a => a.SheetNumber).Select(a => a.SheetNumber)
                 .ToList();
-            return names;
         }
         /// <summary>
         /// Lists the string-typed parameter names of the first room found; an empty list for a
