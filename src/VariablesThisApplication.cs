@@ -100,16 +100,16 @@ namespace DorbeRix
             if (!doc.IsValidObject)
                 return names;
 
-            var uiRoomCollection = new FilteredElementCollector(doc)
+            var firstRoom = new FilteredElementCollector(doc)
                 .OfCategory(BuiltInCategory.OST_Rooms)
                 .WhereElementIsNotElementType()
                 .ToElements().FirstOrDefault() as Autodesk.Revit.DB.Architecture.Room;
-            if (uiRoomCollection == null)
+            if (firstRoom == null)
                 return names;
 
             // Names come from one room only, so parameters present on other rooms alone are not
             // listed.
-            names = uiRoomCollection.Parameters.Cast<Parameter>()
+            names = firstRoom.Parameters.Cast<Parameter>()
                 .Where(x => x.StorageType == StorageType.String).Select(c => c.Definition.Name)
                 .OrderBy(x => x).ToList();
             if (names.Count == 0)
