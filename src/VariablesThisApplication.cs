@@ -239,16 +239,16 @@ namespace DorbeRix
                 if (ThisApplication.m_thisUIapp == null) return true;
                 var doc = ThisApplication.m_thisUIapp.ActiveUIDocument.Document;
                 if (doc == null) return true;
-                var uiColorCollection = new FilteredElementCollector(doc)
+                var rooms = new FilteredElementCollector(doc)
                     .OfCategory(BuiltInCategory.OST_Rooms)
                     .WhereElementIsNotElementType()
                     .ToElements();
-                if (uiColorCollection.Count == 0)
+                if (rooms.Count == 0)
                 {
                     TaskDialog.Show("Surface Assistant", "Créez une pièce avant \n d'effectuer les paramétrages");
                 }
-                DorbeRixLibraries.DebugManager.VarValue("DocumentHasNoRoom", (uiColorCollection.Count == 0).ToString());
-                if (uiColorCollection.Count == 0) return true;
+                DorbeRixLibraries.DebugManager.VarValue("DocumentHasNoRoom", (rooms.Count == 0).ToString());
+                if (rooms.Count == 0) return true;
                 return false;
             }
         }
