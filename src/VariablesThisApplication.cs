@@ -438,11 +438,11 @@ namespace DorbeRix
         public static void UpdaterDataFlatSurfaceTablesAgreedDateCells(string rowGUID, bool agreed = false, bool sent = false)
         {
             if (ThisApplication.m_FlatSurfaceTables.Count == 0) return;
-            var dicFCgroomsToUpd = ThisApplication.m_FlatSurfaceTables;
+            var tables = ThisApplication.m_FlatSurfaceTables;
             if (rowGUID == null) return;
             if (rowGUID.Length == 0) return;
-            if (!dicFCgroomsToUpd.ContainsKey(rowGUID)) return;
-            var databaseCell = dicFCgroomsToUpd[rowGUID];
+            if (!tables.ContainsKey(rowGUID)) return;
+            var databaseCell = tables[rowGUID];
             if (databaseCell == null) return;
             if (databaseCell.Length == 0) return;
             var databaseCells = databaseCell.Split(';').ToList();
