@@ -490,7 +490,7 @@ namespace DorbeRix
 
             ThisApplication.CurrentTextRoomParamNameList = new List<string>();
             ThisApplication.CurrentYesNoRoomParamNameList = new List<string>();
-            ThisApplication.CurrentSourfacesRoomParamNameList = new List<string>();
+            ThisApplication.CurrentSurfacesRoomParamNameList = new List<string>();
             ThisApplication.Current2DSheetEtalonNameList = new List<string>();
             ThisApplication.Current3DSheetEtalonNameList = new List<string>();
 

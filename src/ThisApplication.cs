@@ -52,7 +52,7 @@ namespace DorbeRix
         public static string Current3DEtalonSheetName = "";
         public static List<string> CurrentTextRoomParamNameList = new List<string>();
         public static List<string> CurrentYesNoRoomParamNameList = new List<string>();
-        public static List<string> CurrentSourfacesRoomParamNameList = new List<string>();
+        public static List<string> CurrentSurfacesRoomParamNameList = new List<string>();
         public static List<string> Current2DSheetEtalonNameList = new List<string>();
         public static List<string> Current3DSheetEtalonNameList = new List<string>();
         public static Dictionary<string, string> m_FlatSurfaceTables = new Dictionary<string, string>();
