@@ -318,7 +318,7 @@ namespace DorbeRix
                 var above = collector.OfClass(typeof(Level)).OfType<Level>()
                     .Where(x => x.ProjectElevation > level.ProjectElevation + 1e-6)
                     .OrderBy(x => x.ProjectElevation).FirstOrDefault();
-                var top = above?.ProjectElevation ?? level.ProjectElevation + 3000 / 304.8;
+                var top = above?.ProjectElevation ?? level.ProjectElevation + gUtil.ConvertMillimetresToFeet(3000);
                 box.Min = new XYZ(box.Min.X, box.Min.Y, level.ProjectElevation);
                 box.Max = new XYZ(box.Max.X, box.Max.Y, top);
             }
