@@ -194,15 +194,15 @@ namespace DorbeRix
                 // The stored sheet number is accepted only if a sheet with that exact number still
                 // exists in the model. This stops a renamed or deleted sheet from being restored.
                 using var collector = new FilteredElementCollector(doc);
-                var curDoc2DEthalonSheet = collector.OfCategory(BuiltInCategory.OST_Sheets)
+                var curDoc2DEtalonSheet = collector.OfCategory(BuiltInCategory.OST_Sheets)
                     .WhereElementIsNotElementType()
                     .Cast<ViewSheet>()
                     .FirstOrDefault(a => string.Equals(a.SheetNumber, cur2DEtalonSheet[0]));
 
-                if (curDoc2DEthalonSheet != null)
+                if (curDoc2DEtalonSheet != null)
                 {
-                    DebugManager.VarValue("2D sheet.SheetNumber", curDoc2DEthalonSheet.SheetNumber);
-                    ThisApplication.Current2DEtalonSheetName = curDoc2DEthalonSheet.SheetNumber;
+                    DebugManager.VarValue("2D sheet.SheetNumber", curDoc2DEtalonSheet.SheetNumber);
+                    ThisApplication.Current2DEtalonSheetName = curDoc2DEtalonSheet.SheetNumber;
                 }
             }
 
@@ -225,15 +225,15 @@ namespace DorbeRix
                 cur3DEtalonSheet[0].Any())
             {
                 using var collector = new FilteredElementCollector(doc);
-                var curDoc3DEthalonSheet = collector.OfCategory(BuiltInCategory.OST_Sheets)
+                var curDoc3DEtalonSheet = collector.OfCategory(BuiltInCategory.OST_Sheets)
                     .WhereElementIsNotElementType()
                     .Cast<ViewSheet>()
                     .FirstOrDefault(a => string.Equals(a.SheetNumber, cur3DEtalonSheet[0]));
 
-                if (curDoc3DEthalonSheet != null)
+                if (curDoc3DEtalonSheet != null)
                 {
-                    ThisApplication.Current3DEtalonSheetName = curDoc3DEthalonSheet.SheetNumber;
-                    DebugManager.VarValue("3D sheet.SheetNumber", curDoc3DEthalonSheet.SheetNumber);
+                    ThisApplication.Current3DEtalonSheetName = curDoc3DEtalonSheet.SheetNumber;
+                    DebugManager.VarValue("3D sheet.SheetNumber", curDoc3DEtalonSheet.SheetNumber);
                 }
             }
 
