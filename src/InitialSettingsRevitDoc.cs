@@ -317,7 +317,7 @@ namespace DorbeRix
             if (doc.IsValidObject == false) return false;
 
             DebugManager.MethStart("SetupOpenedDocumentWithTorbeLorData");
-            DebugManager.VarValue("doc.Title", doc?.Title);
+            DebugManager.VarValue("doc.Title", doc.Title);
 
             var result = true;
 
