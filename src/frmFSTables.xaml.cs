@@ -42,10 +42,10 @@ namespace DorbeRix
 
         private void DockableDialogs_Loaded(object sender, RoutedEventArgs e)
         {
-            ImgSurfaceAnalyst.Source = (ImageSource)FileUtility.GetImage(Properties.Resources.Help_Icon_32.GetHbitmap());
-            ImgSurfaceAnalyst1.Source = (ImageSource)FileUtility.GetImage(Properties.Resources.Help_Icon_32.GetHbitmap());
-            BtRoomOrderUp.ToolTip = (object)"Déplace vers le haut l'affichage de la pièce \n selectionnée dans les tableaux.";
-            BtRoomOrderDown.ToolTip = (object)"Déplace vers le bas l'affichage de la pièce \n selectionnée dans les tableaux.";
+            ImgSurfaceAnalyst.Source = FileUtility.GetImage(Properties.Resources.Help_Icon_32.GetHbitmap());
+            ImgSurfaceAnalyst1.Source = FileUtility.GetImage(Properties.Resources.Help_Icon_32.GetHbitmap());
+            BtRoomOrderUp.ToolTip = "Déplace vers le haut l'affichage de la pièce \n selectionnée dans les tableaux.";
+            BtRoomOrderDown.ToolTip = "Déplace vers le bas l'affichage de la pièce \n selectionnée dans les tableaux.";
 
             DgrFlatSurfacesTable.ItemsSource = FlatSurfacesTable.GetFSListTable();
             DgrFlatSurfacesTable.Items.Refresh();
