@@ -113,7 +113,7 @@ namespace DorbeRix
             if (selectedRoom == null)
                 return;
            
-            ((Window)((ContainerForWPFform)Parent)).Hide();// Hide main window while processing..
+            ((ContainerForWPFform)Parent).Hide();// Hide main window while processing..
 
             // The reordered list replaces the shared table; the grid keeps only the rooms it
             // showed, in their new order.
@@ -124,7 +124,7 @@ namespace DorbeRix
             // A red Apply button marks an order change that has not been sent to the handler yet;
             // Apply clears it.
             BtnApplySettings.Background = Brushes.Red; 
-            ((Window)((ContainerForWPFform)Parent)).ShowDialog();
+            ((ContainerForWPFform)Parent).ShowDialog();
         }  
 
         private void Bt_RoomOrderDown_Click(object sender, RoutedEventArgs e)
@@ -133,14 +133,14 @@ namespace DorbeRix
             if (selectedRoom == null)
                 return;
 
-            ((Window)((ContainerForWPFform)Parent)).Hide(); // Hide main window while processing..
+            ((ContainerForWPFform)Parent).Hide(); // Hide main window while processing..
             
             var shownRooms = DgRooms.ItemsSource.Cast<OrderedClassifiedRoomsModel>().ToList();
             ThisApplication.CurrentRoomsTableInst = OrderedClassifiedRoomsModel.ChangeRoomsOrder(ThisApplication.CurrentRoomsTableInst, selectedRoom, true);
             DgRooms.ItemsSource = ThisApplication.CurrentRoomsTableInst.Where(shownRooms.Contains).ToList();
             DgRooms.Items.Refresh();
             BtnApplySettings.Background = Brushes.Red; 
-            ((Window)((ContainerForWPFform)Parent)).ShowDialog();
+            ((ContainerForWPFform)Parent).ShowDialog();
         }        
         
         private void Btn_Apply_Settings_Click(object sender, RoutedEventArgs e)
@@ -153,7 +153,7 @@ namespace DorbeRix
             BtnApplySettings.ClearValue(System.Windows.Controls.Control.BackgroundProperty);
             
             ThisApplication.m_FSContainerForm = (ContainerForWPFform)this.Parent;          
-            ((Window)((ContainerForWPFform)this.Parent)).Hide();
+            ((ContainerForWPFform)this.Parent).Hide();
         }
 
         private void gSprSheetOpen_Click(object sender, RoutedEventArgs e)
@@ -211,12 +211,12 @@ namespace DorbeRix
             ThisApplication.m_FSContainerForm = (ContainerForWPFform)this.Parent;
             ThisApplication.m_dgr_FlatSurfacesTable = DgrFlatSurfacesTable;
             
-            ((Window)((ContainerForWPFform)this.Parent)).Hide();
+            ((ContainerForWPFform)this.Parent).Hide();
         }
 
         private void Btn_Close_Click(object sender, RoutedEventArgs e)
         {
-            ((Window)((ContainerForWPFform)this.Parent)).Close();
+            ((ContainerForWPFform)this.Parent).Close();
         }
 
         private void Dgr_FlatSurfacesTable_RowEditEnding(object sender, DataGridRowEditEndingEventArgs e)
