@@ -271,10 +271,9 @@ namespace DorbeRix
                 };
                 FormRenameSheet frmSheetRename = new FormRenameSheet(changeData);
 
-                var ui = frmSheetRename.ShowDialog();
                 // ShowDialog returns a nullable bool, so a closed or cancelled dialog (false or
                 // null) leaves the model untouched.
-                if (ui == true)
+                if (frmSheetRename.ShowDialog() == true)
                 {
                     // The rename data and the target sheet are stored before the event is raised,
                     // because the deferred handler reads them from ThisApplication.
