@@ -259,8 +259,8 @@ namespace DorbeRix
 
                 // Every existing sheet name and number in the current document goes to the rename
                 // form.
-                List<string> existingNames = sheets?.Select(o => o.Name).ToList();
-                List<string> existingNumbers = sheets?.Select(o => o.SheetNumber).ToList();
+                List<string> existingNames = sheets.Select(o => o.Name).ToList();
+                List<string> existingNumbers = sheets.Select(o => o.SheetNumber).ToList();
 
                 SheetRenameModel changeData = new SheetRenameModel
                 {
