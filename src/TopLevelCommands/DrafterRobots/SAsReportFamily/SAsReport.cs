@@ -24,8 +24,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SAsReportFamily
         {
             // Runs before the active document is read, so a failed refresh stops the command with
             // Failed.
-            var res = SixViewFamilyUtilityForTwoDCom.RefreshCurrentDocument(commandData);
-            if (!res) return Result.Failed;
+            if (!SixViewFamilyUtilityForTwoDCom.RefreshCurrentDocument(commandData)) return Result.Failed;
             var uiApp = commandData?.Application;
             var uiDoc = uiApp?.ActiveUIDocument;
             var doc = uiDoc?.Document;

@@ -22,8 +22,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SAsReportFamily
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            var res = SixViewFamilyUtilityForTwoDCom.RefreshCurrentDocument(commandData);
-            if (!res) return Result.Failed;
+            if (!SixViewFamilyUtilityForTwoDCom.RefreshCurrentDocument(commandData)) return Result.Failed;
             var uiApp = commandData?.Application;
             var uiDoc = uiApp?.ActiveUIDocument;
             var doc = uiDoc?.Document;
