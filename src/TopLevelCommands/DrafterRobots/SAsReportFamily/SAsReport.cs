@@ -36,7 +36,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SAsReportFamily
                 return Result.Failed;
          
             // The helper does its work in its constructor; the instance is not used afterwards.
-            var Spr = new TwoDComReportHelper(RibbonItemsTorbeLorAssistant.SAsReport, doc);
+            new TwoDComReportHelper(RibbonItemsTorbeLorAssistant.SAsReport, doc);
 
             return Result.Succeeded;
         }
