@@ -32,9 +32,9 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SAsReportFamily
             if (!TwoDComInitializationHelper.CheckFlatExistAndShowWarning(ThisApplication.m_CurrentDoc, null)) 
                 return Result.Failed;
 
-            var Spr = new SAsReportFamilyUtilityViewModel(RibbonItemsTorbeLorAssistant.SAsReport, doc);
+            var viewModel = new SAsReportFamilyUtilityViewModel(RibbonItemsTorbeLorAssistant.SAsReport, doc);
             // The window is only shown once the view model has been initialized, by this call.
-            Spr?.InitAndShowWindow();
+            viewModel.InitAndShowWindow();
             return Result.Succeeded;
         }
     }
