@@ -75,8 +75,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 
 			var toolTips = this.InitAndShowTipsBlueWindow();
 
-			var getObjectsBySelectOnScreen = GetObjectsBySelectOnScreen(toolTips);
-			if (!getObjectsBySelectOnScreen) return;
+			if (!GetObjectsBySelectOnScreen(toolTips)) return;
 
 			InitAndShowOneQuestionUis(toolTips, curPlanView);
 			// Settings are saved even when no view was chosen, so the user's answers are kept for
