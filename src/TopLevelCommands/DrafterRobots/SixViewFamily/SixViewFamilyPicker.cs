@@ -89,14 +89,13 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 
 			try
 			{
-				SixViewFamilyViewCreator sixViewFamilyViewCreator;
 				if (SixViewFamilyUtility.IsWSRCcategory(itemsTorbeLor))
 				{
-					sixViewFamilyViewCreator = new SixViewFamilyViewCreatorWSRC(ItemsTorbeLor, SettingsModel, PickedElementId, ThisApplication.CurrentLevelTableInst, CurrentDocument);
+					new SixViewFamilyViewCreatorWSRC(ItemsTorbeLor, SettingsModel, PickedElementId, ThisApplication.CurrentLevelTableInst, CurrentDocument);
 				}
 				else
 				{
-					sixViewFamilyViewCreator = new SixViewFamilyViewCreator(ItemsTorbeLor, SettingsModel, PickedElementId, PickedBoundingBoxXyz, curPlanView, ThisApplication.CurrentLevelTableInst, CurrentDocument);
+					new SixViewFamilyViewCreator(ItemsTorbeLor, SettingsModel, PickedElementId, PickedBoundingBoxXyz, curPlanView, ThisApplication.CurrentLevelTableInst, CurrentDocument);
 				}
 			}
 			catch (Exception ex)
@@ -148,14 +147,13 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 			InitAndShowOneQuestionUis(null, selectedViewPlan, showUi);
 			SettingsModel.SaveToExtensibleStorage(SettingsModel, ItemsTorbeLor, CurrentDocument, false);
 
-			SixViewFamilyViewCreator sixViewFamilyViewCreator;
 			if (SixViewFamilyUtility.IsWSRCcategory(itemsTorbeLor))
 			{
-				sixViewFamilyViewCreator = new SixViewFamilyViewCreatorWSRC(ItemsTorbeLor, SettingsModel, PickedElementId, ThisApplication.CurrentLevelTableInst, CurrentDocument);
+				new SixViewFamilyViewCreatorWSRC(ItemsTorbeLor, SettingsModel, PickedElementId, ThisApplication.CurrentLevelTableInst, CurrentDocument);
 			}
 			else
 			{
-				sixViewFamilyViewCreator = new SixViewFamilyViewCreator(ItemsTorbeLor, SettingsModel, PickedElementId, PickedBoundingBoxXyz, selectedViewPlan, ThisApplication.CurrentLevelTableInst, CurrentDocument);
+				new SixViewFamilyViewCreator(ItemsTorbeLor, SettingsModel, PickedElementId, PickedBoundingBoxXyz, selectedViewPlan, ThisApplication.CurrentLevelTableInst, CurrentDocument);
 			}
 
 			// The temporary plan is deleted in its own transaction after creation; a failed delete
@@ -340,7 +338,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 			// already set the material.
 			if (SixViewFamilyUtility.IsWSRCcategory(ItemsTorbeLor) && !SettingsModel.IsBulkCreationProcess)
 			{
-				var materialViewModel = new MaterialSelectionViewModel(CurrentDocument, SettingsModel, PickedElementId);
+				new MaterialSelectionViewModel(CurrentDocument, SettingsModel, PickedElementId);
 			}
 
 			SettingsModel = SixViewFamilyUtility.ShowUiHelpText(SettingsModel, CurrentDocument);
