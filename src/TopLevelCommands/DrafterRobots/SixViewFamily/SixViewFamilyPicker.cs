@@ -26,7 +26,6 @@ using ObjectSelectionFilter = DorbeRix.TopLevelCommands.DrafterRobots.SixViewFam
 using FlatNameParameterNameViewModel = DorbeRixLibraries.ViewModels.FlatNameParameterNameViewModel;
 using DorbeRixLibraries.Views;
 using System.Windows.Threading;
-using Window = System.Windows.Window;
 using System.Threading;
 
 namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
@@ -287,7 +286,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 				if (toolTips != null)
 				{
 					toolTips.Timer.Enabled = false;
-					(toolTips as Window)?.Close();
+					toolTips.Close();
 				}
 			}
 
@@ -331,7 +330,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 			if (toolTips != null)
 			{
 				toolTips.Timer.Enabled = false;
-				(toolTips as Window)?.Close();
+				toolTips.Close();
 			}
 
 			// The material window is shown only for interactive runs of WSRC categories; bulk runs
