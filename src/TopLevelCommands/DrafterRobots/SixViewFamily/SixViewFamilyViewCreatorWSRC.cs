@@ -343,8 +343,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 // Each section may belong to a different category, so the settings are reloaded
                 // for its element before any tags are placed. Sections whose element maps to no
                 // known type are skipped.
-                var reinit = ReinitSettingsModel();
-                if (!reinit) continue;
+                if (!ReinitSettingsModel()) continue;
                 s.Value.SetAsCurrent();
                 // Each section gets its own transaction after it is made current. A failure inside
                 // it is shown to the user and the transaction is still committed, so tags placed
@@ -487,8 +486,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             foreach (var materialId in PickedElementIdsForMaterial)
             {
                 PickedElementId = materialId;
-                var reinit = ReinitSettingsModel();
-                if (!reinit) continue;
+                if (!ReinitSettingsModel()) continue;
                 var list = CreateSections();
                 if (list == null || !list.Any()) continue;
                 var v = list.FirstOrDefault();
@@ -528,7 +526,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             ItemsTorbeLor = serviceCommandType;
             var markValue = SettingsModel.TypeMarkValue;
             var sixViewFamilyUtility = new SixViewFamilyUtility(CurrentDocument, ItemsTorbeLor, false);
-            if (sixViewFamilyUtility?.SettingsModel == null) return false;
+            if (sixViewFamilyUtility.SettingsModel == null) return false;
             SettingsModel = sixViewFamilyUtility.SettingsModel;
             // The freshly loaded settings would lose the material choice and the type mark, so
             // these are copied back from the values kept on this creator.
