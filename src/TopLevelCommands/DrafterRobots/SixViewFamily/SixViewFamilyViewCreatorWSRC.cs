@@ -223,8 +223,8 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
         {
             if (sectionView == null) return;
             // The crop region is hidden before tagging; this is done even when no tag type is set.
-            var parameterZeroI = sectionView.get_Parameter(BuiltInParameter.VIEWER_CROP_REGION_VISIBLE);
-            if (parameterZeroI != null && !parameterZeroI.IsReadOnly) parameterZeroI.Set(0);
+            var cropRegionVisible = sectionView.get_Parameter(BuiltInParameter.VIEWER_CROP_REGION_VISIBLE);
+            if (cropRegionVisible != null && !cropRegionVisible.IsReadOnly) cropRegionVisible.Set(0);
             var tagName = SettingsModel.MaterialShortTagsItem;
             if (string.IsNullOrEmpty(tagName)) return;
             FamilySymbol familySymbol = GetTagSymbol(tagName, CurrentDocument, MaterialTagsCategoryId);
@@ -289,8 +289,8 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
         protected void InsertLargeMaterialTag(View sectionView)
         {
             if (sectionView == null) return;
-            var parameterZeroI = sectionView.get_Parameter(BuiltInParameter.VIEWER_CROP_REGION_VISIBLE);
-            if (parameterZeroI != null && !parameterZeroI.IsReadOnly) parameterZeroI.Set(0);
+            var cropRegionVisible = sectionView.get_Parameter(BuiltInParameter.VIEWER_CROP_REGION_VISIBLE);
+            if (cropRegionVisible != null && !cropRegionVisible.IsReadOnly) cropRegionVisible.Set(0);
             // With no material chosen, a description tag is placed by category with a free leader
             // end. Otherwise a material tag is placed by material.
             var tagName = SettingsModel.MaterialElementIdInt == 0 ? SettingsModel.DescriptionTagsItem : SettingsModel.MaterialTagsItem;
