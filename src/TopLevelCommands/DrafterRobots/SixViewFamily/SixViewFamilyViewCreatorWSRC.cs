@@ -481,11 +481,10 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
         {
             InitCustomSettingsForNamingHelper();
             var sectionList = new List<View>();
-            // Despite the loop variable's name, these are element ids, one per type that holds the
-            // material.
-            foreach (var materialId in PickedElementIdsForMaterial)
+            // One element per type that holds the material.
+            foreach (var elementId in PickedElementIdsForMaterial)
             {
-                PickedElementId = materialId;
+                PickedElementId = elementId;
                 if (!ReinitSettingsModel()) continue;
                 var list = CreateSections();
                 if (list == null || !list.Any()) continue;
@@ -497,7 +496,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 sectionList.Add(v);
                 // Sections are keyed by the integer id of the element that was sectioned. Adding
                 // the same id twice throws.
-                SectionsByLargestObjectId.Add(materialId.IntegerValue(), v);
+                SectionsByLargestObjectId.Add(elementId.IntegerValue(), v);
             }
             return sectionList;
         }
