@@ -626,10 +626,10 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 }
             }
         }
-        protected OverrideGraphicSettings OverrideType(BuiltInCategory category, bool overidePickedType)
+        protected OverrideGraphicSettings OverrideType(BuiltInCategory category, bool overridePickedType)
         {
             var overrideGraphicSettings = new OverrideGraphicSettings();
-            if (!overidePickedType)
+            if (!overridePickedType)
             {
                 // Elements of other types are only faded to 50 percent transparency.
                 overrideGraphicSettings.SetSurfaceTransparency(50);
