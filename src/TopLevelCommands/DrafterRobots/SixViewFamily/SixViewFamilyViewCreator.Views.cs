@@ -121,7 +121,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
         }
 
         /// <summary>Section cut lines of walls, roofs, floors and ceilings; none for the other robots.</summary>
-        protected virtual List<SectionLine> GetWallRoofFloorCeilingListOffsetSectionLine(double verticallOffsetValue)
+        protected virtual List<SectionLine> GetWallRoofFloorCeilingListOffsetSectionLine(double verticalOffsetValue)
         {
             return new List<SectionLine>();
         }

@@ -407,14 +407,14 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             LargeTag.ChangeTypeId(familySymbol.Id);
         }
 
-        protected override List<SectionLine> GetWallRoofFloorCeilingListOffsetSectionLine(double verticallOffsetValue)
+        protected override List<SectionLine> GetWallRoofFloorCeilingListOffsetSectionLine(double verticalOffsetValue)
         {
             var listWallRoofFloorCeilingOffset = new List<SectionLine>();
             switch (ItemsTorbeLor)
             {
                 case RibbonItemsTorbeLorAssistant.BSSM_WSRCWall:
                     if (CurrentDocument.GetElement(PickedElementId) is not Wall wall) return listWallRoofFloorCeilingOffset;
-                    listWallRoofFloorCeilingOffset = gUtil.GetWallListOffsetSectionLine(wall, verticallOffsetValue,
+                    listWallRoofFloorCeilingOffset = gUtil.GetWallListOffsetSectionLine(wall, verticalOffsetValue,
                         minSectionWidthHeightMm);
                     break;
                 case RibbonItemsTorbeLorAssistant.BSSM_WSRCFloor:
