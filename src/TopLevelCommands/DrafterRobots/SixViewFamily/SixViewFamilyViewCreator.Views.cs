@@ -334,7 +334,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             if (category == null && ItemsTorbeLor == RibbonItemsTorbeLorAssistant.Booklet6Personalized)
                 category = CurrentDocument.Settings.Categories[BuiltInCategory.OST_Rooms];
             if (category == null) return views;
-            var schedule = NewSheduleInstance(category.Id);
+            var schedule = NewScheduleInstance(category.Id);
             if (schedule == null) return views;
             ApplyTemplate(schedule, ViewType.Schedule, SettingsModel.InstanceScheduleTemplatesItem);
             schedule.Name = isSecond ? SixViewFamilyNamingHelper.SecondScheduleViewName : SixViewFamilyNamingHelper.ScheduleViewName;
@@ -343,7 +343,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             return views;
         }
 
-        protected virtual ViewSchedule NewSheduleInstance(ElementId categoryId)
+        protected virtual ViewSchedule NewScheduleInstance(ElementId categoryId)
         {
             return ViewSchedule.CreateSchedule(CurrentDocument, categoryId);
         }

@@ -470,10 +470,10 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             else return base.CreateSchedules(isSecond);
         }
 
-        protected override ViewSchedule NewSheduleInstance(ElementId categoryId)
+        protected override ViewSchedule NewScheduleInstance(ElementId categoryId)
         {
             // When a material is chosen, a material takeoff is built in place of a plain schedule.
-            if (SettingsModel.MaterialElementIdInt == 0) return base.NewSheduleInstance(categoryId);
+            if (SettingsModel.MaterialElementIdInt == 0) return base.NewScheduleInstance(categoryId);
             else return ViewSchedule.CreateMaterialTakeoff(CurrentDocument, categoryId);
         }
 
