@@ -21,7 +21,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
         /// <summary>
         /// This is the category id passed to tag lookups for material tags.
         /// </summary>
-        private const int MaterialTagsCategoryId = -2005027;
+        private const int MaterialTagsCategoryId = (int)BuiltInCategory.OST_MaterialTags;
 
         private int MaterialElementIdInt { get; set; }
 
