@@ -178,7 +178,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             if (CurrentDocument.GetElement(new ElementId(SettingsModel.MaterialElementIdInt)) is not Material material) return;
             var modelName = material.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL)?.AsString();
             var elementsCollector = new FilteredElementCollector(CurrentDocument);
-            var list = elementsCollector.WhereElementIsNotElementType().OfClass(typeof(Material))
+            var sameModelMaterials = elementsCollector.WhereElementIsNotElementType().OfClass(typeof(Material))
                 .Where(x => string.Equals(x.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL)?.AsString(), modelName))
                 .Cast<Material>()
                 .ToList();
@@ -186,7 +186,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             // The list is rebuilt from scratch here, which drops the picked id that the
             // constructor added before this call.
             PickedElementIdsForMaterial = new List<ElementId>();
-            foreach (var material1 in list)
+            foreach (var sameModelMaterial in sameModelMaterials)
             {
                 // Only types valid for the picked element are tried, so every element found shares
                 // the picked element's category. For each type, the instance holding the most
@@ -196,7 +196,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                     elementsCollector = new FilteredElementCollector(CurrentDocument);
                     var firstElement = elementsCollector.WhereElementIsNotElementType()
                         .OfCategory((BuiltInCategory)element.Category.Id.IntegerValue()).Where(x => x.GetTypeId().IntegerValue().Equals(typeId.IntegerValue()))
-                        .Where(x => x.GetMaterialVolume(material1.Id) > 0).OrderByDescending(q => q.GetMaterialVolume(material1.Id)).FirstOrDefault();
+                        .Where(x => x.GetMaterialVolume(sameModelMaterial.Id) > 0).OrderByDescending(q => q.GetMaterialVolume(sameModelMaterial.Id)).FirstOrDefault();
                     elementsCollector.Dispose();
                     if (firstElement == null) continue;
                     var existElement = PickedElementIdsForMaterial.FirstOrDefault(
