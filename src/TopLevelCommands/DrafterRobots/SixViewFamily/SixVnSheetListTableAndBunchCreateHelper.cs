@@ -69,9 +69,8 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 RefreshJustCreatedVSheetsAction = null,
                 ListPage = ThisApplication.SixVnSheetListTableAndBunchCreateViewInst,
             };
-            // Constructing the view model is enough to drive the page; the local variable is not
-            // read afterwards.
-            SixVnSheetListTableAndBunchCreateViewModel sixVnSheetListTableAndBunchCreateViewModel = new(sixVnSheetListTableAndBunchCreateModel);
+            // Constructing the view model is enough to drive the page.
+            new SixVnSheetListTableAndBunchCreateViewModel(sixVnSheetListTableAndBunchCreateModel);
         }
 
         #endregion

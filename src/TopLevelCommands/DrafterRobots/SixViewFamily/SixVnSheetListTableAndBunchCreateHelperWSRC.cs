@@ -46,7 +46,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 RefreshJustCreatedVSheetsAction = SixViewFamilyViewCreator.HideSectionsWithAbortingUi,
                 ListPage = ThisApplication.SixVnSheetListTableAndBunchCreateViewInst,
             };
-            SixVnSheetListTableAndBunchCreateViewModel sixVnSheetListTableAndBunchCreateViewModel = new(sixVnSheetListTableAndBunchCreateModel);
+            new SixVnSheetListTableAndBunchCreateViewModel(sixVnSheetListTableAndBunchCreateModel);
         }
 
         #endregion
