@@ -101,20 +101,20 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
         /// </summary>
         public virtual void OpenTypeExplorer(ElementId elementIdIncome)
         {
-            var spr = new OpenTypeExplorerHelper(Document);
-            if (!spr.Init(elementIdIncome)) return;
+            var explorerHelper = new OpenTypeExplorerHelper(Document);
+            if (!explorerHelper.Init(elementIdIncome)) return;
             // Room-only instant-usage sheets use the rectangle explorer based on the plan view
             // instead of category and material filtering.
-            if (spr.ItemsTorbeLor == RibbonItemsTorbeLorAssistant.SixSLViewRoomOnlyFamilyForInstantUsage)
+            if (explorerHelper.ItemsTorbeLor == RibbonItemsTorbeLorAssistant.SixSLViewRoomOnlyFamilyForInstantUsage)
             {
-                OpenRectangleTypeExplorer(spr.PlanView);
+                OpenRectangleTypeExplorer(explorerHelper.PlanView);
                 return;
             }
             // Materials need the material-aware creator; any other picked element uses the base
             // one.
-            ThreeDViewCreatorUtils _utils = spr.PickedElement is Material ? new ThreeDViewCreatorMaterialUtils() : new ThreeDViewCreatorUtils();
-            _utils.PlanView = spr.PlanView;
-            _utils.PickedElement = spr.PickedElement;
+            ThreeDViewCreatorUtils _utils = explorerHelper.PickedElement is Material ? new ThreeDViewCreatorMaterialUtils() : new ThreeDViewCreatorUtils();
+            _utils.PlanView = explorerHelper.PlanView;
+            _utils.PickedElement = explorerHelper.PickedElement;
 
             var initialized = _utils.InitCategoryAndMaterial();
             if (initialized == false)
