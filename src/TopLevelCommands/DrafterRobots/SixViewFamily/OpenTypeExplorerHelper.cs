@@ -39,11 +39,11 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily;
 
       private bool InitWithElementType(ElementId? elementId)
       {
-         var newElement = _doc?.GetElement(elementId);
-         if (newElement == null)
+         var element = _doc?.GetElement(elementId);
+         if (element == null)
             return false;
 
-         PickedElement = newElement;
+         PickedElement = element;
          if (PickedElement == null )
             return false;
 
