@@ -41,8 +41,8 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             var isWallsSrcFamily = SixViewFamilyUtility.IsWSRCcategory(rItemActive);
             // The creator instance decides how views are rebuilt; using the wrong one for a WSRC
             // sheet would refresh it with the plain layout.
-            var sixViewUtils = isWallsSrcFamily ? new SixViewFamilyViewCreatorWSRC() : new SixViewFamilyViewCreator();
-            SixViewFamilyViewCreator.RefreshSixVSheet(activeView.Id, doc, sixViewUtils);
+            var creator = isWallsSrcFamily ? new SixViewFamilyViewCreatorWSRC() : new SixViewFamilyViewCreator();
+            SixViewFamilyViewCreator.RefreshSixVSheet(activeView.Id, doc, creator);
             return Result.Succeeded;
         }
     }
