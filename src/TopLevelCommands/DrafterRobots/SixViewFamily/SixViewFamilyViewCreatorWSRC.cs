@@ -235,7 +235,6 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             var materialCenterModels = ObjectProfillOnSection.MaterialCenterModels;
             if (!materialCenterModels.Any()) return;
             var reference = new Reference(CurrentDocument.GetElement(PickedElementId));
-            if (reference == null) return;
             foreach (var materialCenterModel in materialCenterModels)
             {
                 IndependentTag newTag;
@@ -304,7 +303,6 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             if (center == null) return;
             var tagMode = SettingsModel.MaterialElementIdInt == 0 ? TagMode.TM_ADDBY_CATEGORY : TagMode.TM_ADDBY_MATERIAL;
             var reference = new Reference(CurrentDocument.GetElement(PickedElementId));
-            if (reference == null) return;
             LargeTag = IndependentTag.Create(CurrentDocument, sectionView.Id, reference, false, tagMode,
                 TagOrientation.Horizontal, center);
             LargeTag.ChangeTypeId(familySymbol.Id);

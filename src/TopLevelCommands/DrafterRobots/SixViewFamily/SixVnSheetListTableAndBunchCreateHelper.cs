@@ -197,10 +197,6 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 return;
             }
             UIDocument uiDoc = new UIDocument(viewPlan.Document);
-            if (uiDoc == null)
-            {
-                return;
-            }
             ThreeDViewCreatorRectangleUtils _utils = new ThreeDViewCreatorRectangleUtils();
 
             _utils.PlanView = viewPlan;
