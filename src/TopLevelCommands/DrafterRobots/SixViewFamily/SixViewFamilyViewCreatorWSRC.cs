@@ -112,13 +112,13 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 var category = (BuiltInCategory)categoryElementId.IntegerValue();
                 if (category == BuiltInCategory.INVALID) return;
                 var elementsCollector = new FilteredElementCollector(CurrentDocument);
-                var firstElement = elementsCollector.WhereElementIsNotElementType().OfCategory(category)
+                var firstElementId = elementsCollector.WhereElementIsNotElementType().OfCategory(category)
                     .ToElementIds().FirstOrDefault();
                 elementsCollector.Dispose();
-                PickedElementId = firstElement;
+                PickedElementId = firstElementId;
                 // A null id is stored in PickedElementId before this check, so an empty category
                 // leaves no element picked.
-                if (firstElement == null) return;
+                if (firstElementId == null) return;
                 SettingsModel.MaterialElementIdInt = material.Id.IntegerValue();
                 PickedElementsByMaterialTheSameCategory();
             }
