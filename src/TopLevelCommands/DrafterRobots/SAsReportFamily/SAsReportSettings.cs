@@ -22,8 +22,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SAsReportFamily
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            var res = SixViewFamilyUtilityForTwoDCom.RefreshCurrentDocument(commandData);
-            if (!res) return Result.Failed;
+            if (!SixViewFamilyUtilityForTwoDCom.RefreshCurrentDocument(commandData)) return Result.Failed;
             var uiApp = commandData?.Application;
             var uiDoc = uiApp?.ActiveUIDocument;
             var doc = uiDoc?.Document;
@@ -33,9 +32,9 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SAsReportFamily
             if (!TwoDComInitializationHelper.CheckFlatExistAndShowWarning(ThisApplication.m_CurrentDoc, null)) 
                 return Result.Failed;
 
-            var Spr = new SAsReportFamilyUtilityViewModel(RibbonItemsTorbeLorAssistant.SAsReport, doc);
+            var viewModel = new SAsReportFamilyUtilityViewModel(RibbonItemsTorbeLorAssistant.SAsReport, doc);
             // The window is only shown once the view model has been initialized, by this call.
-            Spr?.InitAndShowWindow();
+            viewModel.InitAndShowWindow();
             return Result.Succeeded;
         }
     }

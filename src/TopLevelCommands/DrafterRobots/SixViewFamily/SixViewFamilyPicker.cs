@@ -26,7 +26,6 @@ using ObjectSelectionFilter = DorbeRix.TopLevelCommands.DrafterRobots.SixViewFam
 using FlatNameParameterNameViewModel = DorbeRixLibraries.ViewModels.FlatNameParameterNameViewModel;
 using DorbeRixLibraries.Views;
 using System.Windows.Threading;
-using Window = System.Windows.Window;
 using System.Threading;
 
 namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
@@ -75,8 +74,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 
 			var toolTips = this.InitAndShowTipsBlueWindow();
 
-			var getObjectsBySelectOnScreen = GetObjectsBySelectOnScreen(toolTips);
-			if (!getObjectsBySelectOnScreen) return;
+			if (!GetObjectsBySelectOnScreen(toolTips)) return;
 
 			InitAndShowOneQuestionUis(toolTips, curPlanView);
 			// Settings are saved even when no view was chosen, so the user's answers are kept for
@@ -90,14 +88,13 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 
 			try
 			{
-				SixViewFamilyViewCreator sixViewFamilyViewCreator;
 				if (SixViewFamilyUtility.IsWSRCcategory(itemsTorbeLor))
 				{
-					sixViewFamilyViewCreator = new SixViewFamilyViewCreatorWSRC(ItemsTorbeLor, SettingsModel, PickedElementId, ThisApplication.CurrentLevelTableInst, CurrentDocument);
+					new SixViewFamilyViewCreatorWSRC(ItemsTorbeLor, SettingsModel, PickedElementId, ThisApplication.CurrentLevelTableInst, CurrentDocument);
 				}
 				else
 				{
-					sixViewFamilyViewCreator = new SixViewFamilyViewCreator(ItemsTorbeLor, SettingsModel, PickedElementId, PickedBoundingBoxXyz, curPlanView, ThisApplication.CurrentLevelTableInst, CurrentDocument);
+					new SixViewFamilyViewCreator(ItemsTorbeLor, SettingsModel, PickedElementId, PickedBoundingBoxXyz, curPlanView, ThisApplication.CurrentLevelTableInst, CurrentDocument);
 				}
 			}
 			catch (Exception ex)
@@ -149,14 +146,13 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 			InitAndShowOneQuestionUis(null, selectedViewPlan, showUi);
 			SettingsModel.SaveToExtensibleStorage(SettingsModel, ItemsTorbeLor, CurrentDocument, false);
 
-			SixViewFamilyViewCreator sixViewFamilyViewCreator;
 			if (SixViewFamilyUtility.IsWSRCcategory(itemsTorbeLor))
 			{
-				sixViewFamilyViewCreator = new SixViewFamilyViewCreatorWSRC(ItemsTorbeLor, SettingsModel, PickedElementId, ThisApplication.CurrentLevelTableInst, CurrentDocument);
+				new SixViewFamilyViewCreatorWSRC(ItemsTorbeLor, SettingsModel, PickedElementId, ThisApplication.CurrentLevelTableInst, CurrentDocument);
 			}
 			else
 			{
-				sixViewFamilyViewCreator = new SixViewFamilyViewCreator(ItemsTorbeLor, SettingsModel, PickedElementId, PickedBoundingBoxXyz, selectedViewPlan, ThisApplication.CurrentLevelTableInst, CurrentDocument);
+				new SixViewFamilyViewCreator(ItemsTorbeLor, SettingsModel, PickedElementId, PickedBoundingBoxXyz, selectedViewPlan, ThisApplication.CurrentLevelTableInst, CurrentDocument);
 			}
 
 			// The temporary plan is deleted in its own transaction after creation; a failed delete
@@ -290,7 +286,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 				if (toolTips != null)
 				{
 					toolTips.Timer.Enabled = false;
-					(toolTips as Window)?.Close();
+					toolTips.Close();
 				}
 			}
 
@@ -334,14 +330,14 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 			if (toolTips != null)
 			{
 				toolTips.Timer.Enabled = false;
-				(toolTips as Window)?.Close();
+				toolTips.Close();
 			}
 
 			// The material window is shown only for interactive runs of WSRC categories; bulk runs
 			// already set the material.
 			if (SixViewFamilyUtility.IsWSRCcategory(ItemsTorbeLor) && !SettingsModel.IsBulkCreationProcess)
 			{
-				var materialViewModel = new MaterialSelectionViewModel(CurrentDocument, SettingsModel, PickedElementId);
+				new MaterialSelectionViewModel(CurrentDocument, SettingsModel, PickedElementId);
 			}
 
 			SettingsModel = SixViewFamilyUtility.ShowUiHelpText(SettingsModel, CurrentDocument);

@@ -21,7 +21,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
         /// <summary>
         /// This is the category id passed to tag lookups for material tags.
         /// </summary>
-        private const int MaterialTagsCategoryId = -2005027;
+        private const int MaterialTagsCategoryId = (int)BuiltInCategory.OST_MaterialTags;
 
         private int MaterialElementIdInt { get; set; }
 
@@ -112,13 +112,13 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 var category = (BuiltInCategory)categoryElementId.IntegerValue();
                 if (category == BuiltInCategory.INVALID) return;
                 var elementsCollector = new FilteredElementCollector(CurrentDocument);
-                var firstElement = elementsCollector.WhereElementIsNotElementType().OfCategory(category)
+                var firstElementId = elementsCollector.WhereElementIsNotElementType().OfCategory(category)
                     .ToElementIds().FirstOrDefault();
                 elementsCollector.Dispose();
-                PickedElementId = firstElement;
+                PickedElementId = firstElementId;
                 // A null id is stored in PickedElementId before this check, so an empty category
                 // leaves no element picked.
-                if (firstElement == null) return;
+                if (firstElementId == null) return;
                 SettingsModel.MaterialElementIdInt = material.Id.IntegerValue();
                 PickedElementsByMaterialTheSameCategory();
             }
@@ -178,7 +178,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             if (CurrentDocument.GetElement(new ElementId(SettingsModel.MaterialElementIdInt)) is not Material material) return;
             var modelName = material.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL)?.AsString();
             var elementsCollector = new FilteredElementCollector(CurrentDocument);
-            var list = elementsCollector.WhereElementIsNotElementType().OfClass(typeof(Material))
+            var sameModelMaterials = elementsCollector.WhereElementIsNotElementType().OfClass(typeof(Material))
                 .Where(x => string.Equals(x.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL)?.AsString(), modelName))
                 .Cast<Material>()
                 .ToList();
@@ -186,7 +186,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             // The list is rebuilt from scratch here, which drops the picked id that the
             // constructor added before this call.
             PickedElementIdsForMaterial = new List<ElementId>();
-            foreach (var material1 in list)
+            foreach (var sameModelMaterial in sameModelMaterials)
             {
                 // Only types valid for the picked element are tried, so every element found shares
                 // the picked element's category. For each type, the instance holding the most
@@ -196,7 +196,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                     elementsCollector = new FilteredElementCollector(CurrentDocument);
                     var firstElement = elementsCollector.WhereElementIsNotElementType()
                         .OfCategory((BuiltInCategory)element.Category.Id.IntegerValue()).Where(x => x.GetTypeId().IntegerValue().Equals(typeId.IntegerValue()))
-                        .Where(x => x.GetMaterialVolume(material1.Id) > 0).OrderByDescending(q => q.GetMaterialVolume(material1.Id)).FirstOrDefault();
+                        .Where(x => x.GetMaterialVolume(sameModelMaterial.Id) > 0).OrderByDescending(q => q.GetMaterialVolume(sameModelMaterial.Id)).FirstOrDefault();
                     elementsCollector.Dispose();
                     if (firstElement == null) continue;
                     var existElement = PickedElementIdsForMaterial.FirstOrDefault(
@@ -223,8 +223,8 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
         {
             if (sectionView == null) return;
             // The crop region is hidden before tagging; this is done even when no tag type is set.
-            var parameterZeroI = sectionView.get_Parameter(BuiltInParameter.VIEWER_CROP_REGION_VISIBLE);
-            if (parameterZeroI != null && !parameterZeroI.IsReadOnly) parameterZeroI.Set(0);
+            var cropRegionVisible = sectionView.get_Parameter(BuiltInParameter.VIEWER_CROP_REGION_VISIBLE);
+            if (cropRegionVisible != null && !cropRegionVisible.IsReadOnly) cropRegionVisible.Set(0);
             var tagName = SettingsModel.MaterialShortTagsItem;
             if (string.IsNullOrEmpty(tagName)) return;
             FamilySymbol familySymbol = GetTagSymbol(tagName, CurrentDocument, MaterialTagsCategoryId);
@@ -235,7 +235,6 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             var materialCenterModels = ObjectProfillOnSection.MaterialCenterModels;
             if (!materialCenterModels.Any()) return;
             var reference = new Reference(CurrentDocument.GetElement(PickedElementId));
-            if (reference == null) return;
             foreach (var materialCenterModel in materialCenterModels)
             {
                 IndependentTag newTag;
@@ -289,8 +288,8 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
         protected void InsertLargeMaterialTag(View sectionView)
         {
             if (sectionView == null) return;
-            var parameterZeroI = sectionView.get_Parameter(BuiltInParameter.VIEWER_CROP_REGION_VISIBLE);
-            if (parameterZeroI != null && !parameterZeroI.IsReadOnly) parameterZeroI.Set(0);
+            var cropRegionVisible = sectionView.get_Parameter(BuiltInParameter.VIEWER_CROP_REGION_VISIBLE);
+            if (cropRegionVisible != null && !cropRegionVisible.IsReadOnly) cropRegionVisible.Set(0);
             // With no material chosen, a description tag is placed by category with a free leader
             // end. Otherwise a material tag is placed by material.
             var tagName = SettingsModel.MaterialElementIdInt == 0 ? SettingsModel.DescriptionTagsItem : SettingsModel.MaterialTagsItem;
@@ -304,7 +303,6 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             if (center == null) return;
             var tagMode = SettingsModel.MaterialElementIdInt == 0 ? TagMode.TM_ADDBY_CATEGORY : TagMode.TM_ADDBY_MATERIAL;
             var reference = new Reference(CurrentDocument.GetElement(PickedElementId));
-            if (reference == null) return;
             LargeTag = IndependentTag.Create(CurrentDocument, sectionView.Id, reference, false, tagMode,
                 TagOrientation.Horizontal, center);
             LargeTag.ChangeTypeId(familySymbol.Id);
@@ -343,8 +341,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 // Each section may belong to a different category, so the settings are reloaded
                 // for its element before any tags are placed. Sections whose element maps to no
                 // known type are skipped.
-                var reinit = ReinitSettingsModel();
-                if (!reinit) continue;
+                if (!ReinitSettingsModel()) continue;
                 s.Value.SetAsCurrent();
                 // Each section gets its own transaction after it is made current. A failure inside
                 // it is shown to the user and the transaction is still committed, so tags placed
@@ -408,14 +405,14 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             LargeTag.ChangeTypeId(familySymbol.Id);
         }
 
-        protected override List<SectionLine> GetWallRoofFloorCeilingListOffsetSectionLine(double verticallOffsetValue)
+        protected override List<SectionLine> GetWallRoofFloorCeilingListOffsetSectionLine(double verticalOffsetValue)
         {
             var listWallRoofFloorCeilingOffset = new List<SectionLine>();
             switch (ItemsTorbeLor)
             {
                 case RibbonItemsTorbeLorAssistant.BSSM_WSRCWall:
                     if (CurrentDocument.GetElement(PickedElementId) is not Wall wall) return listWallRoofFloorCeilingOffset;
-                    listWallRoofFloorCeilingOffset = gUtil.GetWallListOffsetSectionLine(wall, verticallOffsetValue,
+                    listWallRoofFloorCeilingOffset = gUtil.GetWallListOffsetSectionLine(wall, verticalOffsetValue,
                         minSectionWidthHeightMm);
                     break;
                 case RibbonItemsTorbeLorAssistant.BSSM_WSRCFloor:
@@ -471,10 +468,10 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             else return base.CreateSchedules(isSecond);
         }
 
-        protected override ViewSchedule NewSheduleInstance(ElementId categoryId)
+        protected override ViewSchedule NewScheduleInstance(ElementId categoryId)
         {
             // When a material is chosen, a material takeoff is built in place of a plain schedule.
-            if (SettingsModel.MaterialElementIdInt == 0) return base.NewSheduleInstance(categoryId);
+            if (SettingsModel.MaterialElementIdInt == 0) return base.NewScheduleInstance(categoryId);
             else return ViewSchedule.CreateMaterialTakeoff(CurrentDocument, categoryId);
         }
 
@@ -482,13 +479,11 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
         {
             InitCustomSettingsForNamingHelper();
             var sectionList = new List<View>();
-            // Despite the loop variable's name, these are element ids, one per type that holds the
-            // material.
-            foreach (var materialId in PickedElementIdsForMaterial)
+            // One element per type that holds the material.
+            foreach (var elementId in PickedElementIdsForMaterial)
             {
-                PickedElementId = materialId;
-                var reinit = ReinitSettingsModel();
-                if (!reinit) continue;
+                PickedElementId = elementId;
+                if (!ReinitSettingsModel()) continue;
                 var list = CreateSections();
                 if (list == null || !list.Any()) continue;
                 var v = list.FirstOrDefault();
@@ -499,7 +494,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 sectionList.Add(v);
                 // Sections are keyed by the integer id of the element that was sectioned. Adding
                 // the same id twice throws.
-                SectionsByLargestObjectId.Add(materialId.IntegerValue(), v);
+                SectionsByLargestObjectId.Add(elementId.IntegerValue(), v);
             }
             return sectionList;
         }
@@ -528,7 +523,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             ItemsTorbeLor = serviceCommandType;
             var markValue = SettingsModel.TypeMarkValue;
             var sixViewFamilyUtility = new SixViewFamilyUtility(CurrentDocument, ItemsTorbeLor, false);
-            if (sixViewFamilyUtility?.SettingsModel == null) return false;
+            if (sixViewFamilyUtility.SettingsModel == null) return false;
             SettingsModel = sixViewFamilyUtility.SettingsModel;
             // The freshly loaded settings would lose the material choice and the type mark, so
             // these are copied back from the values kept on this creator.
@@ -629,10 +624,10 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 }
             }
         }
-        protected OverrideGraphicSettings OverrideType(BuiltInCategory category, bool overidePickedType)
+        protected OverrideGraphicSettings OverrideType(BuiltInCategory category, bool overridePickedType)
         {
             var overrideGraphicSettings = new OverrideGraphicSettings();
-            if (!overidePickedType)
+            if (!overridePickedType)
             {
                 // Elements of other types are only faded to 50 percent transparency.
                 overrideGraphicSettings.SetSurfaceTransparency(50);

@@ -69,9 +69,8 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 RefreshJustCreatedVSheetsAction = null,
                 ListPage = ThisApplication.SixVnSheetListTableAndBunchCreateViewInst,
             };
-            // Constructing the view model is enough to drive the page; the local variable is not
-            // read afterwards.
-            SixVnSheetListTableAndBunchCreateViewModel sixVnSheetListTableAndBunchCreateViewModel = new(sixVnSheetListTableAndBunchCreateModel);
+            // Constructing the view model is enough to drive the page.
+            new SixVnSheetListTableAndBunchCreateViewModel(sixVnSheetListTableAndBunchCreateModel);
         }
 
         #endregion
@@ -102,20 +101,20 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
         /// </summary>
         public virtual void OpenTypeExplorer(ElementId elementIdIncome)
         {
-            var spr = new OpenTypeExplorerHelper(Document);
-            if (!spr.Init(elementIdIncome)) return;
+            var explorerHelper = new OpenTypeExplorerHelper(Document);
+            if (!explorerHelper.Init(elementIdIncome)) return;
             // Room-only instant-usage sheets use the rectangle explorer based on the plan view
             // instead of category and material filtering.
-            if (spr.ItemsTorbeLor == RibbonItemsTorbeLorAssistant.SixSLViewRoomOnlyFamilyForInstantUsage)
+            if (explorerHelper.ItemsTorbeLor == RibbonItemsTorbeLorAssistant.SixSLViewRoomOnlyFamilyForInstantUsage)
             {
-                OpenRectangleTypeExplorer(spr.PlanView);
+                OpenRectangleTypeExplorer(explorerHelper.PlanView);
                 return;
             }
             // Materials need the material-aware creator; any other picked element uses the base
             // one.
-            ThreeDViewCreatorUtils _utils = spr.PickedElement is Material ? new ThreeDViewCreatorMaterialUtils() : new ThreeDViewCreatorUtils();
-            _utils.PlanView = spr.PlanView;
-            _utils.PickedElement = spr.PickedElement;
+            ThreeDViewCreatorUtils _utils = explorerHelper.PickedElement is Material ? new ThreeDViewCreatorMaterialUtils() : new ThreeDViewCreatorUtils();
+            _utils.PlanView = explorerHelper.PlanView;
+            _utils.PickedElement = explorerHelper.PickedElement;
 
             var initialized = _utils.InitCategoryAndMaterial();
             if (initialized == false)
@@ -198,10 +197,6 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 return;
             }
             UIDocument uiDoc = new UIDocument(viewPlan.Document);
-            if (uiDoc == null)
-            {
-                return;
-            }
             ThreeDViewCreatorRectangleUtils _utils = new ThreeDViewCreatorRectangleUtils();
 
             _utils.PlanView = viewPlan;
