@@ -54,12 +54,12 @@ public class TwoDComRobotSettingsHelper
             InitAndShowRoomOrderedWindow = InitAndShowRoomOrderedWindow,
             InitAndShowLevelShortNameWindow = InitAndShowLevelShortNameWindow,
         };
-        utils?.InitAndShowWindow();
+        utils.InitAndShowWindow();
         
         // A null SettingsModel skips saving, so prefixes and plan offset stay as before.
-        if (utils?.SettingsModel == null) return;
+        if (utils.SettingsModel == null) return;
         
-        SaveAndCopy(utils?.SettingsModel);
+        SaveAndCopy(utils.SettingsModel);
     }
     
     #endregion constructor
@@ -152,7 +152,7 @@ public class TwoDComRobotSettingsHelper
         var flatNameParamNameViewModel = new FlatNameParameterNameViewModel(room, true);
 
         // An empty or null choice leaves the current flat name parameter unchanged.
-        if (string.IsNullOrEmpty(flatNameParamNameViewModel?.CurrentFlatNameParam)) return;
+        if (string.IsNullOrEmpty(flatNameParamNameViewModel.CurrentFlatNameParam)) return;
 
         ThisApplication.CurrentFlatNameParam = flatNameParamNameViewModel.CurrentFlatNameParam;
         ThisApplication.m_SurfAssistPageInst.FullRefreshingMainPage(false, true, true, false);
@@ -165,8 +165,8 @@ public class TwoDComRobotSettingsHelper
 
         // Only an explicitly empty list returns early; a null list goes on and stores null in the
         // rooms table.
-        if (form?.OrderedClassifiedRooms?.Count == 0) return;
-        ThisApplication.CurrentRoomsTableInst = form?.OrderedClassifiedRooms?.ToList();
+        if (form.OrderedClassifiedRooms?.Count == 0) return;
+        ThisApplication.CurrentRoomsTableInst = form.OrderedClassifiedRooms?.ToList();
         ThisApplication.m_CurrentDoc = Document;
         ThisApplication.m_SurfAssistPageInst.FullRefreshingMainPage(false, true, true, true);
     }
@@ -176,8 +176,8 @@ public class TwoDComRobotSettingsHelper
         // rooms
         var form = new RoomSurfaceHabitableAndOrderedViewModel(Document, false); // fill from revit doc
 
-        if (form?.OrderedClassifiedRooms?.Count == 0) return;
-        ThisApplication.CurrentRoomsTableInst = form?.OrderedClassifiedRooms?.ToList();
+        if (form.OrderedClassifiedRooms?.Count == 0) return;
+        ThisApplication.CurrentRoomsTableInst = form.OrderedClassifiedRooms?.ToList();
         ThisApplication.m_CurrentDoc = Document;
         ThisApplication.m_SurfAssistPageInst.FullRefreshingMainPage(false, true, true, true);
     }
@@ -185,7 +185,7 @@ public class TwoDComRobotSettingsHelper
     private void InitAndShowLevelShortNameWindow()
     {
         var form = new LevelsShortNameViewModel(ThisApplication.CurrentLevelTableInst, Document); // fill from revit doc
-        ThisApplication.CurrentLevelTableInst = form?.UpdatedLevelTable;
+        ThisApplication.CurrentLevelTableInst = form.UpdatedLevelTable;
         ThisApplication.m_CurrentDoc = Document;
         ThisApplication.m_SurfAssistPageInst.FullRefreshingMainPage(false, true, true, false);
     }
