@@ -175,7 +175,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             if (this.PickingPlan == null) return;
             // Setting ActiveView moves Revit to the new plan first, so the old plan is not the
             // active view when it is deleted next.
-            var uiDocument = new UIDocument(doc)
+            new UIDocument(doc)
             {
                 ActiveView = this.PickingPlan
             };

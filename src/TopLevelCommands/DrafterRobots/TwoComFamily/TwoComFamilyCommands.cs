@@ -160,8 +160,7 @@ public class TwoDComRobotPick : IExternalCommand
         if (TwoDComInitializationHelper.InitializationTwoDCom(true)) return Result.Cancelled;
         // The picker is driven by its constructor; CreateNewPickingPlan is handed in as the
         // callback that builds the plan.
-        TwoComFamilyPicker newTwoDcomPics
-            = new TwoComFamilyPicker(commandData, CreateNewPickingPlan, ThisApplication.NeedRefreshRoomSp);
+        new TwoComFamilyPicker(commandData, CreateNewPickingPlan, ThisApplication.NeedRefreshRoomSp);
 
         return Result.Succeeded;
     }
@@ -214,7 +213,7 @@ public class TwoDComRobotSettings : IExternalCommand
         // Without flats the settings window is not opened and the command fails.
         if (!TwoDComInitializationHelper.CheckFlatExistAndShowWarning(ThisApplication.m_CurrentDoc)) return Result.Failed;
 
-        var twocomSettingsHelper = new TwoDComRobotSettingsHelper(revitDoc, Constants.RibbonItemsTorbeLorAssistant._2DCOM);
+        new TwoDComRobotSettingsHelper(revitDoc, Constants.RibbonItemsTorbeLorAssistant._2DCOM);
         return Result.Succeeded;
     }
 

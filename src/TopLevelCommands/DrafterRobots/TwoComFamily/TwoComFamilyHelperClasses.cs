@@ -87,7 +87,7 @@ public class TwoDComRobotSettingsHelper
         
         // Built only for its constructor side effect, with true resetting stored picking-plan
         // data.
-        var helper = new SixViewFamilyUtilityForTwoDCom(
+        new SixViewFamilyUtilityForTwoDCom(
             ThisApplication.m_CurrentDoc, //doc
             true // reset pickingPlan data
         );
@@ -262,7 +262,7 @@ public class TwoDComMinimalSettingsEnsurer : TwoDComRobotSettingsHelper
     {
         TaskDialog.Show("Configuration Surface Assistant", "Surface Assistant doit avoir été lancé au moins une fois avant d'utiliser ce robot.", TaskDialogCommonButtons.Ok);
         // Built only to open the full settings window through its constructor.
-        var twocomSettingsHelper = new TwoDComRobotSettingsHelper(doc, itemsTorbeLor);
+        new TwoDComRobotSettingsHelper(doc, itemsTorbeLor);
     }
 }
 

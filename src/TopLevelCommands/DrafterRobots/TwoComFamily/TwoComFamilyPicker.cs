@@ -150,7 +150,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
         if (sheet == null)
           return;
         // Setting ActiveView switches the display to the new or refreshed sheet.
-        var uidoc = new UIDocument(flat.FlatDoc) {ActiveView = sheet};
+        new UIDocument(flat.FlatDoc) {ActiveView = sheet};
       }
       private void DeletePickingPlanAndRestoreStartView(View pickingView, View startView,UIDocument uidoc)
       {
