@@ -48,7 +48,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
         else
         {
           SixViewFamilyUtilityForTwoDCom sixViewFamilyUtilityForTwo = new SixViewFamilyUtilityForTwoDCom(doc, activeView, launchCreationPickingPlan, needRefreshRoomsSp);
-          sixViewFamilyUtilityForTwo?.Execute();
+          sixViewFamilyUtilityForTwo.Execute();
           // The creation step must have produced a picking plan; without one there is nothing to
           // select on.
           var pickingView = sixViewFamilyUtilityForTwo.PickingPlan;
@@ -116,7 +116,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
         var intPointerWindow = new System.Windows.Interop.WindowInteropHelper(view);
         // Setting the Revit main window as owner keeps the modal dialog in front of it.
         intPointerWindow.Owner = Process.GetCurrentProcess().MainWindowHandle;
-        var resultsView = view.ShowDialog();
+        view.ShowDialog();
         return view.Result;
       }
       private Flat GetPickedFlat(List<Flat> flats, Document doc)
