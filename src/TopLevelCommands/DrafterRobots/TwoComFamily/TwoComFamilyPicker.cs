@@ -129,8 +129,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
         if (pickedRoom == null)
           return null;
         // Returns the first flat that holds the room, or null when the room belongs to no flat.
-        Flat pickedFlat = flats.FirstOrDefault(x => x.RoomIsInFlat(pickedRoom));
-        return pickedFlat;
+        return flats.FirstOrDefault(x => x.RoomIsInFlat(pickedRoom));
       }
       private void CreateOrRefreshTwoDComSheet(TwoDComSheetDialogView.ViewResult res, Flat flat)
       {
