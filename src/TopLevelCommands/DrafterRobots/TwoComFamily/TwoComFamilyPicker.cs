@@ -113,9 +113,9 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
         if (pickedFlat.CanCreateSheet)
           return TwoDComSheetDialogView.ViewResult.Create;
         var view = new TwoDComSheetDialogView(pickedFlat.FlatName);
-        var intPointerWindow = new System.Windows.Interop.WindowInteropHelper(view);
+        var interopHelper = new System.Windows.Interop.WindowInteropHelper(view);
         // Setting the Revit main window as owner keeps the modal dialog in front of it.
-        intPointerWindow.Owner = Process.GetCurrentProcess().MainWindowHandle;
+        interopHelper.Owner = Process.GetCurrentProcess().MainWindowHandle;
         view.ShowDialog();
         return view.Result;
       }
