@@ -68,7 +68,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
 
       // Progress maximum is one step per checked level plus fixed steps: with 4 checked levels, 7
       // for ReportTwoCom and 6 otherwise.
-      var heightsCount = ItemsTorbeLor == RibbonItemsTorbeLorAssistant.ReportTwoCom ? count + 3 : count + 2;
+      var stepsCount = ItemsTorbeLor == RibbonItemsTorbeLorAssistant.ReportTwoCom ? count + 3 : count + 2;
       var namingHelper = new ComAndTypeReportNamingHelper(ItemsTorbeLor, SettingsModel,
         ThisApplication.CurrentLevelTableInst, CurrentDocument);
       var message = namingHelper.MessageForLongProcessView(ItemsTorbeLor);
@@ -76,7 +76,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
       {
         Title = "Votre robot travaille pour vous",
         Message = message,
-        Maximum = heightsCount,
+        Maximum = stepsCount,
         AbortHandler = AbortProcessor
       };
       viewModel.StartLongProcessWithView();
