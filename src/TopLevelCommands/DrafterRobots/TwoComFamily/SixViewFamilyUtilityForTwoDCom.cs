@@ -194,9 +194,9 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
         {
             if (doc == null || !doc.IsValidObject) return;
             if (!needRefresh) return;
-            var askIfNeedRebuildPickingPlanDialogView = new AskIfUpdateFlatsDataDialogView();
-            new WindowInteropHelper(askIfNeedRebuildPickingPlanDialogView).Owner = Process.GetCurrentProcess().MainWindowHandle;
-            if (askIfNeedRebuildPickingPlanDialogView.ShowDialog() ?? false)
+            var askIfUpdateFlatsDataDialogView = new AskIfUpdateFlatsDataDialogView();
+            new WindowInteropHelper(askIfUpdateFlatsDataDialogView).Owner = Process.GetCurrentProcess().MainWindowHandle;
+            if (askIfUpdateFlatsDataDialogView.ShowDialog() ?? false)
             {
                 ThisApplication.UpdateCurrentDocAccordingToStaticDataThisAppInstAndMainPage(doc);
             }
