@@ -390,7 +390,6 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             {
                 if (roomsToHideIds.Any())
                 {
-                    var collectionToAdd = roomsToHideIds;
                     baseView.HideElements(roomsToHideIds);
                 }
                 
@@ -419,7 +418,6 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             {
                 if (linkedInstancesIds.Any())
                 {
-                    var collectionToAdd = linkedInstancesIds;
                     baseView.HideElements(linkedInstancesIds);
                 }
                 
