@@ -475,8 +475,8 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             }
 
             // move leader
-            XYZ tagLedaerEnd = tagCenter;
-            SetLeaderEndPosition(tag, tagLedaerEnd);
+            XYZ tagLeaderEnd = tagCenter;
+            SetLeaderEndPosition(tag, tagLeaderEnd);
         }
         private void SetLeaderEndPosition(Element tag, XYZ leaderEnd)
         {
