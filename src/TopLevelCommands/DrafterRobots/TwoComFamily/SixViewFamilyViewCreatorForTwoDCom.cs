@@ -455,15 +455,15 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             BoundingBoxXYZ ownerBox = tagOwnerView.get_BoundingBox(tagOwnerView);
             double toRightBorder = ownerBox.Max.X - tagCenter.X;
             double toLeftBorder = tagCenter.X - ownerBox.Min.X;
-            double x_100mm_InDecimalFt = gUtil.ConvertMillimetresToFeet(1000);
+            double length_1000mm_InDecimalFt = gUtil.ConvertMillimetresToFeet(1000);
             // The tag moves to whichever plan border is nearer its centre. The move covers the
             // distance to that border, plus half the tag width, plus a gap of
             // gUtil.ConvertMillimetresToFeet(1000). The tag's near edge therefore lands that gap
             // beyond the border. Example: centre 2 ft from the right border, tag 1 ft wide, gap
             // about 3.281 ft, so the move is 2 + 0.5 + 3.281 = 5.781 ft to the right.
             double oxMove = toRightBorder < toLeftBorder
-                ? toRightBorder + (tagLenX / 2) + x_100mm_InDecimalFt
-                : -(toLeftBorder + (tagLenX / 2) + x_100mm_InDecimalFt);
+                ? toRightBorder + (tagLenX / 2) + length_1000mm_InDecimalFt
+                : -(toLeftBorder + (tagLenX / 2) + length_1000mm_InDecimalFt);
             tag.Location.Move(new XYZ(oxMove, 0, 0));
 
             // collect data for legend box
@@ -513,7 +513,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             if (tags is null || !tags.Any()) return;
             if (view is null) return;
 
-            double length_1mm_InDecimalFt = gUtil.ConvertMillimetresToFeet(1000);
+            double length_1000mm_InDecimalFt = gUtil.ConvertMillimetresToFeet(1000);
 
             // sort desc tags by occurance on view
             List<Element> sortedTags = tags.OrderByDescending(x => CenterElementBoundingBox(x, view).Y).ToList();
@@ -553,7 +553,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
 
                 // The next top is the current one minus this tag's height minus the gap. Example:
                 // top at 10 ft, tag 0.5 ft high, gap about 3.281 ft, so the next top is 6.219 ft.
-                startBottomPoint = startBottomPoint - (highestTagBox.Max.Y - highestTagBox.Min.Y) - length_1mm_InDecimalFt;
+                startBottomPoint = startBottomPoint - (highestTagBox.Max.Y - highestTagBox.Min.Y) - length_1000mm_InDecimalFt;
             }
         }
         private double VerticalOffsetForTheHighestTag(List<Element> tags, View view)
@@ -575,12 +575,12 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
                 if (lowestPointOfAll > box.Min.Y) lowestPointOfAll = box.Min.Y;
             }
             double deltaFromHighestTagEnd2Lowest = highestPointOfAll - lowestPointOfAll;
-            double length_1mm_InDecimalFt = gUtil.ConvertMillimetresToFeet(1000);
+            double length_1000mm_InDecimalFt = gUtil.ConvertMillimetresToFeet(1000);
             // The extra height is the sum of the tag heights plus one gap between each pair, minus
             // the span the tags cover now. Example: three tags 0.5 ft high, gaps of about 3.281
             // ft, current span 4 ft: 1.5 + 6.562 - 4 = 4.062 ft. Boxes that come back null add no
             // height but still count in the gaps.
-            double offset = (tagsHeightsSum + length_1mm_InDecimalFt * (tags.Count - 1) - deltaFromHighestTagEnd2Lowest) / 1;
+            double offset = (tagsHeightsSum + length_1000mm_InDecimalFt * (tags.Count - 1) - deltaFromHighestTagEnd2Lowest) / 1;
             return offset;
         }
         private View TagOwnerView(Autodesk.Revit.DB.Element tag)
