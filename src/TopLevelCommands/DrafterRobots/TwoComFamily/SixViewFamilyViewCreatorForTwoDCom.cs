@@ -580,8 +580,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             // the span the tags cover now. Example: three tags 0.5 ft high, gaps of about 3.281
             // ft, current span 4 ft: 1.5 + 6.562 - 4 = 4.062 ft. Boxes that come back null add no
             // height but still count in the gaps.
-            double offset = (tagsHeightsSum + length_1000mm_InDecimalFt * (tags.Count - 1) - deltaFromHighestTagEnd2Lowest) / 1;
-            return offset;
+            return tagsHeightsSum + length_1000mm_InDecimalFt * (tags.Count - 1) - deltaFromHighestTagEnd2Lowest;
         }
         private View TagOwnerView(Autodesk.Revit.DB.Element tag)
         {
