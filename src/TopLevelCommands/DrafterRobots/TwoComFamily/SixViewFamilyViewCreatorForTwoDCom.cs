@@ -684,12 +684,12 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             // tooltips & additional info on sheet
             if (SettingsModel.ShowInfoOnSheetShowOneQuestionUi)
             {
-                double deltaX = gUtil.ConvertMillimetresToFeet(Convert.ToInt64(25));
+                double deltaX = gUtil.ConvertMillimetresToFeet(25);
                 XYZ toolTipPnt = new XYZ(insertPoint.X - deltaX, insertPoint.Y, 0);
                 InsertToolTipsOnSheet(toolTipPnt, ToolTips, ViewSixVType.TooltipsInfo);
             }
 
-            double length_50mm_InDecimalFt = gUtil.ConvertMillimetresToFeet(Convert.ToInt64(50)); 
+            double length_50mm_InDecimalFt = gUtil.ConvertMillimetresToFeet(50); 
             // The schedules go 50 mm right of the farthest plan edge, level with the last plan.
             insertPoint = new XYZ(farthestXfromZero + length_50mm_InDecimalFt, upperLeftCornerOfTitleBlock.Y, 0);
             InsertViewsOnSheetHelper(insertPoint, zeroPoint, Schedules, String.Empty, ViewSixVType.Schedule, out _);
