@@ -61,7 +61,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             if (torbelorLevelsData == null || !torbelorLevelsData.Any()) return;
             if (flats == null || !flats.Any()) return;
             if (settingsModel == null) return;
-            if (itemsTorbeLor == 0) return;
+            if (itemsTorbeLor == RibbonItemsTorbeLorAssistant.None) return;
             // IDs
             CurrentDocument = doc;
             ProcessedLevels = torbelorLevelsData;
