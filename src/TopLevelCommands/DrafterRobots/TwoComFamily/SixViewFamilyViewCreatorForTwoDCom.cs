@@ -349,7 +349,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             // copy from.
             if (legend is null || legend.OwnerViewId == null) return false;
 
-            IList<ElementId> legendIds = new List<ElementId>() { legend?.Id };
+            IList<ElementId> legendIds = new List<ElementId>() { legend.Id };
             View legendOwnerView = exampleDoc.GetElement(legend.OwnerViewId) as View;
             if (legendOwnerView is null) return false;
 
