@@ -217,7 +217,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             List<int> checkedLevels = ProcessedLevels.Where(x => x.IsChecked).Select(x => x.LevelId).ToList();
             if (!checkedLevels.Any()) return floorPlanes;
 
-            Element viewFamilyType = DorbeRixLibraries.ViewsManager.ViewUtils.ViewFamilyTypes(CurrentDocument, ViewFamily.FloorPlan).Cast<Element>().FirstOrDefault();
+            Element viewFamilyType = DorbeRixLibraries.ViewsManager.ViewUtils.ViewFamilyTypes(CurrentDocument, ViewFamily.FloorPlan).FirstOrDefault();
             if (viewFamilyType == null) return floorPlanes;
 
             foreach (var checkedLevel in checkedLevels)
