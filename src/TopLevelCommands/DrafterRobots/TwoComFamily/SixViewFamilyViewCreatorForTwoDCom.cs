@@ -343,17 +343,17 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
                 TaskDialog.Show("SixView Family", ex.Message);
             }
         }
-        private static bool InsertColorFilledLegendOnView(Element legend, Document exampleDoc, XYZ insertionPnt, View lowestLevel)
+        private static bool InsertColorFilledLegendOnView(Element legend, Document legendDoc, XYZ insertionPnt, View lowestLevel)
         {
             // Colour-fill legends belong to a view, so without an owner view there is nothing to
             // copy from.
             if (legend is null || legend.OwnerViewId == null) return false;
 
             IList<ElementId> legendIds = new List<ElementId>() { legend.Id };
-            View legendOwnerView = exampleDoc.GetElement(legend.OwnerViewId) as View;
+            View legendOwnerView = legendDoc.GetElement(legend.OwnerViewId) as View;
             if (legendOwnerView is null) return false;
 
-            BoundingBoxXYZ legendBoxWithCorrectCrop = ObjectBoundingBoxWithTurnOffCrop(legend, exampleDoc, legendOwnerView);
+            BoundingBoxXYZ legendBoxWithCorrectCrop = ObjectBoundingBoxWithTurnOffCrop(legend, legendDoc, legendOwnerView);
             BoundingBoxXYZ legendBox = legend.get_BoundingBox(legendOwnerView) ?? legendBoxWithCorrectCrop;
             if (legendBox is null) return false;
 
@@ -375,17 +375,17 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
 
             return true;
         }
-        private static BoundingBoxXYZ ObjectBoundingBoxWithTurnOffCrop(Element obj, Document exampleDoc, View sourceView)
+        private static BoundingBoxXYZ ObjectBoundingBoxWithTurnOffCrop(Element obj, Document doc, View sourceView)
         {
             // Returns null for the example source models so that callers fall back to the plain
             // bounding box.
-            if (ExampleSourceInitialRevitModel.Contains(exampleDoc.Title)) return null;
+            if (ExampleSourceInitialRevitModel.Contains(doc.Title)) return null;
 
             BoundingBoxXYZ objBox;
             // The crop shape is replaced by the annotation crop shape only long enough to measure
             // the box. The sub-transaction is always rolled back, so the view's crop is left
             // unchanged.
-            using (SubTransaction st = new SubTransaction(exampleDoc))
+            using (SubTransaction st = new SubTransaction(doc))
             {
                 st.Start();
                 ViewCropRegionShapeManager cropManager = sourceView.GetCropRegionShapeManager();
