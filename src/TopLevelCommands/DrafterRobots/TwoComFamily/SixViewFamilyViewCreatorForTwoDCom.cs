@@ -23,7 +23,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
         private const string ToolTips = "Nous recommandons fortement de relancer le calcul des surfaces avec Surface Assistant avant l'impression. Les étiquettes de surface ne sont mises à jour que lors du calcul de Surface Assistant";
         private const double CustomSideOffsetAnnotationCropInMm = 100;
         private List<Flat> Flats { get; set; }
-        private List<Autodesk.Revit.DB.View> BaseFloorPlanes { get; set; }
+        private List<Autodesk.Revit.DB.View> BaseFloorPlans { get; set; }
         private new CurveLoop ObjectBoundList { get; set; }
         private string RobotShortNameForSp
         {
@@ -172,9 +172,9 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             ViewSheet = CreateSheet();
             // Filling-Out Torbelor.Robot SPs
             FillingOutTorbelorRobotSPs(ViewSheet);
-            // here for our 2d report we have to create plan without cut out - BaseFloorPlanes
+            // here for our 2d report we have to create plan without cut out - BaseFloorPlans
             // later we will create a special plan from Base with rooms cut
-            BaseFloorPlanes = CreateBaseFloorPlans();
+            BaseFloorPlans = CreateBaseFloorPlans();
             Schedules = CreateTwoSchedules();
 
             Schedules.ForEach(FillingOutTorbelorRobotSPs);
@@ -212,41 +212,41 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
 
         private List<Autodesk.Revit.DB.View> CreateBaseFloorPlans()
         {
-            List<Autodesk.Revit.DB.View> floorPlanes = new List<Autodesk.Revit.DB.View>();
+            List<Autodesk.Revit.DB.View> floorPlans = new List<Autodesk.Revit.DB.View>();
 
             List<int> checkedLevels = ProcessedLevels.Where(x => x.IsChecked).Select(x => x.LevelId).ToList();
-            if (!checkedLevels.Any()) return floorPlanes;
+            if (!checkedLevels.Any()) return floorPlans;
 
             Element viewFamilyType = DorbeRixLibraries.ViewsManager.ViewUtils.ViewFamilyTypes(CurrentDocument, ViewFamily.FloorPlan).FirstOrDefault();
-            if (viewFamilyType == null) return floorPlanes;
+            if (viewFamilyType == null) return floorPlans;
 
             foreach (var checkedLevel in checkedLevels)
             {
                 var planView = ViewPlan.Create(CurrentDocument, viewFamilyType.Id, new ElementId(checkedLevel));
                 if (planView is null) continue;
 
-                floorPlanes.Add(planView);
+                floorPlans.Add(planView);
             }
 
-            return floorPlanes;
+            return floorPlans;
         }
 
         private List<Autodesk.Revit.DB.View> CreateFloorPlans()
         {
             // floor plane number equals to checked levels number
-            List<Autodesk.Revit.DB.View> floorPlanes = new List<Autodesk.Revit.DB.View>();
+            List<Autodesk.Revit.DB.View> floorPlans = new List<Autodesk.Revit.DB.View>();
             // filter base levels to set floor plane level ID for views
             List<int> checkedLevels = ProcessedLevels.Where(x => x.IsChecked).OrderBy(x => x.ProjectElevation).Select(x => x.LevelId).ToList();
-            if (!checkedLevels.Any()) return floorPlanes;
+            if (!checkedLevels.Any()) return floorPlans;
 
             // qty of names qty of views
             List<string> floorViewNames = SixViewFamilyNamingHelper.FloorPlanViewName;
-            if (!floorViewNames.Any()) return floorPlanes;
+            if (!floorViewNames.Any()) return floorPlans;
 
             foreach (var checkedLevel in checkedLevels)
             {
                 // Base and cut plans are paired by level id, not by list position.
-                var baseFloorPlan = BaseFloorPlanes.FirstOrDefault(x => x.GenLevel.Id.IntegerValue() == checkedLevel) as ViewPlan;
+                var baseFloorPlan = BaseFloorPlans.FirstOrDefault(x => x.GenLevel.Id.IntegerValue() == checkedLevel) as ViewPlan;
                 if (baseFloorPlan is null) continue;
 
                 if (!floorViewNames.Any()) continue; 
@@ -263,18 +263,18 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
                 // Tags of every plan are collected in one list, and later steps filter them back
                 // per view.
                 if (pickingPlanAndTagsOutput.TagElements.Any()) TagsOnFloorPlane.AddRange(pickingPlanAndTagsOutput.TagElements);
-                floorPlanes.Add(pickingPlan);
+                floorPlans.Add(pickingPlan);
                 // ability to cancel ux action during cycle
                 AbortHandler?.CheckIfMayContinue();
             }
 
-            return floorPlanes;
+            return floorPlans;
         }
         
         private void ExtraActionsReportViews()
         {
             // delete base plans - will be multi views on multi sheets problem
-            foreach (var baseFloorPlan in BaseFloorPlanes.ToList())
+            foreach (var baseFloorPlan in BaseFloorPlans.ToList())
             {
                 CurrentDocument.Delete(baseFloorPlan.Id);
             }
@@ -662,11 +662,11 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
 
             foreach (var view in FloorPlans)
             {
-                List<Autodesk.Revit.DB.View> floorPlanesForInsertion = new List<Autodesk.Revit.DB.View>() { view };
+                List<Autodesk.Revit.DB.View> floorPlansForInsertion = new List<Autodesk.Revit.DB.View>() { view };
                 // Keeps the top-left point of the last placed plan, whose Y is reused for the
                 // schedules.
                 upperLeftCornerOfTitleBlock = insertPoint;
-                insertPoint = InsertViewsOnSheetHelper(insertPoint, zeroPoint, floorPlanesForInsertion, String.Empty, ViewSixVType.None, out double insertedX);
+                insertPoint = InsertViewsOnSheetHelper(insertPoint, zeroPoint, floorPlansForInsertion, String.Empty, ViewSixVType.None, out double insertedX);
                 if (farthestXfromZero < insertedX) farthestXfromZero = insertedX;
             }
             TurnOnOffTags(true);
