@@ -43,7 +43,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
                 }
             }
         }
-        private List<Autodesk.Revit.DB.Element> TagsOnFloorPlane { get; set; } = new List<Autodesk.Revit.DB.Element>();
+        private List<Autodesk.Revit.DB.Element> TagsOnFloorPlans { get; set; } = new List<Autodesk.Revit.DB.Element>();
         private double MaxWidthRightTag { get; set; } = 0;
         public string ColorFilledLegendName { get; set; } = "xx-TorbeLor";
         
@@ -262,7 +262,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
                 if (pickingPlan is null) continue;
                 // Tags of every plan are collected in one list, and later steps filter them back
                 // per view.
-                if (pickingPlanAndTagsOutput.TagElements.Any()) TagsOnFloorPlane.AddRange(pickingPlanAndTagsOutput.TagElements);
+                if (pickingPlanAndTagsOutput.TagElements.Any()) TagsOnFloorPlans.AddRange(pickingPlanAndTagsOutput.TagElements);
                 floorPlans.Add(pickingPlan);
                 // ability to cancel ux action during cycle
                 AbortHandler?.CheckIfMayContinue();
@@ -291,7 +291,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             // Order matters. Tags must reach the borders before the left/right split and the
             // vertical stacking, which both read the tags' new X. The legend comes last because it
             // needs MaxWidthRightTag.
-            TagsOnFloorPlane.ForEach(HorizontallyMoveTagToFloorPlanBorder);
+            TagsOnFloorPlans.ForEach(HorizontallyMoveTagToFloorPlanBorder);
             VerticallyMoveTagsToAvoidOverlapping();
             // insert color legende could be executed only here
             InsertColorFillLegend();
@@ -412,7 +412,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
         }
         private void TurnOnOffTags(bool turnOn)
         {
-            List<ElementId> ids = TagsOnFloorPlane.Select(x => x.Id).ToList();
+            List<ElementId> ids = TagsOnFloorPlans.Select(x => x.Id).ToList();
 
             foreach (var view in FloorPlans)
             {
@@ -621,12 +621,12 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
 
             if (view is null) return rightAndLeftTags;
 
-            if (!TagsOnFloorPlane.Any()) return rightAndLeftTags;
+            if (!TagsOnFloorPlans.Any()) return rightAndLeftTags;
             // by tag X
 
             XYZ borderCenter = CenterElementBoundingBox(view);
 
-            foreach (var tag in TagsOnFloorPlane)
+            foreach (var tag in TagsOnFloorPlans)
             {
                 View tagOwnerView = TagOwnerView(tag);
                 // Only tags owned by this view are split. Tags from other floor plans are skipped.
