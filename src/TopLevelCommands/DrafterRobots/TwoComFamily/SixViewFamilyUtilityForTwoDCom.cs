@@ -175,7 +175,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             if (this.PickingPlan == null) return;
             // Setting ActiveView moves Revit to the new plan first, so the old plan is not the
             // active view when it is deleted next.
-            var uiDocument = new UIDocument(doc)
+            new UIDocument(doc)
             {
                 ActiveView = this.PickingPlan
             };
@@ -194,9 +194,9 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
         {
             if (doc == null || !doc.IsValidObject) return;
             if (!needRefresh) return;
-            var askIfNeedRebuildPickingPlanDialogView = new AskIfUpdateFlatsDataDialogView();
-            new WindowInteropHelper(askIfNeedRebuildPickingPlanDialogView).Owner = Process.GetCurrentProcess().MainWindowHandle;
-            if (askIfNeedRebuildPickingPlanDialogView.ShowDialog() ?? false)
+            var askIfUpdateFlatsDataDialogView = new AskIfUpdateFlatsDataDialogView();
+            new WindowInteropHelper(askIfUpdateFlatsDataDialogView).Owner = Process.GetCurrentProcess().MainWindowHandle;
+            if (askIfUpdateFlatsDataDialogView.ShowDialog() ?? false)
             {
                 ThisApplication.UpdateCurrentDocAccordingToStaticDataThisAppInstAndMainPage(doc);
             }
@@ -390,7 +390,6 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             {
                 if (roomsToHideIds.Any())
                 {
-                    var collectionToAdd = roomsToHideIds;
                     baseView.HideElements(roomsToHideIds);
                 }
                 
@@ -419,7 +418,6 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             {
                 if (linkedInstancesIds.Any())
                 {
-                    var collectionToAdd = linkedInstancesIds;
                     baseView.HideElements(linkedInstancesIds);
                 }
                 

@@ -23,7 +23,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
         private const string ToolTips = "Nous recommandons fortement de relancer le calcul des surfaces avec Surface Assistant avant l'impression. Les étiquettes de surface ne sont mises à jour que lors du calcul de Surface Assistant";
         private const double CustomSideOffsetAnnotationCropInMm = 100;
         private List<Flat> Flats { get; set; }
-        private List<Autodesk.Revit.DB.View> BaseFloorPlanes { get; set; }
+        private List<Autodesk.Revit.DB.View> BaseFloorPlans { get; set; }
         private new CurveLoop ObjectBoundList { get; set; }
         private string RobotShortNameForSp
         {
@@ -43,7 +43,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
                 }
             }
         }
-        private List<Autodesk.Revit.DB.Element> TagsOnFloorPlane { get; set; } = new List<Autodesk.Revit.DB.Element>();
+        private List<Autodesk.Revit.DB.Element> TagsOnFloorPlans { get; set; } = new List<Autodesk.Revit.DB.Element>();
         private double MaxWidthRightTag { get; set; } = 0;
         public string ColorFilledLegendName { get; set; } = "xx-TorbeLor";
         
@@ -61,7 +61,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             if (torbelorLevelsData == null || !torbelorLevelsData.Any()) return;
             if (flats == null || !flats.Any()) return;
             if (settingsModel == null) return;
-            if (itemsTorbeLor == 0) return;
+            if (itemsTorbeLor == RibbonItemsTorbeLorAssistant.None) return;
             // IDs
             CurrentDocument = doc;
             ProcessedLevels = torbelorLevelsData;
@@ -172,9 +172,9 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             ViewSheet = CreateSheet();
             // Filling-Out Torbelor.Robot SPs
             FillingOutTorbelorRobotSPs(ViewSheet);
-            // here for our 2d report we have to create plan without cut out - BaseFloorPlanes
+            // here for our 2d report we have to create plan without cut out - BaseFloorPlans
             // later we will create a special plan from Base with rooms cut
-            BaseFloorPlanes = CreateBaseFloorPlans();
+            BaseFloorPlans = CreateBaseFloorPlans();
             Schedules = CreateTwoSchedules();
 
             Schedules.ForEach(FillingOutTorbelorRobotSPs);
@@ -212,41 +212,41 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
 
         private List<Autodesk.Revit.DB.View> CreateBaseFloorPlans()
         {
-            List<Autodesk.Revit.DB.View> floorPlanes = new List<Autodesk.Revit.DB.View>();
+            List<Autodesk.Revit.DB.View> floorPlans = new List<Autodesk.Revit.DB.View>();
 
             List<int> checkedLevels = ProcessedLevels.Where(x => x.IsChecked).Select(x => x.LevelId).ToList();
-            if (!checkedLevels.Any()) return floorPlanes;
+            if (!checkedLevels.Any()) return floorPlans;
 
-            Element viewFamilyType = DorbeRixLibraries.ViewsManager.ViewUtils.ViewFamilyTypes(CurrentDocument, ViewFamily.FloorPlan).Cast<Element>().FirstOrDefault();
-            if (viewFamilyType == null) return floorPlanes;
+            Element viewFamilyType = DorbeRixLibraries.ViewsManager.ViewUtils.ViewFamilyTypes(CurrentDocument, ViewFamily.FloorPlan).FirstOrDefault();
+            if (viewFamilyType == null) return floorPlans;
 
             foreach (var checkedLevel in checkedLevels)
             {
                 var planView = ViewPlan.Create(CurrentDocument, viewFamilyType.Id, new ElementId(checkedLevel));
                 if (planView is null) continue;
 
-                floorPlanes.Add(planView);
+                floorPlans.Add(planView);
             }
 
-            return floorPlanes;
+            return floorPlans;
         }
 
         private List<Autodesk.Revit.DB.View> CreateFloorPlans()
         {
             // floor plane number equals to checked levels number
-            List<Autodesk.Revit.DB.View> floorPlanes = new List<Autodesk.Revit.DB.View>();
+            List<Autodesk.Revit.DB.View> floorPlans = new List<Autodesk.Revit.DB.View>();
             // filter base levels to set floor plane level ID for views
             List<int> checkedLevels = ProcessedLevels.Where(x => x.IsChecked).OrderBy(x => x.ProjectElevation).Select(x => x.LevelId).ToList();
-            if (!checkedLevels.Any()) return floorPlanes;
+            if (!checkedLevels.Any()) return floorPlans;
 
             // qty of names qty of views
             List<string> floorViewNames = SixViewFamilyNamingHelper.FloorPlanViewName;
-            if (!floorViewNames.Any()) return floorPlanes;
+            if (!floorViewNames.Any()) return floorPlans;
 
             foreach (var checkedLevel in checkedLevels)
             {
                 // Base and cut plans are paired by level id, not by list position.
-                var baseFloorPlan = BaseFloorPlanes.FirstOrDefault(x => x.GenLevel.Id.IntegerValue() == checkedLevel) as ViewPlan;
+                var baseFloorPlan = BaseFloorPlans.FirstOrDefault(x => x.GenLevel.Id.IntegerValue() == checkedLevel) as ViewPlan;
                 if (baseFloorPlan is null) continue;
 
                 if (!floorViewNames.Any()) continue; 
@@ -262,19 +262,19 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
                 if (pickingPlan is null) continue;
                 // Tags of every plan are collected in one list, and later steps filter them back
                 // per view.
-                if (pickingPlanAndTagsOutput.TagElements.Any()) TagsOnFloorPlane.AddRange(pickingPlanAndTagsOutput.TagElements);
-                floorPlanes.Add(pickingPlan);
+                if (pickingPlanAndTagsOutput.TagElements.Any()) TagsOnFloorPlans.AddRange(pickingPlanAndTagsOutput.TagElements);
+                floorPlans.Add(pickingPlan);
                 // ability to cancel ux action during cycle
                 AbortHandler?.CheckIfMayContinue();
             }
 
-            return floorPlanes;
+            return floorPlans;
         }
         
         private void ExtraActionsReportViews()
         {
             // delete base plans - will be multi views on multi sheets problem
-            foreach (var baseFloorPlan in BaseFloorPlanes.ToList())
+            foreach (var baseFloorPlan in BaseFloorPlans.ToList())
             {
                 CurrentDocument.Delete(baseFloorPlan.Id);
             }
@@ -291,7 +291,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             // Order matters. Tags must reach the borders before the left/right split and the
             // vertical stacking, which both read the tags' new X. The legend comes last because it
             // needs MaxWidthRightTag.
-            TagsOnFloorPlane.ForEach(HorizontallyMoveTagToFloorPlanBorder);
+            TagsOnFloorPlans.ForEach(HorizontallyMoveTagToFloorPlanBorder);
             VerticallyMoveTagsToAvoidOverlapping();
             // insert color legende could be executed only here
             InsertColorFillLegend();
@@ -343,17 +343,17 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
                 TaskDialog.Show("SixView Family", ex.Message);
             }
         }
-        private static bool InsertColorFilledLegendOnView(Element legend, Document exampleDoc, XYZ insertionPnt, View lowestLevel)
+        private static bool InsertColorFilledLegendOnView(Element legend, Document legendDoc, XYZ insertionPnt, View lowestLevel)
         {
             // Colour-fill legends belong to a view, so without an owner view there is nothing to
             // copy from.
             if (legend is null || legend.OwnerViewId == null) return false;
 
-            IList<ElementId> legendIds = new List<ElementId>() { legend?.Id };
-            View legendOwnerView = exampleDoc.GetElement(legend.OwnerViewId) as View;
+            IList<ElementId> legendIds = new List<ElementId>() { legend.Id };
+            View legendOwnerView = legendDoc.GetElement(legend.OwnerViewId) as View;
             if (legendOwnerView is null) return false;
 
-            BoundingBoxXYZ legendBoxWithCorrectCrop = ObjectBoundingBoxWithTurnOffCrop(legend, exampleDoc, legendOwnerView);
+            BoundingBoxXYZ legendBoxWithCorrectCrop = ObjectBoundingBoxWithTurnOffCrop(legend, legendDoc, legendOwnerView);
             BoundingBoxXYZ legendBox = legend.get_BoundingBox(legendOwnerView) ?? legendBoxWithCorrectCrop;
             if (legendBox is null) return false;
 
@@ -375,17 +375,17 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
 
             return true;
         }
-        private static BoundingBoxXYZ ObjectBoundingBoxWithTurnOffCrop(Element obj, Document exampleDoc, View sourceView)
+        private static BoundingBoxXYZ ObjectBoundingBoxWithTurnOffCrop(Element obj, Document doc, View sourceView)
         {
             // Returns null for the example source models so that callers fall back to the plain
             // bounding box.
-            if (ExampleSourceInitialRevitModel.Contains(exampleDoc.Title)) return null;
+            if (ExampleSourceInitialRevitModel.Contains(doc.Title)) return null;
 
             BoundingBoxXYZ objBox;
             // The crop shape is replaced by the annotation crop shape only long enough to measure
             // the box. The sub-transaction is always rolled back, so the view's crop is left
             // unchanged.
-            using (SubTransaction st = new SubTransaction(exampleDoc))
+            using (SubTransaction st = new SubTransaction(doc))
             {
                 st.Start();
                 ViewCropRegionShapeManager cropManager = sourceView.GetCropRegionShapeManager();
@@ -412,7 +412,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
         }
         private void TurnOnOffTags(bool turnOn)
         {
-            List<ElementId> ids = TagsOnFloorPlane.Select(x => x.Id).ToList();
+            List<ElementId> ids = TagsOnFloorPlans.Select(x => x.Id).ToList();
 
             foreach (var view in FloorPlans)
             {
@@ -455,15 +455,15 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             BoundingBoxXYZ ownerBox = tagOwnerView.get_BoundingBox(tagOwnerView);
             double toRightBorder = ownerBox.Max.X - tagCenter.X;
             double toLeftBorder = tagCenter.X - ownerBox.Min.X;
-            double x_100mm_InDecimalFt = gUtil.ConvertMillimetresToFeet(1000);
+            double length_1000mm_InDecimalFt = gUtil.ConvertMillimetresToFeet(1000);
             // The tag moves to whichever plan border is nearer its centre. The move covers the
             // distance to that border, plus half the tag width, plus a gap of
             // gUtil.ConvertMillimetresToFeet(1000). The tag's near edge therefore lands that gap
             // beyond the border. Example: centre 2 ft from the right border, tag 1 ft wide, gap
             // about 3.281 ft, so the move is 2 + 0.5 + 3.281 = 5.781 ft to the right.
             double oxMove = toRightBorder < toLeftBorder
-                ? toRightBorder + (tagLenX / 2) + x_100mm_InDecimalFt
-                : -(toLeftBorder + (tagLenX / 2) + x_100mm_InDecimalFt);
+                ? toRightBorder + (tagLenX / 2) + length_1000mm_InDecimalFt
+                : -(toLeftBorder + (tagLenX / 2) + length_1000mm_InDecimalFt);
             tag.Location.Move(new XYZ(oxMove, 0, 0));
 
             // collect data for legend box
@@ -475,8 +475,8 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             }
 
             // move leader
-            XYZ tagLedaerEnd = tagCenter;
-            SetLeaderEndPosition(tag, tagLedaerEnd);
+            XYZ tagLeaderEnd = tagCenter;
+            SetLeaderEndPosition(tag, tagLeaderEnd);
         }
         private void SetLeaderEndPosition(Element tag, XYZ leaderEnd)
         {
@@ -513,7 +513,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             if (tags is null || !tags.Any()) return;
             if (view is null) return;
 
-            double length_1mm_InDecimalFt = gUtil.ConvertMillimetresToFeet(1000);
+            double length_1000mm_InDecimalFt = gUtil.ConvertMillimetresToFeet(1000);
 
             // sort desc tags by occurance on view
             List<Element> sortedTags = tags.OrderByDescending(x => CenterElementBoundingBox(x, view).Y).ToList();
@@ -553,7 +553,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
 
                 // The next top is the current one minus this tag's height minus the gap. Example:
                 // top at 10 ft, tag 0.5 ft high, gap about 3.281 ft, so the next top is 6.219 ft.
-                startBottomPoint = startBottomPoint - (highestTagBox.Max.Y - highestTagBox.Min.Y) - length_1mm_InDecimalFt;
+                startBottomPoint = startBottomPoint - (highestTagBox.Max.Y - highestTagBox.Min.Y) - length_1000mm_InDecimalFt;
             }
         }
         private double VerticalOffsetForTheHighestTag(List<Element> tags, View view)
@@ -575,13 +575,12 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
                 if (lowestPointOfAll > box.Min.Y) lowestPointOfAll = box.Min.Y;
             }
             double deltaFromHighestTagEnd2Lowest = highestPointOfAll - lowestPointOfAll;
-            double length_1mm_InDecimalFt = gUtil.ConvertMillimetresToFeet(1000);
+            double length_1000mm_InDecimalFt = gUtil.ConvertMillimetresToFeet(1000);
             // The extra height is the sum of the tag heights plus one gap between each pair, minus
             // the span the tags cover now. Example: three tags 0.5 ft high, gaps of about 3.281
             // ft, current span 4 ft: 1.5 + 6.562 - 4 = 4.062 ft. Boxes that come back null add no
             // height but still count in the gaps.
-            double offset = (tagsHeightsSum + length_1mm_InDecimalFt * (tags.Count - 1) - deltaFromHighestTagEnd2Lowest) / 1;
-            return offset;
+            return tagsHeightsSum + length_1000mm_InDecimalFt * (tags.Count - 1) - deltaFromHighestTagEnd2Lowest;
         }
         private View TagOwnerView(Autodesk.Revit.DB.Element tag)
         {
@@ -622,12 +621,12 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
 
             if (view is null) return rightAndLeftTags;
 
-            if (!TagsOnFloorPlane.Any()) return rightAndLeftTags;
+            if (!TagsOnFloorPlans.Any()) return rightAndLeftTags;
             // by tag X
 
             XYZ borderCenter = CenterElementBoundingBox(view);
 
-            foreach (var tag in TagsOnFloorPlane)
+            foreach (var tag in TagsOnFloorPlans)
             {
                 View tagOwnerView = TagOwnerView(tag);
                 // Only tags owned by this view are split. Tags from other floor plans are skipped.
@@ -663,11 +662,11 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
 
             foreach (var view in FloorPlans)
             {
-                List<Autodesk.Revit.DB.View> floorPlanesForInsertion = new List<Autodesk.Revit.DB.View>() { view };
+                List<Autodesk.Revit.DB.View> floorPlansForInsertion = new List<Autodesk.Revit.DB.View>() { view };
                 // Keeps the top-left point of the last placed plan, whose Y is reused for the
                 // schedules.
                 upperLeftCornerOfTitleBlock = insertPoint;
-                insertPoint = InsertViewsOnSheetHelper(insertPoint, zeroPoint, floorPlanesForInsertion, String.Empty, ViewSixVType.None, out double insertedX);
+                insertPoint = InsertViewsOnSheetHelper(insertPoint, zeroPoint, floorPlansForInsertion, String.Empty, ViewSixVType.None, out double insertedX);
                 if (farthestXfromZero < insertedX) farthestXfromZero = insertedX;
             }
             TurnOnOffTags(true);
@@ -685,12 +684,12 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
             // tooltips & additional info on sheet
             if (SettingsModel.ShowInfoOnSheetShowOneQuestionUi)
             {
-                double deltaX = gUtil.ConvertMillimetresToFeet(Convert.ToInt64(25));
+                double deltaX = gUtil.ConvertMillimetresToFeet(25);
                 XYZ toolTipPnt = new XYZ(insertPoint.X - deltaX, insertPoint.Y, 0);
                 InsertToolTipsOnSheet(toolTipPnt, ToolTips, ViewSixVType.TooltipsInfo);
             }
 
-            double length_50mm_InDecimalFt = gUtil.ConvertMillimetresToFeet(Convert.ToInt64(50)); 
+            double length_50mm_InDecimalFt = gUtil.ConvertMillimetresToFeet(50); 
             // The schedules go 50 mm right of the farthest plan edge, level with the last plan.
             insertPoint = new XYZ(farthestXfromZero + length_50mm_InDecimalFt, upperLeftCornerOfTitleBlock.Y, 0);
             InsertViewsOnSheetHelper(insertPoint, zeroPoint, Schedules, String.Empty, ViewSixVType.Schedule, out _);

@@ -48,7 +48,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
         else
         {
           SixViewFamilyUtilityForTwoDCom sixViewFamilyUtilityForTwo = new SixViewFamilyUtilityForTwoDCom(doc, activeView, launchCreationPickingPlan, needRefreshRoomsSp);
-          sixViewFamilyUtilityForTwo?.Execute();
+          sixViewFamilyUtilityForTwo.Execute();
           // The creation step must have produced a picking plan; without one there is nothing to
           // select on.
           var pickingView = sixViewFamilyUtilityForTwo.PickingPlan;
@@ -113,10 +113,10 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
         if (pickedFlat.CanCreateSheet)
           return TwoDComSheetDialogView.ViewResult.Create;
         var view = new TwoDComSheetDialogView(pickedFlat.FlatName);
-        var intPointerWindow = new System.Windows.Interop.WindowInteropHelper(view);
+        var interopHelper = new System.Windows.Interop.WindowInteropHelper(view);
         // Setting the Revit main window as owner keeps the modal dialog in front of it.
-        intPointerWindow.Owner = Process.GetCurrentProcess().MainWindowHandle;
-        var resultsView = view.ShowDialog();
+        interopHelper.Owner = Process.GetCurrentProcess().MainWindowHandle;
+        view.ShowDialog();
         return view.Result;
       }
       private Flat GetPickedFlat(List<Flat> flats, Document doc)
@@ -129,8 +129,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
         if (pickedRoom == null)
           return null;
         // Returns the first flat that holds the room, or null when the room belongs to no flat.
-        Flat pickedFlat = flats.FirstOrDefault(x => x.RoomIsInFlat(pickedRoom));
-        return pickedFlat;
+        return flats.FirstOrDefault(x => x.RoomIsInFlat(pickedRoom));
       }
       private void CreateOrRefreshTwoDComSheet(TwoDComSheetDialogView.ViewResult res, Flat flat)
       {
@@ -150,7 +149,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.TwoComFamily
         if (sheet == null)
           return;
         // Setting ActiveView switches the display to the new or refreshed sheet.
-        var uidoc = new UIDocument(flat.FlatDoc) {ActiveView = sheet};
+        new UIDocument(flat.FlatDoc) {ActiveView = sheet};
       }
       private void DeletePickingPlanAndRestoreStartView(View pickingView, View startView,UIDocument uidoc)
       {
