@@ -26,21 +26,21 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             DebugManager.MethStart("ShowObjectFinder3DView");
             UIDocument currentUIDocument = commandData.Application.ActiveUIDocument;
             ViewPlan currentUIViewPlan = currentUIDocument.ActiveView as ViewPlan;
-            var task1Creator = new ThreeDViewCreatorUtils { PlanView = currentUIViewPlan };
-            if (!task1Creator.CheckAndInformUserViewIsNotPlanView())
+            var creator = new ThreeDViewCreatorUtils { PlanView = currentUIViewPlan };
+            if (!creator.CheckAndInformUserViewIsNotPlanView())
             {
                 return Autodesk.Revit.UI.Result.Failed;
             }
             // The tooltip is closed once the pick is over, whether it succeeded or not.
             var frmBottomRightToolTips = new FrmBottomRightToolTips("Please pick an object", null, null, 150, 15000);
             frmBottomRightToolTips.Show();
-            bool successfull = task1Creator.PickElementOnScreen();
+            bool successfull = creator.PickElementOnScreen();
             frmBottomRightToolTips.Close();
             if (!successfull)
             {
                 return Autodesk.Revit.UI.Result.Failed;
             }
-            successfull = task1Creator.InitCategoryAndMaterial();
+            successfull = creator.InitCategoryAndMaterial();
 
             if (!successfull)
             {
@@ -48,25 +48,25 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             }
             // Uses the all-rooms variant of the crop box, so the preview is bounded by the rooms
             // rather than by the plan's crop shape.
-            successfull = task1Creator.InitThreeDCroppedBondingBoxAllRooms();
+            successfull = creator.InitThreeDCroppedBondingBoxAllRooms();
             if (!successfull)
             {
                 return Autodesk.Revit.UI.Result.Failed;
             }
-            successfull = task1Creator.CreateThreeDView("xx-TorbeLor-Preview-ThreeDExplorer", "xx-TorbeLor-TypeExplorer");
+            successfull = creator.CreateThreeDView("xx-TorbeLor-Preview-ThreeDExplorer", "xx-TorbeLor-TypeExplorer");
             if (!successfull)
             {
                 return Autodesk.Revit.UI.Result.Failed;
             }
             // Graphic settings are copied before the halftone and filter steps, so those later
             // steps act on the copied settings.
-            currentUIViewPlan.CopyGraphicSettingsFromOneViewToOther(task1Creator.ThreeDView);
-            task1Creator.SetHalftonForPickedObjectCategory(false);
-            task1Creator.ApplyFiltersToView();
+            currentUIViewPlan.CopyGraphicSettingsFromOneViewToOther(creator.ThreeDView);
+            creator.SetHalftonForPickedObjectCategory(false);
+            creator.ApplyFiltersToView();
 
             // Switching the active view happens last, only after the view exists and its filters
             // are set.
-            currentUIDocument.ActiveView = task1Creator.ThreeDView;
+            currentUIDocument.ActiveView = creator.ThreeDView;
 
             ThisApplication.StatisticManager.UseObjectExplorerRobot++;
 
