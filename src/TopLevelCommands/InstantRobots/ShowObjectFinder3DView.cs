@@ -34,27 +34,27 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             // The tooltip is closed once the pick is over, whether it succeeded or not.
             var frmBottomRightToolTips = new FrmBottomRightToolTips("Please pick an object", null, null, 150, 15000);
             frmBottomRightToolTips.Show();
-            bool successfull = creator.PickElementOnScreen();
+            bool successful = creator.PickElementOnScreen();
             frmBottomRightToolTips.Close();
-            if (!successfull)
+            if (!successful)
             {
                 return Autodesk.Revit.UI.Result.Failed;
             }
-            successfull = creator.InitCategoryAndMaterial();
+            successful = creator.InitCategoryAndMaterial();
 
-            if (!successfull)
+            if (!successful)
             {
                 return Autodesk.Revit.UI.Result.Failed;
             }
             // Uses the all-rooms variant of the crop box, so the preview is bounded by the rooms
             // rather than by the plan's crop shape.
-            successfull = creator.InitThreeDCroppedBondingBoxAllRooms();
-            if (!successfull)
+            successful = creator.InitThreeDCroppedBondingBoxAllRooms();
+            if (!successful)
             {
                 return Autodesk.Revit.UI.Result.Failed;
             }
-            successfull = creator.CreateThreeDView("xx-TorbeLor-Preview-ThreeDExplorer", "xx-TorbeLor-TypeExplorer");
-            if (!successfull)
+            successful = creator.CreateThreeDView("xx-TorbeLor-Preview-ThreeDExplorer", "xx-TorbeLor-TypeExplorer");
+            if (!successful)
             {
                 return Autodesk.Revit.UI.Result.Failed;
             }
