@@ -68,7 +68,7 @@ namespace DorbeRix.Tests
             var creator = new ThreeDViewCreatorUtils { PlanView = m.Plan };
             creator.PickElementOnScreen();
             creator.InitCategoryAndMaterial();
-            creator.InitThreeDCroppedBondingBoxAllRooms();
+            creator.InitThreeDCroppedBoundingBoxAllRooms();
             return creator;
         }
 
@@ -83,7 +83,7 @@ namespace DorbeRix.Tests
             Assert.True(creator.CheckAndInformUserViewIsNotPlanView());
             Assert.True(creator.PickElementOnScreen());
             Assert.True(creator.InitCategoryAndMaterial());
-            Assert.True(creator.InitThreeDCroppedBondingBoxAllRooms());
+            Assert.True(creator.InitThreeDCroppedBoundingBoxAllRooms());
             Assert.True(creator.CreateThreeDView(ViewName, TemplateName));
             m.Plan.CopyGraphicSettingsFromOneViewToOther(creator.ThreeDView);
             creator.SetHalftonForPickedObjectCategory(false);
@@ -226,7 +226,7 @@ namespace DorbeRix.Tests
             foreach (Room room in m.Doc.Elements.OfType<Room>()) room.BoundingBox = null;
             var creator = PickedAndBoxed(m);
 
-            Assert.False(creator.InitThreeDCroppedBondingBoxAllRooms());
+            Assert.False(creator.InitThreeDCroppedBoundingBoxAllRooms());
             Assert.Null(creator.BbThreeDView);
             Assert.False(creator.CreateThreeDView(ViewName, TemplateName));
             Assert.True(m.OldView.IsValidObject);

@@ -48,7 +48,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             }
             // Uses the all-rooms variant of the crop box, so the preview is bounded by the rooms
             // rather than by the plan's crop shape.
-            successful = creator.InitThreeDCroppedBondingBoxAllRooms();
+            successful = creator.InitThreeDCroppedBoundingBoxAllRooms();
             if (!successful)
             {
                 return Autodesk.Revit.UI.Result.Failed;

@@ -17,7 +17,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
         /// highest level elevation in Z; returns false, leaving the box unset, on any missing
         /// input.
         /// </summary>
-        public override bool InitThreeDCroppedBondingBox()
+        public override bool InitThreeDCroppedBoundingBox()
         {
             if (PlanView == null || !PlanView.IsValidObject)
             {

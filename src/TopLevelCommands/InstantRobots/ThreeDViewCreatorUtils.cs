@@ -184,7 +184,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             }
         }
 
-        public virtual bool InitThreeDCroppedBondingBox()
+        public virtual bool InitThreeDCroppedBoundingBox()
         {
             CenterPickedBox = new XYZ();
             // Si ma vue active n'est pas une vue en plan c'est mort...
@@ -565,7 +565,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             return true;
         }
 
-        internal bool InitThreeDCroppedBondingBoxAllRooms()
+        internal bool InitThreeDCroppedBoundingBoxAllRooms()
         {
             Document doc = (Material?.Document ??
                             PickedElement?.Document);
@@ -575,7 +575,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             var collector = new FilteredElementCollector(doc);
             // A room that is unplaced or has no geometry yields a null bounding box, which is
             // passed on to ExpandBoundingBoxXyz as it is.
-            var allRoomsBondingBoxList = collector
+            var allRoomsBoundingBoxList = collector
                 .WhereElementIsNotElementType()
                 .OfCategory(BuiltInCategory.OST_Rooms)
                 .ToElements()
@@ -583,7 +583,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
                 .ToList();
             collector.Dispose();
 
-            if (allRoomsBondingBoxList == null || !allRoomsBondingBoxList.Any())
+            if (allRoomsBoundingBoxList == null || !allRoomsBoundingBoxList.Any())
             {
                 // c'est mort
                 return false;
@@ -593,7 +593,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             // je vais parcourir les boites englobantes de chaque pièce pour trouver
             // la x,y,z la plus petite et x,y,z la plus grande
             var boundingBoxVar = new EntireBoundingBoxXyz { OffsetInM = AllRoomsOffsetInM };
-            foreach (var bb in allRoomsBondingBoxList)
+            foreach (var bb in allRoomsBoundingBoxList)
             {
                 boundingBoxVar.ExpandBoundingBoxXyz(bb);
             }

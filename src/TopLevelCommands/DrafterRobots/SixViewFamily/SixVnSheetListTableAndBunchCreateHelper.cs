@@ -123,7 +123,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 return;
             }
 
-            initialized = _utils.InitThreeDCroppedBondingBoxAllRooms();
+            initialized = _utils.InitThreeDCroppedBoundingBoxAllRooms();
             if (initialized == false)
             {
                 return;
@@ -166,7 +166,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             _utils.Category = category;
             _utils.Material = material;
 
-            var initialized = _utils.InitThreeDCroppedBondingBoxAllRooms();
+            var initialized = _utils.InitThreeDCroppedBoundingBoxAllRooms();
             if (initialized == false)
             {
                 return;
@@ -206,7 +206,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 
             _utils.PlanView = viewPlan;
 
-            var initialized = _utils.InitThreeDCroppedBondingBox();
+            var initialized = _utils.InitThreeDCroppedBoundingBox();
             if (initialized == false)
             {
                 return;
