@@ -86,7 +86,7 @@ namespace DorbeRix.Tests
             Assert.True(creator.InitThreeDCroppedBoundingBoxAllRooms());
             Assert.True(creator.CreateThreeDView(ViewName, TemplateName));
             m.Plan.CopyGraphicSettingsFromOneViewToOther(creator.ThreeDView);
-            creator.SetHalftonForPickedObjectCategory(false);
+            creator.SetHalftoneForPickedObjectCategory(false);
             creator.ApplyFiltersToView();
             m.UiDoc.ActiveView = creator.ThreeDView;
 

@@ -61,7 +61,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             // Graphic settings are copied before the halftone and filter steps, so those later
             // steps act on the copied settings.
             currentUIViewPlan.CopyGraphicSettingsFromOneViewToOther(creator.ThreeDView);
-            creator.SetHalftonForPickedObjectCategory(false);
+            creator.SetHalftoneForPickedObjectCategory(false);
             creator.ApplyFiltersToView();
 
             // Switching the active view happens last, only after the view exists and its filters

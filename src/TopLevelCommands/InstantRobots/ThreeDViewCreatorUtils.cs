@@ -687,7 +687,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             t.Dispose();
         }
         // Set Halftone pour le Category dans la Pick Element
-        internal void SetHalftonForPickedObjectCategory(bool halfton)
+        internal void SetHalftoneForPickedObjectCategory(bool halftone)
         {
             if (ThreeDView == null)
                 return;
@@ -708,7 +708,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             OverrideGraphicSettings overrideGraphicSettings = new OverrideGraphicSettings();
 
             // je vais utilisé l'override pour mettre les eléments en halftone
-            overrideGraphicSettings.SetHalftone(halfton);
+            overrideGraphicSettings.SetHalftone(halftone);
 
             // j'applique à la vue 3D
             foreach (Autodesk.Revit.DB.Category cat in ThreeDView.Document.Settings.Categories)

@@ -139,7 +139,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             // Order matters: the view must exist before visibility, halftone and filters are
             // applied to it.
             _utils.SetVisibilityAllImportedCategories(true);
-            _utils.SetHalftonForPickedObjectCategory(false);
+            _utils.SetHalftoneForPickedObjectCategory(false);
             _utils.ApplyFiltersToView();
 
             // Switching the active view happens last so that the user only lands on a fully
@@ -180,7 +180,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             }
 
             _utils.SetVisibilityAllImportedCategories(true);
-            _utils.SetHalftonForPickedObjectCategory(false);
+            _utils.SetHalftoneForPickedObjectCategory(false);
             _utils.ApplyFiltersToView();
 
             var uiDoc = new UIDocument(Document);
