@@ -767,10 +767,10 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
 
             var redLineColor = new Color(255, 0, 0);
             var yellowSurfaceBackgroundPatterColor = new Color(255, 255, 0);
-            var projectionLineWeigth = 15;
+            var projectionLineWeight = 15;
 
-            overrideGraphicSettings.SetProjectionLineWeight(projectionLineWeigth);
-            overrideGraphicSettings.SetCutLineWeight(projectionLineWeigth);
+            overrideGraphicSettings.SetProjectionLineWeight(projectionLineWeight);
+            overrideGraphicSettings.SetCutLineWeight(projectionLineWeight);
 
             overrideGraphicSettings.SetProjectionLineColor(redLineColor);
             overrideGraphicSettings.SetCutLineColor(redLineColor);
