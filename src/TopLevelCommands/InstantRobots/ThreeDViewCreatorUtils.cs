@@ -766,7 +766,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             var overrideGraphicSettings = new OverrideGraphicSettings();
 
             var redLineColor = new Color(255, 0, 0);
-            var yellowSurfaceBackgroundPatterColor = new Color(255, 255, 0);
+            var yellowSurfaceBackgroundPatternColor = new Color(255, 255, 0);
             var projectionLineWeight = 15;
 
             overrideGraphicSettings.SetProjectionLineWeight(projectionLineWeight);
@@ -780,10 +780,10 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             overrideGraphicSettings.SetSurfaceTransparency(1);
             overrideGraphicSettings.SetHalftone(false);
 
-            overrideGraphicSettings.SetSurfaceBackgroundPatternColor(yellowSurfaceBackgroundPatterColor);
-            overrideGraphicSettings.SetSurfaceForegroundPatternColor(yellowSurfaceBackgroundPatterColor);
-            overrideGraphicSettings.SetCutBackgroundPatternColor(yellowSurfaceBackgroundPatterColor);
-            overrideGraphicSettings.SetCutForegroundPatternColor(yellowSurfaceBackgroundPatterColor);
+            overrideGraphicSettings.SetSurfaceBackgroundPatternColor(yellowSurfaceBackgroundPatternColor);
+            overrideGraphicSettings.SetSurfaceForegroundPatternColor(yellowSurfaceBackgroundPatternColor);
+            overrideGraphicSettings.SetCutBackgroundPatternColor(yellowSurfaceBackgroundPatternColor);
+            overrideGraphicSettings.SetCutForegroundPatternColor(yellowSurfaceBackgroundPatternColor);
             // The pattern colours are visible only with a fill pattern. If the document has no
             // solid fill, only the line colour and weight apply.
             var solidFillPattern = doc.SolidFillFillPatternElement();
