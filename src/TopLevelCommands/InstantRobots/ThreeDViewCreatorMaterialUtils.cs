@@ -77,13 +77,13 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             foreach (var type in types)
             {
                 var parameter = type.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.ALL_MODEL_MODEL);
-                var disciplin = parameter?.AsString();
-                if (string.IsNullOrEmpty(disciplin))
+                var modelName = parameter?.AsString();
+                if (string.IsNullOrEmpty(modelName))
                 {
                     continue;
                 }
 
-                model.Add(disciplin);
+                model.Add(modelName);
             }
 
             return model.ToList();
