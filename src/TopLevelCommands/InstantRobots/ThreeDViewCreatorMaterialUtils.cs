@@ -67,11 +67,11 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
         protected List<string> ModelNamesByTypes(List<Element> types)
         {
             // The HashSet drops duplicate names, so two types with the same name add one entry.
-            var model = new HashSet<string>();
+            var modelNames = new HashSet<string>();
 
             if (types == null || !types.Any())
             {
-                return model.ToList();
+                return modelNames.ToList();
             }
 
             foreach (var type in types)
@@ -83,10 +83,10 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
                     continue;
                 }
 
-                model.Add(modelName);
+                modelNames.Add(modelName);
             }
 
-            return model.ToList();
+            return modelNames.ToList();
         }
 
 
