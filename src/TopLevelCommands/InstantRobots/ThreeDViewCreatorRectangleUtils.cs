@@ -35,7 +35,6 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             // Levels are sorted by elevation so that First and Last give the lowest and highest.
             var levels = collector.WhereElementIsNotElementType()
                                                         .OfType<Autodesk.Revit.DB.Level>()
-                                                        .Cast<Autodesk.Revit.DB.Level>()
                                                         .OrderBy(x => x.ProjectElevation)
                                                         .ToList();
             collector.Dispose();
