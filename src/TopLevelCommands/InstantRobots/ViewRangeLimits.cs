@@ -68,11 +68,9 @@ public class ViewRangeLimits
 
         // Both branches add the plane offset to the level elevation, so for either plane the
         // result is level elevation plus the stored offset, in feet.
-        double res = planViewPlane == PlanViewPlane.TopClipPlane
+        return planViewPlane == PlanViewPlane.TopClipPlane
                   ? level.ProjectElevation + offset
                   : level.ProjectElevation + offset;
-
-        return res;
     }
 
     /// <summary>
