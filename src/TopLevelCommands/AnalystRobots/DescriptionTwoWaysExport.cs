@@ -41,8 +41,7 @@ namespace DorbeRix.TopLevelCommands.AnalystRobots
             // reset apply only to existing ones.
             if (!importGuidModel.IsNewSpreadSheet)
             {
-                var mayContiniue = TorbeLorServerConnector.CheckFileAccess(importGuidModel);
-                if (!mayContiniue) return Result.Cancelled;
+                if (!TorbeLorServerConnector.CheckFileAccess(importGuidModel)) return Result.Cancelled;
             }
 
             SixVnManualRowsPreserver preserver = null;
