@@ -33,7 +33,7 @@ namespace DorbeRix.TopLevelCommands.AnalystRobots
             DescriptionTwoWaysFamilyHelper.EnsureSpExistence(doc);
                        
             var importGuidFormVM = new SpreadSheetImportGuidsViewModel(doc, Type.Export);
-            var importGuidModel = importGuidFormVM?.ImportGuidModel;
+            var importGuidModel = importGuidFormVM.ImportGuidModel;
 
             if (importGuidModel == null) return Result.Cancelled;
 
