@@ -24,14 +24,14 @@ namespace DorbeRix.TopLevelCommands.AnalystRobots.DescriptionTwoWaysFamily
             // caller whether creation was attempted, not whether it succeeded.
             if (SPManager.CheckIfSixVnSpParametersExist(doc, SPManager.TorbeLorSpGroupNames.ViewElement) == false)
             {
-                var cutLogger =
+                var abortHandler =
                 new AbortHandler(RibbonItemsTorbeLorAssistant.DescriptionFor2WsExcel, false)
                 {
                     NamingHelper = new NamingHelperForInitialization(),
                     ItemsTorbeLor = RibbonItemsTorbeLorAssistant.DescriptionFor2WsExcel
                 };
                 var res = InitialSettingsRevitDoc.CreateTorbeLorSharedParametersNew(doc);
-                cutLogger?.ResultSuccessEnding();
+                abortHandler.ResultSuccessEnding();
                 // A default result is reported to the user, but the method still returns true and
                 // records the document title.
                 if (res == default)
