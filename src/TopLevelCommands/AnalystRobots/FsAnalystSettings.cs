@@ -23,7 +23,7 @@ namespace DorbeRix.TopLevelCommands.AnalystRobots
             var doc = uiDoc?.Document;
             if (doc == null) return Result.Failed;
             // Building the helper is the whole action; the instance is not used after that.
-            var gui = new TwoDComRobotSettingsHelper(doc, DorbeRixLibraries.Constants.RibbonItemsTorbeLorAssistant.FsAnalystSettings);
+            new TwoDComRobotSettingsHelper(doc, DorbeRixLibraries.Constants.RibbonItemsTorbeLorAssistant.FsAnalystSettings);
             return Result.Succeeded;
         }
     }

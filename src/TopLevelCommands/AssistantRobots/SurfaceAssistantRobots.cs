@@ -265,7 +265,7 @@ namespace DorbeRix.TopLevelCommands.AssistantRobots
             var uiDoc = uiApp?.ActiveUIDocument;
             var doc = uiDoc?.Document;
             if (doc == null) return Result.Failed;
-            var spr = new TwoDComRobotSettingsHelper(doc, RibbonItemsTorbeLorAssistant.SurfaceAssistantSettings);
+            new TwoDComRobotSettingsHelper(doc, RibbonItemsTorbeLorAssistant.SurfaceAssistantSettings);
 
             return Result.Succeeded;
         }
