@@ -98,7 +98,7 @@ namespace DorbeRix.TopLevelCommands.AnalystRobots
             if (appWindow != System.IntPtr.Zero)
             {
                 System.Windows.Interop.IWin32Window wn32FromTable = new JtWindowHandle(appWindow);
-                System.Windows.Interop.WindowInteropHelper helperFsTables = new System.Windows.Interop.WindowInteropHelper(ThisApplication.m_FSContainerForm) {Owner = wn32FromTable.Handle};
+                new System.Windows.Interop.WindowInteropHelper(ThisApplication.m_FSContainerForm) {Owner = wn32FromTable.Handle};
             }
 
             // Modal: the command waits until the table window is closed.
