@@ -227,9 +227,9 @@ namespace DorbeRix.TopLevelCommands.AssistantRobots
             var instRooms = new RoomSurfaceHabitableAndOrderedViewModel(_doc, roomFullName, isHabitable);
             // An empty result keeps the current table; a null view-model list falls through and
             // stores null.
-            if (instRooms?.OrderedClassifiedRooms?.Count == 0) return;
+            if (instRooms.OrderedClassifiedRooms?.Count == 0) return;
 
-            ThisApplication.CurrentRoomsTableInst = instRooms?.OrderedClassifiedRooms?.ToList();
+            ThisApplication.CurrentRoomsTableInst = instRooms.OrderedClassifiedRooms?.ToList();
 
             ThisApplication.m_SurfAssistPageInst.FullRefreshingMainPage(setDefaultWarned: false,
                 updateAllData: true, updateAllTabs: true, updateModel: true);
