@@ -551,14 +551,14 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             var uiDoc = new UIDocument(PlanView.Document);
 
             // je demande à l'utilisateur de choisir un élément
-            var pickedElement = uiDoc.Selection.PickObject(ObjectType.Element, new AllObjectSelectionFilter());
+            var pickedReference = uiDoc.Selection.PickObject(ObjectType.Element, new AllObjectSelectionFilter());
 
-            if (pickedElement == null)
+            if (pickedReference == null)
                 // c'est mort
                 return false;
 
             // je recupere l'élément sélectionné
-            PickedElement = PlanView.Document.GetElement(pickedElement.ElementId);
+            PickedElement = PlanView.Document.GetElement(pickedReference.ElementId);
             if (PickedElement == null)
                 return false;
 
