@@ -302,10 +302,10 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
                 SetViewOrientation(horizontalAngle, verApVzd, eyesPosition);
                 
                 // Les lignes coupées sont en valeurs absolues attention à rejetter les geometries en dehors des crop box
-                Parameter farClipActivParam = ThreeDView.LookupParameter("Far Clip Active");
+                Parameter farClipActiveParam = ThreeDView.LookupParameter("Far Clip Active");
                 // The far clip is turned off so that clipping depends only on the section box and
                 // nothing beyond it is cut.
-                farClipActivParam?.Set(0);
+                farClipActiveParam?.Set(0);
 
                 //============ Ajouter la cropbox ============
                 AddSectionCropBox3DView();
