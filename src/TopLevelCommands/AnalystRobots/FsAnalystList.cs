@@ -97,8 +97,8 @@ namespace DorbeRix.TopLevelCommands.AnalystRobots
             nint appWindow = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
             if (appWindow != System.IntPtr.Zero)
             {
-                System.Windows.Interop.IWin32Window wn32FromTable = new JtWindowHandle(appWindow);
-                new System.Windows.Interop.WindowInteropHelper(ThisApplication.m_FSContainerForm) {Owner = wn32FromTable.Handle};
+                System.Windows.Interop.IWin32Window ownerWindow = new JtWindowHandle(appWindow);
+                new System.Windows.Interop.WindowInteropHelper(ThisApplication.m_FSContainerForm) {Owner = ownerWindow.Handle};
             }
 
             // Modal: the command waits until the table window is closed.
