@@ -227,9 +227,9 @@ namespace DorbeRix.TopLevelCommands.AssistantRobots
             var instRooms = new RoomSurfaceHabitableAndOrderedViewModel(_doc, roomFullName, isHabitable);
             // An empty result keeps the current table; a null view-model list falls through and
             // stores null.
-            if (instRooms?.OrderedClassifiedRooms?.Count == 0) return;
+            if (instRooms.OrderedClassifiedRooms?.Count == 0) return;
 
-            ThisApplication.CurrentRoomsTableInst = instRooms?.OrderedClassifiedRooms?.ToList();
+            ThisApplication.CurrentRoomsTableInst = instRooms.OrderedClassifiedRooms?.ToList();
 
             ThisApplication.m_SurfAssistPageInst.FullRefreshingMainPage(setDefaultWarned: false,
                 updateAllData: true, updateAllTabs: true, updateModel: true);
@@ -265,7 +265,7 @@ namespace DorbeRix.TopLevelCommands.AssistantRobots
             var uiDoc = uiApp?.ActiveUIDocument;
             var doc = uiDoc?.Document;
             if (doc == null) return Result.Failed;
-            var spr = new TwoDComRobotSettingsHelper(doc, RibbonItemsTorbeLorAssistant.SurfaceAssistantSettings);
+            new TwoDComRobotSettingsHelper(doc, RibbonItemsTorbeLorAssistant.SurfaceAssistantSettings);
 
             return Result.Succeeded;
         }

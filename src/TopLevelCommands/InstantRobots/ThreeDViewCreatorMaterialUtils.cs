@@ -67,26 +67,26 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
         protected List<string> ModelNamesByTypes(List<Element> types)
         {
             // The HashSet drops duplicate names, so two types with the same name add one entry.
-            var model = new HashSet<string>();
+            var modelNames = new HashSet<string>();
 
             if (types == null || !types.Any())
             {
-                return model.ToList();
+                return modelNames.ToList();
             }
 
             foreach (var type in types)
             {
                 var parameter = type.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.ALL_MODEL_MODEL);
-                var disciplin = parameter?.AsString();
-                if (string.IsNullOrEmpty(disciplin))
+                var modelName = parameter?.AsString();
+                if (string.IsNullOrEmpty(modelName))
                 {
                     continue;
                 }
 
-                model.Add(disciplin);
+                modelNames.Add(modelName);
             }
 
-            return model.ToList();
+            return modelNames.ToList();
         }
 
 

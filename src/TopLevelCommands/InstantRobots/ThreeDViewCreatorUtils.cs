@@ -184,7 +184,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             }
         }
 
-        public virtual bool InitThreeDCroppedBondingBox()
+        public virtual bool InitThreeDCroppedBoundingBox()
         {
             CenterPickedBox = new XYZ();
             // Si ma vue active n'est pas une vue en plan c'est mort...
@@ -302,10 +302,10 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
                 SetViewOrientation(horizontalAngle, verApVzd, eyesPosition);
                 
                 // Les lignes coupées sont en valeurs absolues attention à rejetter les geometries en dehors des crop box
-                Parameter farClipActivParam = ThreeDView.LookupParameter("Far Clip Active");
+                Parameter farClipActiveParam = ThreeDView.LookupParameter("Far Clip Active");
                 // The far clip is turned off so that clipping depends only on the section box and
                 // nothing beyond it is cut.
-                farClipActivParam?.Set(0);
+                farClipActiveParam?.Set(0);
 
                 //============ Ajouter la cropbox ============
                 AddSectionCropBox3DView();
@@ -551,21 +551,21 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             var uiDoc = new UIDocument(PlanView.Document);
 
             // je demande à l'utilisateur de choisir un élément
-            var pickedElement = uiDoc.Selection.PickObject(ObjectType.Element, new AllObjectSelectionFilter());
+            var pickedReference = uiDoc.Selection.PickObject(ObjectType.Element, new AllObjectSelectionFilter());
 
-            if (pickedElement == null)
+            if (pickedReference == null)
                 // c'est mort
                 return false;
 
             // je recupere l'élément sélectionné
-            PickedElement = PlanView.Document.GetElement(pickedElement.ElementId);
+            PickedElement = PlanView.Document.GetElement(pickedReference.ElementId);
             if (PickedElement == null)
                 return false;
 
             return true;
         }
 
-        internal bool InitThreeDCroppedBondingBoxAllRooms()
+        internal bool InitThreeDCroppedBoundingBoxAllRooms()
         {
             Document doc = (Material?.Document ??
                             PickedElement?.Document);
@@ -575,7 +575,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             var collector = new FilteredElementCollector(doc);
             // A room that is unplaced or has no geometry yields a null bounding box, which is
             // passed on to ExpandBoundingBoxXyz as it is.
-            var allRoomsBondingBoxList = collector
+            var allRoomsBoundingBoxList = collector
                 .WhereElementIsNotElementType()
                 .OfCategory(BuiltInCategory.OST_Rooms)
                 .ToElements()
@@ -583,7 +583,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
                 .ToList();
             collector.Dispose();
 
-            if (allRoomsBondingBoxList == null || !allRoomsBondingBoxList.Any())
+            if (allRoomsBoundingBoxList == null || !allRoomsBoundingBoxList.Any())
             {
                 // c'est mort
                 return false;
@@ -593,7 +593,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             // je vais parcourir les boites englobantes de chaque pièce pour trouver
             // la x,y,z la plus petite et x,y,z la plus grande
             var boundingBoxVar = new EntireBoundingBoxXyz { OffsetInM = AllRoomsOffsetInM };
-            foreach (var bb in allRoomsBondingBoxList)
+            foreach (var bb in allRoomsBoundingBoxList)
             {
                 boundingBoxVar.ExpandBoundingBoxXyz(bb);
             }
@@ -687,7 +687,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             t.Dispose();
         }
         // Set Halftone pour le Category dans la Pick Element
-        internal void SetHalftonForPickedObjectCategory(bool halfton)
+        internal void SetHalftoneForPickedObjectCategory(bool halftone)
         {
             if (ThreeDView == null)
                 return;
@@ -708,7 +708,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             OverrideGraphicSettings overrideGraphicSettings = new OverrideGraphicSettings();
 
             // je vais utilisé l'override pour mettre les eléments en halftone
-            overrideGraphicSettings.SetHalftone(halfton);
+            overrideGraphicSettings.SetHalftone(halftone);
 
             // j'applique à la vue 3D
             foreach (Autodesk.Revit.DB.Category cat in ThreeDView.Document.Settings.Categories)
@@ -766,11 +766,11 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             var overrideGraphicSettings = new OverrideGraphicSettings();
 
             var redLineColor = new Color(255, 0, 0);
-            var yellowSurfaceBackgroundPatterColor = new Color(255, 255, 0);
-            var projectionLineWeigth = 15;
+            var yellowSurfaceBackgroundPatternColor = new Color(255, 255, 0);
+            var projectionLineWeight = 15;
 
-            overrideGraphicSettings.SetProjectionLineWeight(projectionLineWeigth);
-            overrideGraphicSettings.SetCutLineWeight(projectionLineWeigth);
+            overrideGraphicSettings.SetProjectionLineWeight(projectionLineWeight);
+            overrideGraphicSettings.SetCutLineWeight(projectionLineWeight);
 
             overrideGraphicSettings.SetProjectionLineColor(redLineColor);
             overrideGraphicSettings.SetCutLineColor(redLineColor);
@@ -780,10 +780,10 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
             overrideGraphicSettings.SetSurfaceTransparency(1);
             overrideGraphicSettings.SetHalftone(false);
 
-            overrideGraphicSettings.SetSurfaceBackgroundPatternColor(yellowSurfaceBackgroundPatterColor);
-            overrideGraphicSettings.SetSurfaceForegroundPatternColor(yellowSurfaceBackgroundPatterColor);
-            overrideGraphicSettings.SetCutBackgroundPatternColor(yellowSurfaceBackgroundPatterColor);
-            overrideGraphicSettings.SetCutForegroundPatternColor(yellowSurfaceBackgroundPatterColor);
+            overrideGraphicSettings.SetSurfaceBackgroundPatternColor(yellowSurfaceBackgroundPatternColor);
+            overrideGraphicSettings.SetSurfaceForegroundPatternColor(yellowSurfaceBackgroundPatternColor);
+            overrideGraphicSettings.SetCutBackgroundPatternColor(yellowSurfaceBackgroundPatternColor);
+            overrideGraphicSettings.SetCutForegroundPatternColor(yellowSurfaceBackgroundPatternColor);
             // The pattern colours are visible only with a fill pattern. If the document has no
             // solid fill, only the line colour and weight apply.
             var solidFillPattern = doc.SolidFillFillPatternElement();

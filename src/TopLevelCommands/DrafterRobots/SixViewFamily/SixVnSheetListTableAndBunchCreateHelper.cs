@@ -122,7 +122,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
                 return;
             }
 
-            initialized = _utils.InitThreeDCroppedBondingBoxAllRooms();
+            initialized = _utils.InitThreeDCroppedBoundingBoxAllRooms();
             if (initialized == false)
             {
                 return;
@@ -138,7 +138,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             // Order matters: the view must exist before visibility, halftone and filters are
             // applied to it.
             _utils.SetVisibilityAllImportedCategories(true);
-            _utils.SetHalftonForPickedObjectCategory(false);
+            _utils.SetHalftoneForPickedObjectCategory(false);
             _utils.ApplyFiltersToView();
 
             // Switching the active view happens last so that the user only lands on a fully
@@ -165,7 +165,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             _utils.Category = category;
             _utils.Material = material;
 
-            var initialized = _utils.InitThreeDCroppedBondingBoxAllRooms();
+            var initialized = _utils.InitThreeDCroppedBoundingBoxAllRooms();
             if (initialized == false)
             {
                 return;
@@ -179,7 +179,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
             }
 
             _utils.SetVisibilityAllImportedCategories(true);
-            _utils.SetHalftonForPickedObjectCategory(false);
+            _utils.SetHalftoneForPickedObjectCategory(false);
             _utils.ApplyFiltersToView();
 
             var uiDoc = new UIDocument(Document);
@@ -201,7 +201,7 @@ namespace DorbeRix.TopLevelCommands.DrafterRobots.SixViewFamily
 
             _utils.PlanView = viewPlan;
 
-            var initialized = _utils.InitThreeDCroppedBondingBox();
+            var initialized = _utils.InitThreeDCroppedBoundingBox();
             if (initialized == false)
             {
                 return;
