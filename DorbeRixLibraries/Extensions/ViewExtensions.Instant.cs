@@ -16,7 +16,7 @@ namespace DorbeRixLibraries.Extensions
         }
 
         // Angle horizontal (degrés) de l'œil de l'axo, pour que la 3D soit tournée comme le plan à l'écran.
-        public static double GetHorizontalAngelFromBaseViewOrientation(this ViewPlan viewPlan)
+        public static double GetHorizontalAngleFromBaseViewOrientation(this ViewPlan viewPlan)
         {
             double angle = DefaultThreeDHorizontalAngleInDegrees + viewPlan.GetViewRotationInRadians() * 180.0 / Math.PI;
             angle %= 360;

@@ -291,7 +291,7 @@ namespace DorbeRix.TopLevelCommands.InstantRobots
                 double horApHzd = 125, verApVzd = -25;
 
                 double horizontalAngle = (PlanView != null ? 
-                        PlanView.GetHorizontalAngelFromBaseViewOrientation() : 
+                        PlanView.GetHorizontalAngleFromBaseViewOrientation() : 
                         horApHzd);
 
                 XYZ eyesPosition = XYZ.Zero;
