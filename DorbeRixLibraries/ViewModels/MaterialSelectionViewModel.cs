@@ -58,7 +58,7 @@ namespace DorbeRixLibraries.ViewModels
                 {
                     MaterialElementIdInt = (int)m.Id.Value,
                     Width = width,
-                    Label = width > 0 ? $"{m.Name} ({Math.Round(width * 304.8)} mm)" : m.Name,
+                    Label = width > 0 ? $"{m.Name} ({Math.Round(width * gUtil.MillimetresInFoot)} mm)" : m.Name,
                     ModelName = m.ModelNameSecure(doc)
                 });
             }
