@@ -16,7 +16,7 @@ using Xunit;
 
 namespace DorbeRix.Tests
 {
-    /// <summary>FS tables and description two ways (issues 7 and 8), against the running server stand-in.</summary>
+    /// <summary>FS tables and description two ways, against the running server stand-in.</summary>
     [Collection(ServerCollection.Name)]
     public class AnalystTests
     {

@@ -14,7 +14,7 @@ using SharedParameterNames = DorbeRixLibraries.SPManager.SharedParameterNames;
 
 namespace DorbeRix.Tests
 {
-    /// <summary>Six-view robots (issue 10): sheet creation, refresh, hiding of section markers, pick filters.</summary>
+    /// <summary>Six-view robots: sheet creation, refresh, hiding of section markers, pick filters.</summary>
     public class SixViewTests
     {
         #region stand-in documents
