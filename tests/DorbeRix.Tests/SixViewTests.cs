@@ -151,8 +151,7 @@ namespace DorbeRix.Tests
         public void MaterialSheetHasASectionPerWallTypeHoldingItAndATakeoffOfTheMaterial()
         {
             var b = new Building();
-            Wall brickWall = null;
-            b.InTransaction(() => brickWall = new Wall(b.Doc, b.NewWallType("Brique 30", "MBR30", b.Concrete, new Material(b.Doc, "Enduit")).Id,
+            b.InTransaction(() => new Wall(b.Doc, b.NewWallType("Brique 30", "MBR30", b.Concrete, new Material(b.Doc, "Enduit")).Id,
                 b.Ground, new XYZ(30, 0, 0), new XYZ(40, 1, 9)));
             var settings = new SixViewFamilyUtility(b.Doc, RibbonItemsTorbeLorAssistant.Wall, false).SettingsModel;
             // as the list does for a material row
